@@ -1,0 +1,9 @@
+using System;
+
+namespace Telrevex.ConnectionSettings
+{
+  public interface IConnectionSettings
+  {
+    ConnectionSettingsBean GetConnectionForURL(String url);
+  }
+}

@@ -1,0 +1,9 @@
+namespace Telrevex.ConnectionSettings
+{
+  public enum CONNECTION_TYPE
+  {
+    DIRECT = 0,
+    PROXY = 1,
+    SOCK = 2
+  }
+}

@@ -1,0 +1,11 @@
+namespace Telrevex.DataTypes
+{
+    /// <summary>
+    /// Install type of the Package
+    /// </summary>
+    public enum InstallType
+    {
+        Install,
+        ManualInstall,
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using Telrevex.DataTypes;
+using Telrevex.ConnectionSettings;
+
+namespace Telrevex.UNC_Authenticator
+{
+	public interface IUncAuthenticator
+	{
+		void Connect(String share);
+
+		void Disconnect();
+	}
+}

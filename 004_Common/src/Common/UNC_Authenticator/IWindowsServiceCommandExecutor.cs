@@ -1,0 +1,7 @@
+namespace Telrevex.UNC_Authenticator
+{
+    public interface IWindowsServiceCommandExecutor
+    {
+        int ExecuteCommand(string cmd, string args);
+    }
+}

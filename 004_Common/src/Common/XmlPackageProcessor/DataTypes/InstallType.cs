@@ -1,0 +1,23 @@
+namespace Telrevex.XmlPackageProcessor
+{
+    /// <summary>
+    /// Install type of the Package
+    /// </summary>
+    public enum InstallType
+    {
+        /// <summary>
+        /// Install the package using INF
+        /// </summary>
+        inf = 0,
+
+        /// <summary>
+        /// Install the package using a Shell file.
+        /// </summary>
+        shell,
+
+        /// <summary>
+        /// Install the package using a Command file.
+        /// </summary>
+        cmd
+    }
+}

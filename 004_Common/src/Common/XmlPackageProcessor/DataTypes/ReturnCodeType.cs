@@ -1,0 +1,21 @@
+namespace Telrevex.XmlPackageProcessor
+{
+    /// <summary>
+    /// Return code type
+    /// </summary>
+    public enum ReturnCodeType
+    {
+        /// <summary>
+        /// Null
+        /// </summary>
+        nulltype = 0,
+        /// <summary>
+        /// RC
+        /// </summary>
+        rc = 1,
+        /// <summary>
+        /// RCFailure
+        /// </summary>
+        rcfailure = 2
+    }
+}

@@ -1,0 +1,10 @@
+namespace Telrevex.XmlPackageProcessor
+{ 
+    using System;
+    using System.Xml.Serialization;
+
+    public interface IElement
+    {
+        String ElementName { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Telrevex.XmlPackageProcessor
+{
+    public interface ILogicalEnclosure
+    {
+        RuleList Rules { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using Parser.Relative;
+
+namespace Parser.Source
+{
+    interface IProvider
+    {
+        Relation GetRelation();
+    }
+}

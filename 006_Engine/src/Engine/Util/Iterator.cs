@@ -1,0 +1,13 @@
+using System;
+
+namespace Parser.Util
+{
+	interface Iterator
+	{
+		bool hasNext();
+	
+		Object next();
+
+		void remove();
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Source.Provider
+{
+    public interface ISnapshotConsumer
+	{
+		bool Report(String section, int status, int percent);
+	}
+}

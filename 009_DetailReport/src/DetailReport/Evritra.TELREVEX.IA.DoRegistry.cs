@@ -1,0 +1,127 @@
+using System;
+using Microsoft.Win32;
+
+namespace Evritra.TELREVEX.IA.Pub
+{
+	public class RegistryData
+	{
+		public RegistryData()
+		{
+		}
+		public static string GetRegistryDataHKLM(string name,string dir)
+		{
+			try
+			{
+				return Registry.LocalMachine.OpenSubKey(dir,true).GetValue(name).ToString();
+			}
+			catch
+			{
+				return "";
+			}
+		}
+
+		public static string GetRegistryDataHKCU(string name,string dir)
+		{
+			try
+			{
+				return Registry.CurrentUser.OpenSubKey(dir,true).GetValue(name).ToString();
+			}
+			catch
+			{
+				return "";
+			}
+		}
+
+		public static void WriteRegistryHKLM(string name,string keyValue,string dir)
+		{
+			Registry.LocalMachine.CreateSubKey(dir).SetValue(name,keyValue);
+		}
+
+		public static void WriteRegistryHKCU(string name,string keyValue,string dir)
+		{
+			Registry.CurrentUser.CreateSubKey(dir).SetValue(name,keyValue);
+		}
+
+		public static void DeleteRegistryHKLM(string name,string dir)
+		{
+			try
+			{
+				RegistryKey key = Registry.LocalMachine.OpenSubKey(dir,true);
+				string [] keys = key.GetValueNames();
+				foreach(string v in keys)
+				{
+					if(v==name)
+					{
+						key.DeleteValue(name);
+					}
+				}
+			}
+			catch(Exception aboutu)
+			{
+				aboutu.Message.ToString();
+			}
+		}
+
+		public static void DeleteRegistryHKCU(string name,string dir)
+		{
+			try
+			{
+				RegistryKey key = Registry.CurrentUser.OpenSubKey(dir,true);
+				string [] keys = key.GetValueNames();
+				foreach(string v in keys)
+				{
+					if(v==name)
+					{
+						key.DeleteValue(name);
+					}
+				}
+			}
+			catch(Exception aboutu)
+			{
+				aboutu.Message.ToString();
+			}
+		}
+
+		public static void DeleteRegistryAllHKLM(string dir)
+		{
+			try
+			{
+				RegistryKey key = Registry.LocalMachine.OpenSubKey(dir,true);
+				string [] keys = key.GetValueNames();
+				foreach(string v in keys)
+				{
+						key.DeleteValue(v);
+				}
+			}
+			catch(Exception aboutu)
+			{
+				aboutu.Message.ToString();
+			}
+		}
+
+		public static bool FindRegistryKeyHKLM(string name,string dir)
+		{
+			try
+			{
+				bool blnResult = false;
+
+				RegistryKey key = Registry.LocalMachine.OpenSubKey(dir,true);
+				string [] keys = key.GetSubKeyNames();
+				foreach(string v in keys)
+				{
+					if(v==name)
+					{
+						blnResult = true;
+
+						return blnResult;
+					}
+				}
+				return blnResult;
+			}
+			catch
+			{
+				return false;
+			}
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace Tvsu.Beans
+{
+    public enum RepositoryTypes
+    {
+        UNKNOWN = 0,
+        SUPPORTCENTER = 1,
+        LOCAL = 2,
+        PRELOAD = 3
+    }
+}

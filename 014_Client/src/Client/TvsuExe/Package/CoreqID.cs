@@ -1,0 +1,18 @@
+using System;
+using Telrevex.Util;
+using Telrevex.Util.TrueBig;
+using Telrevex.Util.Exceptions;
+using Tvsu.Beans;
+
+namespace Tvsu.Beans
+{
+	/// <summary>
+	/// Summary description for CoreqID.
+	/// </summary>
+	[Serializable()]
+	public class CoreqID
+	{
+		public CoreqID()
+		{}
+	} // end of class
+}

@@ -1,0 +1,10 @@
+using System.Windows;
+
+namespace Tvsukernel.Logic
+{
+    internal interface FocusScreen
+    {
+        void SetFocusScreen();
+        void SetActions(RoutedEventHandler[] eh);
+    }
+}

@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace Tvsukernel.CustomControls
+{
+    public enum DeferStatus
+    {
+        CANNOTDEFFER = 0,
+        CHECKED,
+        UNCHECKED,
+    }
+}

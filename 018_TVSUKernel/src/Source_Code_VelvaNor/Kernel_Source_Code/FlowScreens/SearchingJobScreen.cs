@@ -1,0 +1,6 @@
+using System.Windows;
+
+namespace Tvsukernel.FlowScreens
+{
+    public delegate void delegate_updateProgress(int i);
+}
