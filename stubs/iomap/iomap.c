@@ -1,0 +1,90 @@
+/* Stands in for the Windows file system's path handling (what Mono's removed MONO_IOMAP gave):
+   loaded with LD_PRELOAD into a Mono process, it maps '\' to '/' in the paths of file-system calls,
+   so the program's Windows paths ("dir\\local\\collect\\X.dll") reach the files they name. */
+#define _GNU_SOURCE
+#include <dlfcn.h>
+#include <dirent.h>
+#include <fcntl.h>
+#include <limits.h>
+#include <stdarg.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <sys/stat.h>
+#include <sys/time.h>
+#include <unistd.h>
+#include <utime.h>
+
+static const char *map(const char *path, char *buf)
+{
+    size_t i, n;
+    if (path == NULL || strchr(path, '\\') == NULL || (n = strlen(path)) >= PATH_MAX)
+        return path;
+    for (i = 0; i <= n; i++)
+        buf[i] = path[i] == '\\' ? '/' : path[i];
+    return buf;
+}
+
+#define REAL(name) static __typeof__(&name) real; if (!real) real = (__typeof__(&name))dlsym(RTLD_NEXT, #name)
+
+#define ONE_PATH(ret, name, params, args)                          \
+    ret name params { char b[PATH_MAX]; REAL(name); path = map(path, b); return real args; }
+#define TWO_PATHS(ret, name, params, args)                         \
+    ret name params { char b1[PATH_MAX], b2[PATH_MAX]; REAL(name);   \
+        from = map(from, b1); to = map(to, b2); return real args; }
+
+int open(const char *path, int flags, ...)
+{
+    char b[PATH_MAX]; mode_t mode = 0; va_list ap; REAL(open);
+    if (flags & (O_CREAT | O_TMPFILE)) { va_start(ap, flags); mode = va_arg(ap, mode_t); va_end(ap); }
+    return real(map(path, b), flags, mode);
+}
+int open64(const char *path, int flags, ...)
+{
+    char b[PATH_MAX]; mode_t mode = 0; va_list ap; REAL(open64);
+    if (flags & (O_CREAT | O_TMPFILE)) { va_start(ap, flags); mode = va_arg(ap, mode_t); va_end(ap); }
+    return real(map(path, b), flags, mode);
+}
+int openat(int dir, const char *path, int flags, ...)
+{
+    char b[PATH_MAX]; mode_t mode = 0; va_list ap; REAL(openat);
+    if (flags & (O_CREAT | O_TMPFILE)) { va_start(ap, flags); mode = va_arg(ap, mode_t); va_end(ap); }
+    return real(dir, map(path, b), flags, mode);
+}
+ONE_PATH(FILE *, fopen, (const char *path, const char *mode), (path, mode))
+ONE_PATH(FILE *, fopen64, (const char *path, const char *mode), (path, mode))
+ONE_PATH(int, creat, (const char *path, mode_t mode), (path, mode))
+ONE_PATH(int, stat, (const char *path, struct stat *st), (path, st))
+ONE_PATH(int, lstat, (const char *path, struct stat *st), (path, st))
+ONE_PATH(int, stat64, (const char *path, struct stat64 *st), (path, st))
+ONE_PATH(int, lstat64, (const char *path, struct stat64 *st), (path, st))
+ONE_PATH(int, __xstat, (int ver, const char *path, struct stat *st), (ver, path, st))
+ONE_PATH(int, __lxstat, (int ver, const char *path, struct stat *st), (ver, path, st))
+ONE_PATH(int, __xstat64, (int ver, const char *path, struct stat64 *st), (ver, path, st))
+ONE_PATH(int, __lxstat64, (int ver, const char *path, struct stat64 *st), (ver, path, st))
+ONE_PATH(int, access, (const char *path, int mode), (path, mode))
+/* Windows code creates "a\\b\\c" in one call where the folders between do not exist yet:
+   the managed side saw one name, so the folders between are made here. */
+int mkdir(const char *path, mode_t mode)
+{
+    char b[PATH_MAX], *p; const char *m; REAL(mkdir);
+    m = map(path, b);
+    if (m == path) return real(path, mode);
+    for (p = strchr(b + 1, '/'); p != NULL; p = strchr(p + 1, '/')) {
+        *p = '\0'; real(b, mode); *p = '/';
+    }
+    return real(b, mode);
+}
+ONE_PATH(int, rmdir, (const char *path), (path))
+ONE_PATH(int, unlink, (const char *path), (path))
+ONE_PATH(int, chdir, (const char *path), (path))
+ONE_PATH(int, chmod, (const char *path, mode_t mode), (path, mode))
+ONE_PATH(int, utime, (const char *path, const struct utimbuf *t), (path, t))
+ONE_PATH(int, utimes, (const char *path, const struct timeval t[2]), (path, t))
+ONE_PATH(int, truncate, (const char *path, off_t len), (path, len))
+ONE_PATH(DIR *, opendir, (const char *path), (path))
+ONE_PATH(char *, realpath, (const char *path, char *resolved), (path, resolved))
+ONE_PATH(ssize_t, readlink, (const char *path, char *out, size_t len), (path, out, len))
+TWO_PATHS(int, rename, (const char *from, const char *to), (from, to))
+TWO_PATHS(int, link, (const char *from, const char *to), (from, to))
+TWO_PATHS(int, symlink, (const char *from, const char *to), (from, to))
