@@ -88,3 +88,9 @@ ONE_PATH(ssize_t, readlink, (const char *path, char *out, size_t len), (path, ou
 TWO_PATHS(int, rename, (const char *from, const char *to), (from, to))
 TWO_PATHS(int, link, (const char *from, const char *to), (from, to))
 TWO_PATHS(int, symlink, (const char *from, const char *to), (from, to))
+
+int execve(const char *path, char *const argv[], char *const envp[])
+{
+    char b[PATH_MAX]; REAL(execve);
+    return real(map(path, b), argv, envp);
+}
