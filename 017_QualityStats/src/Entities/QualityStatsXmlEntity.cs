@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 
 using QualityStats;
-using QualityStatsNetSDK.Utils;
 
 namespace QualityStats
 {

@@ -5,7 +5,6 @@ using antlr.collections;
 using NoViableAltException = antlr.NoViableAltException;
 using MismatchedTokenException = antlr.MismatchedTokenException;
 using TokenStream = antlr.TokenStream;
-using ANTLRHashString = antlr.ANTLRHashString;
 using ANTLRException = antlr.ANTLRException;
 
 using Parser;

@@ -45,7 +45,7 @@ namespace QualityStats.Services.SubscriptionCache
             if (!String.IsNullOrEmpty(settingName))
             {
                 ActiveDirectoryResults settingResult = ActiveDirectoryAblenessChecker.GetSettingValue(settingName);
-                if (settingResult.Value == SettingReason.NotSet)
+                if (settingResult.Value == ActiveDirectoryResults.SettingValue.NotConfigured)
                 {
                     QualityStatsSubscription subscription = DeserializeSubscriptionFile();
                     if (subscription != null && subscription.Settings != null) //subscription file exists on non-domain PCs
@@ -70,7 +70,7 @@ namespace QualityStats.Services.SubscriptionCache
 
             if (!String.IsNullOrEmpty(settingName))
             {
-                if (ActiveDirectoryAblenessChecker.GetSettingValue(settingName).Value == SettingReason.NotSet)
+                if (ActiveDirectoryAblenessChecker.GetSettingValue(settingName).Value == ActiveDirectoryResults.SettingValue.NotConfigured)
                 {
                     QualityStatsSubscription subscription = DeserializeSubscriptionFile();
                     if (subscription != null && subscription.Settings != null) //subscription file exists on non-domain PCs
@@ -104,7 +104,7 @@ namespace QualityStats.Services.SubscriptionCache
                 if (!String.IsNullOrEmpty(settingName) && subscription != null && subscription.Settings != null)
                 {
                     ActiveDirectoryResults x = ActiveDirectoryAblenessChecker.GetSettingValue(settingName);
-                    if (x.Value == SettingReason.NotSet)
+                    if (x.Value == ActiveDirectoryResults.SettingValue.NotConfigured)
                     {
                         var qsSetting = subscription.Settings.FirstOrDefault(y => y.Key.Equals(settingName, StringComparison.OrdinalIgnoreCase));
                         if (qsSetting != null && !String.IsNullOrEmpty(qsSetting.Key))
@@ -256,7 +256,7 @@ namespace QualityStats.Services.SubscriptionCache
                     var filename = _subscriptionFileCacheLocation;
 
                     if (SubscriptionFileDownloader.UseDevelopmentServer())
-                        url = TestSubscriptionFileUrl;
+                        url = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Evritra\QualityStats", "QSTestUrl", null) as string ?? TestSubscriptionFileUrl;
 
                     result = SubscriptionFileDownloader.DownloadFile(url, filename, xmlFileName, ref lastModifiedDate, false);
 

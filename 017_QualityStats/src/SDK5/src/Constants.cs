@@ -1,4 +1,3 @@
-using QualityStatsNetSDK.Utils;
 
 namespace QualityStats
 {

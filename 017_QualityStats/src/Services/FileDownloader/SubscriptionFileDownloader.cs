@@ -6,7 +6,6 @@ namespace QualityStats.Services.FileDownloader
     using Evritra.CertificateValidation;
     using Evritra.Tools.InternetAccess;
     using Evritra.Tools.Logging;
-    using Evritra.Tools.Parsing;
     using IO = System.IO;
 
     /// <summary>

@@ -65,8 +65,8 @@ namespace QualityStats.Services.SessionManagement
                 int minutesForSession = _subscriptionManager.GetMaxMinutesForSession();
                 DateTime lastEventTime = DateTime.Parse(_userSettingsManager.LastEventLogged);
                 DateTime sessionCreated = DateTime.Parse(_userSettingsManager.SessionCreated);
-                lastEventTime = lastEventTime.AddMinutes(minutesForSession);
-                sessionCreated = sessionCreated.AddMinutes(minutesBetweenEvents);
+                lastEventTime = lastEventTime.AddMinutes(minutesBetweenEvents);
+                sessionCreated = sessionCreated.AddMinutes(minutesForSession);
                 result = now > lastEventTime || now > sessionCreated;
             }
             catch (Exception ex)
