@@ -3,14 +3,14 @@ using System.IO;
 using System.Diagnostics;
 using System.Threading;
 using Tvsu.Service.Common;
-using Tvsu.Service.Common.Util;
-using Tvsu.Service.Common.NamedPipes;
-using Tvsu.Service.Common.InterProcessComm;
+using Telrevex.Common.NamedPipes;
+using Telrevex.Common.InterProcessComm;
 using System.Management;
 using System.Security.Principal;
 using System.Collections.Generic;
 using Evritra.CertificateValidation;
-using Utils = Tvsu.Service.Common.Util;
+using Utils = Telrevex.Util;
+using ClientLogger = Tvsu.Service.Common.ServiceLogger;
 using Microsoft.Win32;
 using System.ServiceProcess;
 
@@ -87,7 +87,7 @@ namespace Tvsu.Service.Client
 				}
 				else if (arg1.Equals(UNINSTALL))
 				{
-                    if (!Utils.Environment.IsWindowsVista)
+                    if (!Utils.EnvironmentUtilities.IsWindowsVista)
                     {
                         installUtil = SearchForDotNetFramework();
 

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.IO;
 using System.Management;
 
-namespace Telrevex.XmlPackageProcessor.Util
+namespace Telrevex.Util
 {
 	/// <summary>
 	/// Utilities class for handling disk operations.
@@ -225,6 +225,35 @@ namespace Telrevex.XmlPackageProcessor.Util
 
         public static void UnlockFile(string fileName)
         {
+        }
+
+        /// <summary>
+        /// Deletes a file made for the user session (e.g. a download's temp copy); true when it is gone.
+        /// </summary>
+        public static bool DelteFileAsUser(string filePath)
+        {
+            try
+            {
+                if (File.Exists(filePath))
+                {
+                    File.SetAttributes(filePath, FileAttributes.Normal);
+                    File.Delete(filePath);
+                }
+                return true;
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("An exception ocurred while deleting the file " + filePath + ". Error-> " + e.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Deletes a folder made with CreateFolderAsUser and its content; true when it is gone.
+        /// </summary>
+        public static bool DeleteFolderAsUser(string folderPath)
+        {
+            return DeleteDirectory(folderPath) == 0 || !Directory.Exists(folderPath);
         }
 
 		public static void Main()

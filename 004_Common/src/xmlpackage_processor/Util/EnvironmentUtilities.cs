@@ -6,7 +6,7 @@ using System.Security.Principal;
 using System.Threading;
 using System.Windows;
 
-namespace Telrevex.XmlPackageProcessor.Util
+namespace Telrevex.Util
 {
 	/// <summary>
 	/// Utiliteis class to get environment switches

@@ -604,7 +604,7 @@ namespace Telrevex.XmlPackageProcessor
 				logger.Log(Level.Finer, "Writing Install Element");
 				writer.WriteStartElement(install.ElementName);
 				//write return code
-				if (install.RCfailure != null)
+				if (!string.IsNullOrEmpty(install.RCfailure))
 					writer.WriteAttributeString("rcfailure", install.RCfailure);
 				else if (install.RC != null)
 					writer.WriteAttributeString("rc", install.RC);

@@ -18,6 +18,11 @@ namespace Telrevex.XmlPackageProcessor
         /// <summary>
         /// Install the package using a Command file.
         /// </summary>
-        cmd
+        cmd,
+
+        /// <summary>
+        /// Plug and play install through INF commands (same as inf).
+        /// </summary>
+        pnp = inf
     }
 }

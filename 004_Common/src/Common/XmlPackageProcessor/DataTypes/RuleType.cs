@@ -14,6 +14,11 @@ namespace Telrevex.XmlPackageProcessor
         /// <summary>
         /// Method
         /// </summary>
-        Method = 1
+        Method = 1,
+
+        /// <summary>
+        /// Rule holding several rules (same as LogicalEnclosure).
+        /// </summary>
+        Multiple = LogicalEnclosure
     }
 }

@@ -18,6 +18,11 @@ namespace Telrevex.XmlPackageProcessor
         /// <summary>
         /// Cmd
         /// </summary>
-        cmd = 2
+        cmd = 2,
+
+        /// <summary>
+        /// Plug and play uninstall by PnP ID (same as inf).
+        /// </summary>
+        pnp = inf
     }
 }

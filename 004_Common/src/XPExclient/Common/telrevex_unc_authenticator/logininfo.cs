@@ -14,9 +14,6 @@ using System.Security;
 using System.ServiceProcess;
 using System.Windows.Forms;
 using UNCRemoting;
-using UNCObject;
-using TELREVEX.certificate_validation;
-using TELREVEX.socks_ssl_connector;
 
 namespace Telrevex.UNC_Authenticator
 {

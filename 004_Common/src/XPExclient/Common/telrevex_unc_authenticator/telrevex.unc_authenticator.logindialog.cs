@@ -15,9 +15,6 @@ using System.Security;
 using System.ServiceProcess;
 using System.Windows.Forms;
 using UNCRemoting;
-using UNCObject;
-using TELREVEX.certificate_validation;
-using TELREVEX.socks_ssl_connector;
 using System.Runtime.Serialization.Formatters;
 
 namespace Telrevex.UNC_Authenticator

@@ -23,10 +23,7 @@ using System.Security;
 using System.ServiceProcess;
 using System.Windows.Forms;
 using UNCRemoting;
-using UNCObject;
 using System.Text.RegularExpressions;
-using TELREVEX.certificate_validation;
-using TELREVEX.socks_ssl_connector;
 using System.Runtime.Serialization.Formatters;
 using System.Diagnostics;
 

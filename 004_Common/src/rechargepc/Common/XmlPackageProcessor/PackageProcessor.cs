@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.ComponentModel;
-using Telrevex.XmlPackageProcessor.XmlSchema;
 using Telrevex.Util.Log;
 using Telrevex.XmlPackageProcessor.Util;
 using System.Xml.Schema;

@@ -1,7 +1,6 @@
 using System;
 using Telrevex.Util.Log;
 using Telrevex.XmlPackageProcessor.Util;
-using Telrevex.XmlPackageProcessor.XmlSchema;
 
 namespace Telrevex.XmlPackageProcessor
 {

@@ -5,7 +5,6 @@ using Telrevex.Util.Log;
 using System.IO;
 using System.Text;
 using Telrevex.XmlPackageProcessor;
-using Telrevex.Win;
 
 namespace Telrevex.XmlPackageProcessor
 {

@@ -102,7 +102,7 @@ namespace Telrevex.FileDownloader
 					return;
 			}
 			if(fb!=null)
-				if(this.TotalBytes>=Telrevex.Util.DiskUtilities.AvailableDiskSpace(System.IO.Path.GetPathRoot(fb.LocalPath).Remove(2,1)))
+				if(this.TotalBytes>=Telrevex.Util.DiskUtilities.AvailableDiskSpace(fb.LocalPath.Substring(0, fb.LocalPath.IndexOf(System.IO.Path.VolumeSeparatorChar) + 1)))
 				{
 					if(fb.LocalPath.StartsWith(IndexRepositoryDownloader.DOUBLE_SLASHES))
 						this.Logger.Log(Level.Info, "The disk space not enough exception was not thrown because the diskspace can not be calculated");
@@ -230,6 +230,24 @@ namespace Telrevex.FileDownloader
 					inputbr.Close();
 			}
 
+		}
+
+		/// <summary>
+		/// Has the UNC server (the user-session helper behind UNCAuthenticator.UNCConnector) copy the file
+		/// of the bean to bean.TempLocalPath.
+		/// </summary>
+		private void DownloadViaConnector(FileToDownloadBean bean)
+		{
+			UNCRemoting.Connector connector = UNCAuthenticator.UNCConnector;
+			this.logger.Log(Level.Info, "Starting to download through the UNC server: " + bean.ServerPath);
+			connector.DoEvent(UNCRemoting.UNCAction.DownloadBean, bean);
+			UNCRemoting.DownloadStatus status = (UNCRemoting.DownloadStatus)connector.Current;
+			if (!status.IsSuccess)
+			{
+				throw new DownloadException("The UNC server could not download " + bean.ServerPath);
+			}
+			this.DownloadedBytes += status.DownloadSize;
+			this.ReturnDownloadedSize(status.DownloadSize);
 		}
 
 		public void Cancel()
