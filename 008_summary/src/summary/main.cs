@@ -12,7 +12,7 @@ namespace taltaVel
 
         static int GetSystemSummary()
         {
-            helper.CreateTable("GaltaNo");
+            helper.CreateTable("System Summary");
             helper.InsertCols(7);
             string curUser = null;
 
@@ -520,7 +520,7 @@ namespace taltaVel
                 helper = new Provider.Util.XmlHelper();
                 helper.CreateXml(path);
 
-                helper.CreateSection("GALTANO");
+                helper.CreateSection("SYSTEM SUMMARY");
 
                 GetSystemSummary();
                 GetOperatingSystem();

@@ -12,7 +12,6 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Provider.Util;
-using Provider.Interface;
 namespace telrevex_Device_Drivers_and_Services
 {
     class Drivers_And_Services_Collector

@@ -7,8 +7,8 @@ using System.Threading;
 using Evritra.TELREVEX.IA.Pub;
 using System.Configuration;
 using System.Globalization;
-using Evritra.TELREVEX.IA.Source.Provider;
 using System.IO;
+using System.Text;
 
 namespace Evritra.TELREVEX.IA.XML
 {

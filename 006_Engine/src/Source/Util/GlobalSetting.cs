@@ -33,8 +33,7 @@ namespace Source.Util
 
 		private GlobalSetting()
 		{
-			path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-			path = path.Substring(6);
+			path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			Directory.SetCurrentDirectory(path);
 			
 			config = GetConfigInfo();

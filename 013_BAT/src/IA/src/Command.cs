@@ -48,7 +48,7 @@ namespace Evritra.TELREVEX.IA.IA
     private static void SetCurrentDir() 
     {
       //设置当前路径
-      Directory.SetCurrentDirectory(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6));
+      Directory.SetCurrentDirectory(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
     }
 
     /// <summary>
@@ -1146,8 +1146,8 @@ namespace Evritra.TELREVEX.IA.IA
     }
 
     private static bool IsInCustomFolder(string path) {
-      string customFolder = Path.GetFullPath(Environment.CurrentDirectory + "\\" + ConfigurationSettings.AppSettings["DirectoryCustom"] + "\\");
-      return Path.GetFullPath(path).StartsWith(customFolder, StringComparison.OrdinalIgnoreCase);
+      string customFolder = Path.GetFullPath((Environment.CurrentDirectory + "\\" + ConfigurationSettings.AppSettings["DirectoryCustom"] + "\\").Replace('\\', '/'));
+      return Path.GetFullPath(path.Replace('\\', '/')).StartsWith(customFolder, StringComparison.OrdinalIgnoreCase);
     }
 
     private string GetFullDestinationFileName(string strDirectoryName, string strFileName) {

@@ -2,7 +2,6 @@ using System;
 using System.Resources;
 using System.Xml;
 using Evritra.TELREVEX.IA.Pub;
-using Evritra.TELREVEX.IA.Source.Provider;
 using System.Configuration;
 namespace Evritra.TELREVEX.IA.XML
 {

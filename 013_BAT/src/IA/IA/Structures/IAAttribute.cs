@@ -1,6 +1,5 @@
 #region using
 
-using Evritra.Telrevex.Data;
 
 #endregion
 
