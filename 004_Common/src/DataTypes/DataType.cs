@@ -15,5 +15,6 @@ namespace Telrevex.DataTypes
         /// Result type
         /// </summary>
         Result,
+        STRING = Result
     }
 }

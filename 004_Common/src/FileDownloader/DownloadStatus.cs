@@ -25,6 +25,13 @@ namespace Telrevex.FileDownloader
     /// <summary>
     /// The file has already exist in the client machine.
     /// </summary>
-    AlreadyDownloaded
+    AlreadyDownloaded,
+    DOWNLOADED = Downloaded,
+    DownloadSuccess = Downloaded,
+    ALREADY_DOWNLOADED = AlreadyDownloaded,
+    FAILED = Failed,
+    FAIL = Failed,
+    Fail = Failed,
+    DOWNLOAD = Failed
   }
 }

@@ -313,7 +313,7 @@ namespace Tvsu.Sdk
                     Update tmpUpdate = (Update)list[i];
                     if (tmpUpdate != null)
                     {
-                        FileToDownloadBean[] tmpFiles = tmpUpdate.GetExternalFiles();
+                        IList tmpFiles = tmpUpdate.GetExternalFiles();
 
                         foreach (FileToDownloadBean fileBean in tmpFiles)
                         {

@@ -19,7 +19,15 @@ namespace UNCRemoting
         LaunchHelp,
         LaunchOSCLicense,
 
-        None
+        None,
+        DOWNLOAD = DownloadBean,
+        OpenFile = LaunchHelp,
+        OpenSilentFile = LaunchHelp,
+        WEB_LAUNCH_URL = LaunchIE,
+        LENMETRICS_OPEN_URL = LaunchIE,
+        BrowserRedirect = LaunchIE,
+        ChangeUrl = LaunchIE,
+        ExecuteExplorer = LaunchIE
     }
 
     [Serializable]

@@ -4,6 +4,8 @@ namespace Telrevex.ConnectionSettings
   {
     DIRECT = 0,
     PROXY = 1,
-    SOCK = 2
+    SOCK = 2,
+    HTTP_PROXY = PROXY,
+    SOCKS = SOCK
   }
 }

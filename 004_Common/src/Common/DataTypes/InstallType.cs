@@ -7,5 +7,7 @@ namespace Telrevex.DataTypes
     {
         Install,
         ManualInstall,
+        INSTALL = Install,
+        MANUALINSTALL = ManualInstall
     }
 }

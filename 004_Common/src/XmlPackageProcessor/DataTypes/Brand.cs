@@ -20,6 +20,7 @@ namespace Telrevex.XmlPackageProcessor
         /// <summary>
         /// Lenovodesktop
         /// </summary>
-        Lenovodesktop = 4
+        Lenovodesktop = 4,
+        HP = 5
     }
 }

@@ -185,13 +185,13 @@ namespace Tvsu.Gur
             {
                 case 0:
                 case 1: // Only id and eval
-                    builder.Append(margin + "-" + Id + "(" + Eval + ")" + Environment.NewLine);
+                    builder.Append(margin + "-" + Id + "(" + Eval + ")" + System.Environment.NewLine);
                     break;
                 case 2: // Only id, eval and value
-                    builder.Append(margin + "-" + Id + "(" + Eval + "), " + NodeValue + Environment.NewLine);
+                    builder.Append(margin + "-" + Id + "(" + Eval + "), " + NodeValue + System.Environment.NewLine);
                     break;
                 case 3: // Only id, eval, value and path
-                    builder.Append(margin + "-" + Id + "(" + Eval + "), " + NodeValue + ", " + NodePath + Environment.NewLine);
+                    builder.Append(margin + "-" + Id + "(" + Eval + "), " + NodeValue + ", " + NodePath + System.Environment.NewLine);
                     break;
             }
             int sonsCountILocal = sons.Count;

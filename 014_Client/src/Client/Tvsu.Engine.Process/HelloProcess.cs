@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.XPath;
-using Tvsu.Diagnostics.Bean;
 using Tvsu.Environment;
 using Tvsu.Sdk.Event;
 using Tvsu.Util.Log;

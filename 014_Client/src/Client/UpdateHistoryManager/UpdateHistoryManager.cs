@@ -5,8 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using Tvsu.Beans;
-using Tvsu.BeansExtensions;
-using Tvsu.Builders.Parsers;
 using Tvsu.Engine;
 using Tvsu.Environment;
 using Tvsu.Util.Log;
@@ -30,7 +28,7 @@ namespace Tvsu.UpdateHistory
             {
                 string installDate = string.Empty;
                 DataBase ptDataBase = DataBase.Instance;
-                UpdatePackage ptPackage = ptDataBase.GetUpdate(update);
+                Update ptPackage = ptDataBase.GetUpdate(update);
 
                 if (ptPackage.InstallDate != 0)
                 {

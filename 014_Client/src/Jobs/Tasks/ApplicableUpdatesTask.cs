@@ -1,12 +1,9 @@
 using System;
 using System.Collections;
 using Tvsu.Environment;
-using Telrevex.Helpcenter.Filters;
 using Telrevex.Helpcenter.LocalRepository;
 using Tvsu.Engine.Process;
 using Tvsu.Beans;
-using Telrevex.ProductInfo;
-using Telrevex.Xml;
 using Tvsu.Util.Log;
 
 namespace Tvsu.Engine.Task

@@ -16,15 +16,9 @@ using Telrevex.Util;
 using Telrevex.Util.Log;
 
 using Tvsu.Util;
-using Tvsu.Download;
-using Tvsu.Natives;
-using Tvsu.Provider;
-using Tvsu.Util.RepositoryFactory;
 using Tvsu.Beans;
-using Telrevex.Rule;
 using System.Collections.Generic;
 using Tvsu.Util.Log;
-using Tvsu.Core;
 using Evritra.CertificateValidation;
 using Telrevex.FileDownloader;
 

@@ -4,6 +4,7 @@ using logger=Tvsu.Util.Log.TvsuLogger;
 using Telrevex.XmlPackageProcessor;
 using Tvsu.Egather;
 using System.Threading;
+using KeyType = Telrevex.XmlPackageProcessor.KeyType;
 
 
 namespace Tvsu.Gur

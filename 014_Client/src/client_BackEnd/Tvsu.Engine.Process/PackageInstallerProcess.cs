@@ -19,7 +19,6 @@ using Telrevex.XmlPackageProcessor;
 using Tvsu.Util.Log;
 using Tvsu.UpdateHistory;
 
-using Telrevex.Exception;
 using Tvsu.Gur;
 using Tvsu.Egather;
 using Tvsu.UNC_Authenticator;

@@ -327,15 +327,15 @@ namespace Tvsu.Util
 				GetProductDescription();
 
 				// Convert the Version number to the string representing OS
-				if (Environment.OSVersion.Version.Major == 5 && Environment.OSVersion.Version.Minor == 0)
+				if (System.Environment.OSVersion.Version.Major == 5 && System.Environment.OSVersion.Version.Minor == 0)
 				{
 					os = WIN2K;
 				}
-				else if (Environment.OSVersion.Version.Major == 5 && Environment.OSVersion.Version.Minor == 1)
+				else if (System.Environment.OSVersion.Version.Major == 5 && System.Environment.OSVersion.Version.Minor == 1)
 				{
 					os = WINXP;
 				}
-				else if (Environment.OSVersion.Version.Major == 5 && Environment.OSVersion.Version.Minor == 2)
+				else if (System.Environment.OSVersion.Version.Major == 5 && System.Environment.OSVersion.Version.Minor == 2)
 				{
 					if (productType == WORKSTATION)
 					{
@@ -346,7 +346,7 @@ namespace Tvsu.Util
 						os = WIN2003;
 					}
 				}
-				else if (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor == 0)
+				else if (System.Environment.OSVersion.Version.Major == 6 && System.Environment.OSVersion.Version.Minor == 0)
 				{
 					if (productType == WORKSTATION)
 					{
@@ -357,7 +357,7 @@ namespace Tvsu.Util
 						os = WIN2008;
 					}
 				}
-				else if (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor == 1)
+				else if (System.Environment.OSVersion.Version.Major == 6 && System.Environment.OSVersion.Version.Minor == 1)
 				{
 					os = WIN7;
 				}

@@ -52,7 +52,7 @@ namespace Tvsu.Util
 		/// <param name="text">Text is what we are writing out</param>
 		public void WriteLine(string text)
 		{
-			text += Environment.NewLine;
+			text += System.Environment.NewLine;
 			Byte[] buffer = Encoding.UTF8.GetBytes(text);
 			
 			for (int i = 0 ; i < streams.Length ; i++)

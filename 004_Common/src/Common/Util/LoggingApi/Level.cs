@@ -7,6 +7,20 @@ namespace Telrevex.Util.Log
         Info=4,
         Fine=3,
         Finer=2,
-        Finest=1
+        Finest=1,
+        SEVERE = Severe,
+        FATAL = Severe,
+        ERROR = Severe,
+        EXCEPTION = Severe,
+        TELREVEX_ERROR = Severe,
+        WARNING = Warning,
+        WARN = Warning,
+        INFO = Info,
+        INFORM = Info,
+        TELREVEX_INFO = Info,
+        CONFIG = Fine,
+        FINE = Fine,
+        DEBUG = Fine,
+        TELREVEX_TRACE = Finest
     }
 }

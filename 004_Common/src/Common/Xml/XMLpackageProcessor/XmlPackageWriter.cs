@@ -161,7 +161,7 @@ namespace Telrevex.XmlPackageProcessor
 				foreach (DeviceElement i in ioctl.Devices)
 				{
 					writer.WriteStartElement("Device");
-					writer.WriteAttributeString("type", (i.Type).ToString());
+					writer.WriteAttributeString("type", EnumName.Of(i.Type));
 					if (i.HasIndex)
 						writer.WriteAttributeString("index", (i.Index).ToString());
 					writer.WriteString(i.Parameter);
@@ -222,7 +222,7 @@ namespace Telrevex.XmlPackageProcessor
 					logger.Log(Level.Finer, "Writing DetectVersion Element");
 
 					writer.WriteStartElement(detectVersion.ElementName);
-					writer.WriteAttributeString("type", (detectVersion.Type).ToString());
+					writer.WriteAttributeString("type", EnumName.Of(detectVersion.Type));
 
 					switch (detectVersion.Type)
 					{
@@ -575,7 +575,7 @@ namespace Telrevex.XmlPackageProcessor
 				{
 					logger.Log(Level.Finer, "Writing ManualInstall Element");
 					writer.WriteStartElement(manualInstall.ElementName);
-					writer.WriteAttributeString("type", (manualInstall.Type).ToString());
+					writer.WriteAttributeString("type", EnumName.Of(manualInstall.Type));
 					writer.WriteAttributeString("default", (manualInstall.Default).ToString());
 					foreach (CmdlineElement i in manualInstall.Cmdline)
 					{
@@ -612,7 +612,7 @@ namespace Telrevex.XmlPackageProcessor
 				if ((install.RCcancel != "") && StringUtilities.ValidateReturnCode(install.RCcancel))
 					writer.WriteAttributeString("rccancel", install.RCcancel);
 				//write type attribut
-				writer.WriteAttributeString("type", install.Type.ToString());
+				writer.WriteAttributeString("type", EnumName.Of(install.Type));
 				//write default
 				writer.WriteAttributeString("default", install.Default.ToString());
 				//write CmdLine
@@ -1539,7 +1539,7 @@ namespace Telrevex.XmlPackageProcessor
 		{
 			if (list != null && list.Count > 0)
 			{
-				writer.WriteStartElement(list.Type.ToString());
+				writer.WriteStartElement(EnumName.Of(list.Type));
 				if (list.Type == FileListType.License || list.Type == FileListType.Readme)
 				{
 					writer.WriteAttributeString("default", list.Default.ToString());

@@ -24,6 +24,10 @@ namespace Telrevex.XmlPackageProcessor
         /// Detected from the service name.
         /// No version is returned.
         /// </summary>
-        ServiceName
+        ServiceName,
+        DetectFileVersion = File,
+        DetectInfVersion = Inf,
+        DetectRegistryVersion = Registry,
+        DetectServiceVersion = ServiceName
     }
 }

@@ -26,6 +26,10 @@ namespace Telrevex.XmlPackageProcessor
     /// </summary>
     External = 3,
 
-    ExtrasImage = 4
+    ExtrasImage = 4,
+    File = Installer,
+    Image = External,
+    LanguageFile = License,
+    LanguageSpecific = Readme
   }
 }

@@ -23,6 +23,11 @@ namespace Telrevex.XmlPackageProcessor
         /// <summary>
         /// Plug and play install through INF commands (same as inf).
         /// </summary>
-        pnp = inf
+        pnp = inf,
+        INF = inf,
+        SETUP_INSTALLER_TYPE = inf,
+        INSTALL_SUCCESSFUL = inf,
+        SHELL_INSTALLER_TYPE = shell,
+        CMD_INSTALLER_TYPE = cmd
     }
 }

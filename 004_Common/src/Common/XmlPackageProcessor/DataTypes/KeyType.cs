@@ -27,6 +27,8 @@ namespace Telrevex.XmlPackageProcessor
         /// Possible flag value for the 
         /// RegisterSubKey and RegisterValueName in the Registry.
         /// </summary>
-        REG_EXPAND_SZ
+        REG_EXPAND_SZ,
+
+        REG_MULTI_SZ
     }
 }

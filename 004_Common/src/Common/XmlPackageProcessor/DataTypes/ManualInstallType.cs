@@ -13,6 +13,8 @@ namespace Telrevex.XmlPackageProcessor
         /// <summary>
         /// Use a Shell to install the file.
         /// </summary>
-        shell
+        shell,
+        Exe = cmd,
+        Shell = shell
     }
 }

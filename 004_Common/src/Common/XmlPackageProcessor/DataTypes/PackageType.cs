@@ -28,6 +28,9 @@ namespace Telrevex.XmlPackageProcessor
         /// <summary>
         /// FirmWare
         /// </summary>
-        FirmWare = 4
+        FirmWare = 4,
+        BIOS = Bios,
+        FW = FirmWare,
+        driver = Driver
     }
 }

@@ -33,6 +33,21 @@ namespace Telrevex.XmlPackageProcessor
         /// <summary>
         /// A reboot would be triggered after installing something.
         /// </summary>
-        RebootDelayed = 5
+        RebootDelayed = 5,
+        REBOOT_NO = Default,
+        REBOOT_1 = RebootForced,
+        REBOOT_3 = RebootRequired,
+        REBOOT_4 = Shutdown,
+        REBOOT_5 = RebootDelayed,
+        FORCE = RebootForced,
+        FORCED = RebootForced,
+        forcereboot = RebootForced,
+        IMMEDIATE = RebootForced,
+        OPTIONAL = Reserved,
+        REQUIRED = RebootRequired,
+        REBOOT = RebootRequired,
+        SHUTDOWN = Shutdown,
+        SESSION_LOGOFF = RebootDelayed,
+        REBOOTDELAYED = RebootDelayed
     }
 }

@@ -16,6 +16,12 @@ namespace Telrevex.XmlPackageProcessor
         /// <summary>
         /// RCFailure
         /// </summary>
-        rcfailure = 2
+        rcfailure = 2,
+        RC = rc,
+        RCCODE = rc,
+        RETURNCODE = rc,
+        RCfailure = rcfailure,
+        RCFAILURE = rcfailure,
+        RETURNFAILURE = rcfailure
     }
 }

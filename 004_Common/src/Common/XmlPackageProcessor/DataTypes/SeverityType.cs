@@ -33,6 +33,11 @@ namespace Telrevex.XmlPackageProcessor
         /// <summary>
         /// Offer
         /// </summary>
-        Offer = 10
+        Offer = 10,
+        CRITICAL = Critical,
+        RECOMMENDED = Recommended,
+        OPTIONAL = Optional,
+        OFFER = Offer,
+        ON_EXIT_WINDOW_SHUTDOWN = 11
     }
 }

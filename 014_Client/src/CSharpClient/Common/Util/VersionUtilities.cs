@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 
 using Tvsu.Egather;
-using Tvsu.Egather.EgatherManager;
 using Telrevex.Util.Log;
 using System.Diagnostics;
 using System.Globalization;
@@ -294,7 +293,7 @@ namespace Tvsu.Util
                 {
                     string programFile;
                     if (wowRedirection)
-                        programFile = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+                        programFile = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
                     else
                         programFile = System.Environment.GetEnvironmentVariable("PROGRAMW6432");
                     fileName = fileName.Replace("%PROGRAMFILES%", programFile);

@@ -8,10 +8,8 @@ using Tvsu.Gur;
 using Tvsu.Beans;
 using Tvsu.Environment;
 using Telrevex.Util;
-using Telrevex.Util.Util;
 using Telrevex.Util.Log;
 using Tvsu.Nls;
-using Telrevex.Hash;
 using Telrevex.XmlPackageProcessor;
 
 using Tvsu.Util.Log;

@@ -13,12 +13,10 @@ using System.Runtime.Serialization;
 using Tvsu.Environment;
 using Telrevex.Util;
 using Tvsu.Nls;
-using Telrevex.Util.IO;
 using Tvsu.Gur;
 
 using Telrevex.XmlPackageProcessor;
 using Telrevex.FileDownloader;
-using Tvsu.Local;
 using Tvsu.UpdateHistory;
 
 namespace Tvsu.Beans

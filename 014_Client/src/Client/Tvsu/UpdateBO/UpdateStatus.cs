@@ -17,6 +17,8 @@ namespace Tvsu.Beans
         INSTALL_PAUSE_CANCEL = 12,
         INSTALL_PAUSE_CANCEL_DEFERRED = 13,
         DOWNLOAD_FAILED = 14,
-        CANCELED = 15
+        CANCELED = 15,
+        INIT = CANDIDATE,
+        DOWNLOAD_PENDING = PICK_LIST
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Collections;
-using Tvsu.Util.TrueBig;
 using Telrevex.ConnectionSettings;
 using Telrevex.Util.Log;
 using Tvsu.Environment;
@@ -65,7 +64,7 @@ namespace Tvsu.ConnectionSettings
 					logger.Logger.Log(Level.INFO, 
 						string.Format("Creating a new Connection Settings Bean instance to Host: {0}", uri.Host));
 					IConnectionSettings cs = new Telrevex.ConnectionSettings.ConnectionSettings();
-					cs.Logger = logger.Logger;
+					cs.Logger = connectionLogger != null ? connectionLogger : logger.Logger;
 					cs.DialogTitle = DIALOG_TITLE;
 					cs.DialogHeading = DIALOG_HEADING;
 					cs.DialogUser = DIALOG_USER;
@@ -73,11 +72,11 @@ namespace Tvsu.ConnectionSettings
 					cs.DialogSavePassword = DIALOG_SAVE_PASSWORD;
 					cs.DialogOk = DIALOG_OK;
 					cs.DialogCancel = DIALOG_CANCEL;
-					cs.MaxFail = maxAttempts;
+					cs.MaxFail = maxFail > 0 ? maxFail : maxAttempts;
 					cs.User = user;
 					cs.Password = pssword;
 
-					cs.UserAgent = EnvironmentManager.Instance.HTTPCustomHeader;
+					cs.UserAgent = userAgent != null ? userAgent : EnvironmentManager.Instance.HTTPCustomHeader;
 
 					bean = cs.GetConnectionForURL(url); 
 
@@ -116,5 +115,24 @@ namespace Tvsu.ConnectionSettings
 
 			return bean;
 		} // end of method
+
+		#region IConnectionSettings settings of the connections created from now on
+		private static ILogger connectionLogger;
+		private static int maxFail;
+		private static string userAgent;
+
+		public ILogger Logger { set { connectionLogger = value; } }
+		public string DialogTitle { set { DIALOG_TITLE = value; } }
+		public string DialogHeading { set { DIALOG_HEADING = value; } }
+		public string DialogUser { set { DIALOG_USER = value; } }
+		public string DialogPassword { set { DIALOG_PASSWORD = value; } }
+		public string DialogSavePassword { set { DIALOG_SAVE_PASSWORD = value; } }
+		public string DialogOk { set { DIALOG_OK = value; } }
+		public string DialogCancel { set { DIALOG_CANCEL = value; } }
+		public int MaxFail { set { maxFail = value; } }
+		public string User { set { user = value; } }
+		public string Password { set { pssword = value; } }
+		public string UserAgent { set { userAgent = value; } }
+		#endregion
 	}
 }

@@ -1,11 +1,8 @@
 using System;
 using System.Text;
 using System.Collections;
-using Tvsu.Util.Exceptions;
-using Telrevex.Util.NotificationManager;
 using Telrevex.Util.Log;  
 using Tvsu.Util.Log;
-using Telrevex.Processor;
 using Tvsu.Gur;
 using Tvsu.Util;
 using Tvsu.Nls;

@@ -1,7 +1,5 @@
 using System;
 using Telrevex.Util;
-using Telrevex.Util.TrueBig;
-using Telrevex.Util.Exceptions;
 using Tvsu.Beans;
 
 namespace Tvsu.Beans

@@ -260,6 +260,106 @@ namespace Tvsu.Gur
 
 			return InstalledVersion;
 		}
+		/// <summary>
+		/// Evaluates the DetectInstall rule: true when the update is already installed.
+		/// </summary>
+		public bool EvaluateDetectInstall()
+		{
+			bool isInboxDriver = false;
+			if (package.DetectInstall == null || package.DetectInstall.Rule == null)
+			{
+				return false;
+			}
+			return EvaluateSection("DetectInstall", package.DetectInstall.Rule, false, ref isInboxDriver);
+		}
+
+		/// <summary>
+		/// Evaluates the Dependencies rule: true when the update applies to this system. With loadCoreqs set
+		/// (search) the candidate updates named by its _Coreq rules are kept in CoreqUpdates.
+		/// </summary>
+		public bool EvaluateDependencies(bool loadCoreqs)
+		{
+			bool isInboxDriver = false;
+			if (loadCoreqs)
+			{
+				this.coreqUpdates = GetUpdateCoreqs(currentUpdate);
+			}
+			if (package.Dependencies == null || package.Dependencies.Rule == null)
+			{
+				return true;
+			}
+			return EvaluateSection("Dependencies", package.Dependencies.Rule, false, ref isInboxDriver);
+		}
+
+		/// <summary>
+		/// Evaluates the SeverityOverride rule: true when the override severity applies. A driver rule matched
+		/// by an inbox driver sets isInboxDriver and does not count.
+		/// </summary>
+		public bool EvaluateSeverityOverride(ref bool isInboxDriver)
+		{
+			if (package.SeverityOverride == null || package.SeverityOverride.Rule == null)
+			{
+				return false;
+			}
+			return EvaluateSection("SeverityOverride", package.SeverityOverride.Rule, true, ref isInboxDriver);
+		}
+
+		private bool EvaluateSection(string section, IRule rule, bool isForSeverityOverride, ref bool isInboxDriver)
+		{
+			logger.Logger.Log(Level.FINE, "Evaluating " + section);
+			bool result = EvaluateRule(new DetectionMethodEvaluator(egatherParser), rule, isForSeverityOverride, ref isInboxDriver);
+			logger.Logger.Log(Level.FINE, section + " result: " + result);
+			if (this.em.DebugEnable.Equals("YES") && this.gD != null && this.gD.root != null)
+			{
+				this.gD.Parser = this.EGatherParser;
+				foreach (Node node in gD.root.GetSons())
+				{
+					if (node.Id.Equals(section))
+					{
+						this.gD.EvaluateNode(node, this.package.compatiblePackage);
+						gD.LogIt(System.Environment.NewLine + "-" + gD.root.Id + System.Environment.NewLine + node.SonsString(1, 2));
+					}
+				}
+			}
+			return result;
+		}
+
+		// And: every rule holds; Or: one rule holds; Not: the rule does not hold; else a detection method.
+		private bool EvaluateRule(DetectionMethodEvaluator evaluator, IRule rule, bool isForSeverityOverride, ref bool isInboxDriver)
+		{
+			ILogicalEnclosure enclosure = rule as ILogicalEnclosure;
+			if (enclosure == null)
+			{
+				return evaluator.EvalDetectionMethod(rule, isForSeverityOverride, ref isInboxDriver);
+			}
+			switch (rule.ElementName)
+			{
+				case "Or":
+					foreach (IRule child in enclosure.Rules)
+					{
+						if (EvaluateRule(evaluator, child, isForSeverityOverride, ref isInboxDriver))
+						{
+							return true;
+						}
+					}
+					return false;
+				case "Not":
+					foreach (IRule child in enclosure.Rules)
+					{
+						return !EvaluateRule(evaluator, child, isForSeverityOverride, ref isInboxDriver);
+					}
+					return true;
+				default:
+					foreach (IRule child in enclosure.Rules)
+					{
+						if (!EvaluateRule(evaluator, child, isForSeverityOverride, ref isInboxDriver))
+						{
+							return false;
+						}
+					}
+					return true;
+			}
+		}
 		#endregion methods
     
         #region Static Methods

@@ -4,7 +4,6 @@ using System.IO;
 using Tvsu.Environment;
 using System.Collections;
 using System.Xml.Serialization;
-using Tvsu.Common;
 using Tvsu.Engine.Task;
 using System.Diagnostics;
 using System;
@@ -156,6 +155,71 @@ namespace Tvsu.Engine.Process
             }
             else
                 tvsuLogger.Info("The list is not exist.");
+        }
+
+        /// <summary> 
+        /// Start method
+        /// Loads the downloaded XML descriptor of every candidate update into a new Update that keeps the
+        /// candidate's repository data; candidates whose descriptor is missing or unreadable are left out.
+        /// </summary>
+        public override void Start()
+        {
+            updatesResponse = new ArrayList();
+            updateLoad = 0;
+            if (updatesList == null)
+                return;
+
+            foreach (Update candidate in updatesList)
+            {
+                if (cancel)
+                    throw new UserCancelException("DescriptorLoaderProcess has been cancelled");
+
+                string localPath = candidate.LocalPath.EndsWith(@"\") ? candidate.LocalPath : candidate.LocalPath + @"\";
+                string path = localPath + candidate.FileName;
+                if (sfolderDelegate != null)
+                    sfolderDelegate(localPath);
+                try
+                {
+                    if (!File.Exists(path))
+                    {
+                        tvsuLogger.Info("The descriptor " + path + " was not downloaded, the update is skipped.");
+                        continue;
+                    }
+                    Update update;
+                    using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read))
+                    {
+                        update = new Update(path, stream);
+                    }
+                    if (update.Package == null)
+                    {
+                        tvsuLogger.Info("The descriptor " + path + " holds no package, the update is skipped.");
+                        continue;
+                    }
+                    update.ServerURL = candidate.ServerURL;
+                    update.RepositoryLocation = candidate.RepositoryLocation;
+                    update.RepositoryType = candidate.RepositoryType;
+                    update.XMLFileSize = candidate.XMLFileSize;
+                    update.XMLSHA256 = candidate.XMLSHA256;
+                    update.DisplayLicense = candidate.DisplayLicense;
+
+                    if (candidate.ServerURL != null && candidate.ServerURL.ToUpper().StartsWith(HTTPS) && update.Package.Files != null)
+                    {
+                        RenameFiles(update.Package.Files.Installers);
+                        RenameFiles(update.Package.Files.Readmes);
+                        RenameFiles(update.Package.Files.Licenses);
+                        RenameFiles(update.Package.Files.Externals);
+                    }
+                    updatesResponse.Add(update);
+                }
+                catch (Exception e)
+                {
+                    tvsuLogger.Info("The descriptor " + path + " could not be loaded, the update is skipped.", e);
+                }
+                finally
+                {
+                    updateLoad++;
+                }
+            }
         }
 
         /// <summary> 

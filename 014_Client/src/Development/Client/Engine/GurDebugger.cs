@@ -2,7 +2,6 @@ using System;
 using System.Xml.XPath;
 using System.IO;
 using Telrevex.Util;
-using Telrevex.Util.XML;
 using Telrevex.Util.Log;
 using Tvsu.Egather;
 using System.Diagnostics;

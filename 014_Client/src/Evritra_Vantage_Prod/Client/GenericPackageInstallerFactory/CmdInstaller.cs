@@ -12,6 +12,8 @@ using Evritra.CertificateValidation;
 using Tvsu.Environment;
 using Tvsu.Gur;
 using Telrevex.XmlPackageProcessor;
+using Log = Telrevex.Util.Log;
+using TrustStatus = Evritra.CertificateValidation.TrustStatus;
 
 namespace Tvsu.GenericPackageInstaller
 {

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using Tvsu.Beans;
 using System.IO;
 using Tvsu.Engine;
-using Tvsu.Interfaces;
 using Tvsu.Util.Log;
 using Tvsu.Util;
 using System.Threading;
+using Log = Telrevex.Util.Log;
 
 
 namespace Tvsu.GenericPackageInstaller

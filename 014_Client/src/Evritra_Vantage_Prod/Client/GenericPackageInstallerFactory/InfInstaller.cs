@@ -10,6 +10,8 @@ using Telrevex.Util.Log;
 using Evritra.CertificateValidation;
 using Tvsu.Gur;
 using Tvsu.Util;
+using Log = Telrevex.Util.Log;
+using TrustStatus = Evritra.CertificateValidation.TrustStatus;
 
 namespace Tvsu.GenericPackageInstaller
 {

@@ -5,7 +5,6 @@ using Tvsu.Engine.Process;
 using System.Diagnostics;
 using Tvsu.Util.Log;
 using Telrevex.Helpcenter.Quest;
-using Tvsu.Common;
 using Telrevex.UNC_Authenticator;
 using Tvsu.Util;
 using Telrevex.ConnectionSettings;

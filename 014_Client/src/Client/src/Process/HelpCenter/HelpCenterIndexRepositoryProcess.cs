@@ -5,7 +5,6 @@ using System.Management;
 using System.Threading;
 
 using Tvsu.Sdk.Event;
-using Tvsu.Sdk.Exception;
 
 using Tvsu.Util.Log;
 
@@ -13,8 +12,6 @@ using Tvsu.Environment;
 
 using Tvsu.Beans;
 
-using Tvsu.EventManager;
-using Tvsu.EventListeners;
 
 using Telrevex.Helpcenter.LocalRepository;
 using Telrevex.Helpcenter.LocalRepositoryIndexProcessor;
@@ -410,7 +407,7 @@ namespace Tvsu.Engine.Process
 
             try
             {
-                Tvsu.Egather.Egather egatherObj = Tvsu.Egather.EgatherManager.Egather;
+                Tvsu.Egather.EgatherParser egatherObj = Tvsu.Egather.EgatherManager.Egather;
             }
             catch (Exception ex)
             {

@@ -8,6 +8,7 @@ using Tvsu.Beans;
 using Tvsu.Environment;
 using Tvsu.Util;
 using Tvsu.Util.Log;
+using XmlStringSerializer = Telrevex.DataTypes.XmlStringSerializer;
 
 namespace Tvsu.GenericPackageInstaller
 {

@@ -7,7 +7,6 @@ using Telrevex.Util;
 using Telrevex.FileDownloader;
 using Telrevex.UNC_Authenticator;
 using UNCRemoting;
-using UNCObject;
 namespace Tvsu.FileDownloader
 {
     public class LocalDownload : IFileDownloadBase 
@@ -37,7 +36,7 @@ namespace Tvsu.FileDownloader
         /// </summary>
         public LocalDownload(IUncAuthenticator uncHandler)
         {
-            downloadingstates = Telrevex.FileDownloader.DOWNLOADING_STATES.IDLE;
+            downloadingstates = DOWNLOADING_STATES.IDLE;
             unc = uncHandler;
         }
 
@@ -47,10 +46,21 @@ namespace Tvsu.FileDownloader
         public void Cancel()
         {
             lock(this)
-                if (downloadingstates == Telrevex.FileDownloader.DOWNLOADING_STATES.DOWNLOADING)
+                if (downloadingstates == DOWNLOADING_STATES.DOWNLOADING)
                 {
                     cancel = true;
                 }
+        }
+
+        /// <summary>
+        /// Copies the file: through the UNC server when it made the connection, else directly.
+        /// </summary>
+        public void StartDownload(FileDownloadInfo fileInfo, downloadingDelegate downDelegate)
+        {
+            if (UNCAuthenticator.ConnectFromConnector && !UNCAuthenticator.ConnectFromMapDrv)
+                UNCDownload(fileInfo, downDelegate);
+            else
+                GeneralDownload(fileInfo, downDelegate);
         }
 
         /// <summary>

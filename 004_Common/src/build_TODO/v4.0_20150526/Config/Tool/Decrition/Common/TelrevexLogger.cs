@@ -165,7 +165,7 @@ namespace Telrevex.Util.Log
 		{
 			StringBuilder sb = new StringBuilder();
 
-			sb.Append(record.RecordLevel.ToString() + "\t" + record.Date + " , " + record.Time + "\r\n");
+			sb.Append(Telrevex.Util.EnumName.Of(record.RecordLevel) + "\t" + record.Date + " , " + record.Time + "\r\n");
 			sb.Append("\t" + record.Originator + "\r\n");
 			sb.Append("\tMessage: " + record.Message + "\r\n");
 

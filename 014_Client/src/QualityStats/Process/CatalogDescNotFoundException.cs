@@ -1,0 +1,20 @@
+using System;
+
+namespace Telrevex.Helpcenter.Quest
+{
+    /// <summary>
+    /// The catalog descriptor could not be downloaded.
+    /// </summary>
+    public class CatalogDescNotFoundException : Exception
+    {
+        public CatalogDescNotFoundException()
+            : base("The catalog descriptor could not be downloaded.")
+        {
+        }
+
+        public CatalogDescNotFoundException(string message)
+            : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace Telrevex.Helpcenter.Quest
+{
+    /// <summary>
+    /// The update catalog could not be downloaded.
+    /// </summary>
+    public class CatalogNotFoundException : Exception
+    {
+        public CatalogNotFoundException()
+            : base("The update catalog could not be downloaded.")
+        {
+        }
+
+        public CatalogNotFoundException(string message)
+            : base(message)
+        {
+        }
+    }
+}
