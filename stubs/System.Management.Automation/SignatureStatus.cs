@@ -4,11 +4,7 @@ namespace System.Management.Automation
     public enum SignatureStatus
     {
         Valid,
-        UnknownError,
         NotSigned,
-        HashMismatch,
-        NotTrusted,
-        NotSupportedFileFormat,
-        Incompatible
+        NotTrusted
     }
 }

@@ -5,10 +5,6 @@ namespace System.ServiceProcess
     {
         Stopped = 1,
         StartPending = 2,
-        StopPending = 3,
-        Running = 4,
-        ContinuePending = 5,
-        PausePending = 6,
-        Paused = 7
+        Running = 4
     }
 }

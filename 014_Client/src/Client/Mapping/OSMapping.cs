@@ -17,11 +17,6 @@ namespace Telrevex.Mapping
             this.osPCDPackSpec = osPCDPackSpec;
         }
 
-        public string Tvtia
-        {
-            get { return tvtia; }
-        }
-
         public string OSQuest
         {
             get { return osQuest; }

@@ -7,11 +7,6 @@ namespace Telrevex.Nls
     /// </summary>
     public class ResourceNotLoadedException : Exception
     {
-        public ResourceNotLoadedException(string message)
-            : base(message)
-        {
-        }
-
         public ResourceNotLoadedException(string message, Exception inner)
             : base(message, inner)
         {

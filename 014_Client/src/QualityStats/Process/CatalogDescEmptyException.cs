@@ -7,11 +7,6 @@ namespace Telrevex.Helpcenter.Quest
     /// </summary>
     public class CatalogDescEmptyException : Exception
     {
-        public CatalogDescEmptyException()
-            : base("The catalog descriptor is empty.")
-        {
-        }
-
         public CatalogDescEmptyException(string message)
             : base(message)
         {

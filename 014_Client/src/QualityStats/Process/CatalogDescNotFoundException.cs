@@ -7,11 +7,6 @@ namespace Telrevex.Helpcenter.Quest
     /// </summary>
     public class CatalogDescNotFoundException : Exception
     {
-        public CatalogDescNotFoundException()
-            : base("The catalog descriptor could not be downloaded.")
-        {
-        }
-
         public CatalogDescNotFoundException(string message)
             : base(message)
         {

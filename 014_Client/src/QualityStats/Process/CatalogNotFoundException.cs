@@ -7,11 +7,6 @@ namespace Telrevex.Helpcenter.Quest
     /// </summary>
     public class CatalogNotFoundException : Exception
     {
-        public CatalogNotFoundException()
-            : base("The update catalog could not be downloaded.")
-        {
-        }
-
         public CatalogNotFoundException(string message)
             : base(message)
         {

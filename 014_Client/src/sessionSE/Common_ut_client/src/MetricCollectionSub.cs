@@ -1,20 +1,14 @@
-namespace Tvsu.Util
+namespace Tvsu.Util.MetricCollectionSub
 {
     /// <summary>
-    /// Values recorded with the usage events of MetricCollection.
+    /// The outcome of a search for updates, recorded with the usage events of MetricCollection.
     /// </summary>
-    public class MetricCollectionSub
+    public enum CheckResult
     {
-        /// <summary>
-        /// The outcome of a search for updates.
-        /// </summary>
-        public enum CheckResult
-        {
-            CHECKSUCCESSED,
-            CHECKFAILED,
-            NewUpdatesAvailable,
-            SearchUpdateFailed,
-            SystemPropertiesSearchFailed
-        }
+        CHECKSUCCESSED,
+        CHECKFAILED,
+        NewUpdatesAvailable,
+        SearchUpdateFailed,
+        SystemPropertiesSearchFailed
     }
 }

@@ -103,11 +103,6 @@ namespace Tvsu.FileDownloader
             set { retryWaitTime = value; }
         }
 
-        public int ResponseStatus
-        {
-            get { return responseStatus; }
-        }
-
         public string ExceptionMessage
         {
             get { return _exceptionMessage; }
