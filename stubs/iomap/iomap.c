@@ -1,6 +1,6 @@
 /* Stands in for the Windows file system's path handling (what Mono's removed MONO_IOMAP gave):
    loaded with LD_PRELOAD into a Mono process, it maps '\' to '/' in the paths of file-system calls,
-   so the program's Windows paths ("dir\\local\\collect\\X.dll") reach the files they name. */
+   so the program's Windows paths ("dir\\local\\collect\\X.dll") reach the files they name, whatever the case of their names. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <dirent.h>
@@ -8,12 +8,43 @@
 #include <limits.h>
 #include <stdarg.h>
 #include <stdio.h>
+#include <strings.h>
 #include <stdlib.h>
 #include <string.h>
 #include <sys/stat.h>
 #include <sys/time.h>
 #include <unistd.h>
 #include <utime.h>
+
+/* Replaces the name (one component of buf, ended by '\0') with the entry of its folder that differs only in case. */
+static int match_case(char *buf, char *name)
+{
+    DIR *d; struct dirent *e; char c = *name; int found = 0;
+    if (name > buf) *name = '\0';
+    d = opendir(name > buf ? buf : ".");
+    *name = c;
+    if (d == NULL) return 0;
+    while (!found && (e = readdir(d)) != NULL)
+        if (strcasecmp(e->d_name, name) == 0) { memcpy(name, e->d_name, strlen(name)); found = 1; }
+    closedir(d);
+    return found;
+}
+
+/* Windows names ignore case (MONO_IOMAP=case did the same): where the path is not there, each component
+   that is not there takes the name of the entry that differs only in case; the first that matches none stays. */
+static void fix_case(char *buf)
+{
+    char *name = buf, *end, c;
+    if (faccessat(AT_FDCWD, buf, F_OK, AT_SYMLINK_NOFOLLOW) == 0) return;
+    for (;;) {
+        while (*name == '/') name++;
+        if (*name == '\0') return;
+        end = name + strcspn(name, "/");
+        c = *end; *end = '\0';
+        if (faccessat(AT_FDCWD, buf, F_OK, AT_SYMLINK_NOFOLLOW) != 0 && !match_case(buf, name)) { *end = c; return; }
+        *end = c; name = end;
+    }
+}
 
 static const char *map(const char *path, char *buf)
 {
@@ -22,6 +53,7 @@ static const char *map(const char *path, char *buf)
         return path;
     for (i = 0; i <= n; i++)
         buf[i] = path[i] == '\\' ? '/' : path[i];
+    fix_case(buf);
     return buf;
 }
 

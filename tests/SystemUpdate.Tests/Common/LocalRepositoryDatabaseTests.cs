@@ -50,7 +50,7 @@ namespace SystemUpdate.Tests.Common
             Assert.Equal(new[] { "pkga.xml", "pkgb.xml" }, scanned.Select(d => d.FileName).OrderBy(n => n));
 
             // database.xml (and its schema) beside the packages, at the path the code joins with '\'.
-            string share = Path.Combine(root, "database");
+            string share = Directory.CreateDirectory(Path.Combine(root, "database")).FullName;
             File.WriteAllText(share + @"\database.xml", "<Database version=\"300\">" + Package("match", "Active", "2373MS1", "EN")
                 + Package("otherlang", "Active", "2373MS1", "JP") + Package("othermtm", "Active", "9999XX9", "EN")
                 + Package("testonly", "Test", "2373MS1", "EN") + "</Database>");
