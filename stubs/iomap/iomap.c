@@ -1,6 +1,7 @@
 /* Stands in for the Windows file system's path handling (what Mono's removed MONO_IOMAP gave):
-   loaded with LD_PRELOAD into a Mono process, it maps '\' to '/' in the paths of file-system calls,
-   so the program's Windows paths ("dir\\local\\collect\\X.dll") reach the files they name, whatever the case of their names. */
+   loaded with LD_PRELOAD into a Mono process, it maps '\' to '/' in the paths of file-system calls, and a name that is
+   not there to the one that differs only in case, so the program's Windows paths ("dir\\local\\collect\\X.dll") reach
+   the files they name. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <dirent.h>
@@ -30,12 +31,11 @@ static int match_case(char *buf, char *name)
     return found;
 }
 
-/* Windows names ignore case (MONO_IOMAP=case did the same): where the path is not there, each component
-   that is not there takes the name of the entry that differs only in case; the first that matches none stays. */
+/* Windows names ignore case (MONO_IOMAP=case did the same): each component that is not there takes the name
+   of the entry that differs only in case; the first that matches none stays. */
 static void fix_case(char *buf)
 {
     char *name = buf, *end, c;
-    if (faccessat(AT_FDCWD, buf, F_OK, AT_SYMLINK_NOFOLLOW) == 0) return;
     for (;;) {
         while (*name == '/') name++;
         if (*name == '\0') return;
@@ -49,11 +49,28 @@ static void fix_case(char *buf)
 static const char *map(const char *path, char *buf)
 {
     size_t i, n;
-    if (path == NULL || strchr(path, '\\') == NULL || (n = strlen(path)) >= PATH_MAX)
+    if (path == NULL || (n = strlen(path)) >= PATH_MAX
+        || (strchr(path, '\\') == NULL && faccessat(AT_FDCWD, path, F_OK, AT_SYMLINK_NOFOLLOW) == 0))
         return path;
     for (i = 0; i <= n; i++)
         buf[i] = path[i] == '\\' ? '/' : path[i];
     fix_case(buf);
+    return buf;
+}
+
+/* A file created at a Windows path: the managed side took all after the last '/' for one name, so the folder that the code
+   made for the file beforehand (Path.GetDirectoryName) was not the one the path names; the folders of that part are made here. */
+static const char *map_create(const char *path, char *buf)
+{
+    static __typeof__(&mkdir) real_mkdir;
+    const char *m = map(path, buf), *last;
+    char *p;
+    if (strchr(path, '\\') == NULL) return m;
+    if (!real_mkdir) real_mkdir = (__typeof__(&mkdir))dlsym(RTLD_NEXT, "mkdir");
+    last = strrchr(path, '/');
+    for (p = strchr(buf + (last ? last - path + 1 : 0), '/'); p != NULL; p = strchr(p + 1, '/')) {
+        *p = '\0'; real_mkdir(buf, 0777); *p = '/';
+    }
     return buf;
 }
 
@@ -69,23 +86,35 @@ int open(const char *path, int flags, ...)
 {
     char b[PATH_MAX]; mode_t mode = 0; va_list ap; REAL(open);
     if (flags & (O_CREAT | O_TMPFILE)) { va_start(ap, flags); mode = va_arg(ap, mode_t); va_end(ap); }
-    return real(map(path, b), flags, mode);
+    return real(flags & O_CREAT ? map_create(path, b) : map(path, b), flags, mode);
 }
 int open64(const char *path, int flags, ...)
 {
     char b[PATH_MAX]; mode_t mode = 0; va_list ap; REAL(open64);
     if (flags & (O_CREAT | O_TMPFILE)) { va_start(ap, flags); mode = va_arg(ap, mode_t); va_end(ap); }
-    return real(map(path, b), flags, mode);
+    return real(flags & O_CREAT ? map_create(path, b) : map(path, b), flags, mode);
 }
 int openat(int dir, const char *path, int flags, ...)
 {
     char b[PATH_MAX]; mode_t mode = 0; va_list ap; REAL(openat);
     if (flags & (O_CREAT | O_TMPFILE)) { va_start(ap, flags); mode = va_arg(ap, mode_t); va_end(ap); }
-    return real(dir, map(path, b), flags, mode);
+    return real(dir, flags & O_CREAT ? map_create(path, b) : map(path, b), flags, mode);
 }
-ONE_PATH(FILE *, fopen, (const char *path, const char *mode), (path, mode))
-ONE_PATH(FILE *, fopen64, (const char *path, const char *mode), (path, mode))
-ONE_PATH(int, creat, (const char *path, mode_t mode), (path, mode))
+FILE *fopen(const char *path, const char *mode)
+{
+    char b[PATH_MAX]; REAL(fopen);
+    return real(mode[0] == 'r' ? map(path, b) : map_create(path, b), mode);
+}
+FILE *fopen64(const char *path, const char *mode)
+{
+    char b[PATH_MAX]; REAL(fopen64);
+    return real(mode[0] == 'r' ? map(path, b) : map_create(path, b), mode);
+}
+int creat(const char *path, mode_t mode)
+{
+    char b[PATH_MAX]; REAL(creat);
+    return real(map_create(path, b), mode);
+}
 ONE_PATH(int, stat, (const char *path, struct stat *st), (path, st))
 ONE_PATH(int, lstat, (const char *path, struct stat *st), (path, st))
 ONE_PATH(int, stat64, (const char *path, struct stat64 *st), (path, st))
@@ -101,7 +130,7 @@ int mkdir(const char *path, mode_t mode)
 {
     char b[PATH_MAX], *p; const char *m; REAL(mkdir);
     m = map(path, b);
-    if (m == path) return real(path, mode);
+    if (strchr(path, '\\') == NULL) return real(m, mode);
     for (p = strchr(b + 1, '/'); p != NULL; p = strchr(p + 1, '/')) {
         *p = '\0'; real(b, mode); *p = '/';
     }
