@@ -131,7 +131,7 @@ namespace SystemUpdate.Tests.Downloads
         [Fact]
         public void SocksFileDownloaderFetchesThroughMicrosocks()
         {
-            string trusted = TrustTestCertificate();
+            string trusted = LocalHttpServer.TrustCertificate(dir, "localhost");
             Process socks = null;
             try
             {
@@ -188,33 +188,6 @@ namespace SystemUpdate.Tests.Downloads
             {
                 key.SetValue("ProxyEnable", 1);
                 key.SetValue("ProxyServer", server);
-            }
-        }
-
-        // Makes a localhost certificate (c.pfx) and trusts it in Mono's user store for the TLS it uses; returns the trusted file.
-        private string TrustTestCertificate()
-        {
-            string pem = Path.Combine(dir, "c.pem"), keyFile = Path.Combine(dir, "k.pem");
-            OpenSsl("req -x509 -newkey rsa:2048 -nodes -days 2 -keyout \"" + keyFile + "\" -out \"" + pem
-                + "\" -subj \"/CN=localhost/O=SystemUpdate test " + Guid.NewGuid().ToString("N") + "\" -addext subjectAltName=DNS:localhost");
-            OpenSsl("pkcs12 -export -inkey \"" + keyFile + "\" -in \"" + pem + "\" -out \"" + Path.Combine(dir, "c.pfx")
-                + "\" -passout pass:t -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
-            string trust = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "new-certs", "Trust");
-            Directory.CreateDirectory(trust);
-            string trusted = Path.Combine(trust, OpenSsl("x509 -hash -noout -in \"" + pem + "\"").Trim() + ".0");
-            File.Copy(pem, trusted);
-            return trusted;
-        }
-
-        private static string OpenSsl(string args)
-        {
-            using (Process p = Process.Start(new ProcessStartInfo("openssl", args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }))
-            {
-                p.BeginErrorReadLine();
-                string output = p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                Assert.Equal(0, p.ExitCode);
-                return output;
             }
         }
 
