@@ -1,7 +1,7 @@
 /* Stands in for the Windows file system's path handling (what Mono's removed MONO_IOMAP gave):
    loaded with LD_PRELOAD into a Mono process, it maps '\' to '/' in the paths of file-system calls, and a name that is
    not there to the one that differs only in case, so the program's Windows paths ("dir\\local\\collect\\X.dll") reach
-   the files they name. */
+   the files they name; as a Mono profiler too (MONO_ENV_OPTIONS=--profile=iomap), it has Path split them at '\'. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <dirent.h>
@@ -10,6 +10,7 @@
 #include <stdarg.h>
 #include <stdio.h>
 #include <strings.h>
+#include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
 #include <sys/stat.h>
@@ -58,22 +59,6 @@ static const char *map(const char *path, char *buf)
     return buf;
 }
 
-/* A file created at a Windows path: the managed side took all after the last '/' for one name, so the folder that the code
-   made for the file beforehand (Path.GetDirectoryName) was not the one the path names; the folders of that part are made here. */
-static const char *map_create(const char *path, char *buf)
-{
-    static __typeof__(&mkdir) real_mkdir;
-    const char *m = map(path, buf), *last;
-    char *p;
-    if (strchr(path, '\\') == NULL) return m;
-    if (!real_mkdir) real_mkdir = (__typeof__(&mkdir))dlsym(RTLD_NEXT, "mkdir");
-    last = strrchr(path, '/');
-    for (p = strchr(buf + (last ? last - path + 1 : 0), '/'); p != NULL; p = strchr(p + 1, '/')) {
-        *p = '\0'; real_mkdir(buf, 0777); *p = '/';
-    }
-    return buf;
-}
-
 #define REAL(name) static __typeof__(&name) real; if (!real) real = (__typeof__(&name))dlsym(RTLD_NEXT, #name)
 
 #define ONE_PATH(ret, name, params, args)                          \
@@ -86,35 +71,23 @@ int open(const char *path, int flags, ...)
 {
     char b[PATH_MAX]; mode_t mode = 0; va_list ap; REAL(open);
     if (flags & (O_CREAT | O_TMPFILE)) { va_start(ap, flags); mode = va_arg(ap, mode_t); va_end(ap); }
-    return real(flags & O_CREAT ? map_create(path, b) : map(path, b), flags, mode);
+    return real(map(path, b), flags, mode);
 }
 int open64(const char *path, int flags, ...)
 {
     char b[PATH_MAX]; mode_t mode = 0; va_list ap; REAL(open64);
     if (flags & (O_CREAT | O_TMPFILE)) { va_start(ap, flags); mode = va_arg(ap, mode_t); va_end(ap); }
-    return real(flags & O_CREAT ? map_create(path, b) : map(path, b), flags, mode);
+    return real(map(path, b), flags, mode);
 }
 int openat(int dir, const char *path, int flags, ...)
 {
     char b[PATH_MAX]; mode_t mode = 0; va_list ap; REAL(openat);
     if (flags & (O_CREAT | O_TMPFILE)) { va_start(ap, flags); mode = va_arg(ap, mode_t); va_end(ap); }
-    return real(dir, flags & O_CREAT ? map_create(path, b) : map(path, b), flags, mode);
+    return real(dir, map(path, b), flags, mode);
 }
-FILE *fopen(const char *path, const char *mode)
-{
-    char b[PATH_MAX]; REAL(fopen);
-    return real(mode[0] == 'r' ? map(path, b) : map_create(path, b), mode);
-}
-FILE *fopen64(const char *path, const char *mode)
-{
-    char b[PATH_MAX]; REAL(fopen64);
-    return real(mode[0] == 'r' ? map(path, b) : map_create(path, b), mode);
-}
-int creat(const char *path, mode_t mode)
-{
-    char b[PATH_MAX]; REAL(creat);
-    return real(map_create(path, b), mode);
-}
+ONE_PATH(FILE *, fopen, (const char *path, const char *mode), (path, mode))
+ONE_PATH(FILE *, fopen64, (const char *path, const char *mode), (path, mode))
+ONE_PATH(int, creat, (const char *path, mode_t mode), (path, mode))
 ONE_PATH(int, stat, (const char *path, struct stat *st), (path, st))
 ONE_PATH(int, lstat, (const char *path, struct stat *st), (path, st))
 ONE_PATH(int, stat64, (const char *path, struct stat64 *st), (path, st))
@@ -154,4 +127,49 @@ int execve(const char *path, char *const argv[], char *const envp[])
 {
     char b[PATH_MAX]; REAL(execve);
     return real(map(path, b), argv, envp);
+}
+
+/* Mono under MONO_IOMAP took '\' for Path's alternate directory separator, so Path.GetFileName, GetDirectoryName and
+   Combine split the program's Windows paths as Windows does. Loaded as a Mono profiler (MONO_ENV_OPTIONS=--profile=iomap
+   finds this in the preloaded library), it sets the same once the runtime has started. */
+typedef struct { int unused; } MonoProfiler;
+extern void *mono_profiler_create(MonoProfiler *) __attribute__((weak));
+extern void mono_profiler_set_runtime_initialized_callback(void *, void (*)(MonoProfiler *)) __attribute__((weak));
+extern void mono_profiler_set_domain_loaded_callback(void *, void (*)(MonoProfiler *, void *)) __attribute__((weak));
+extern void *mono_domain_get(void) __attribute__((weak));
+extern void *mono_get_corlib(void) __attribute__((weak));
+extern void *mono_class_from_name(void *, const char *, const char *) __attribute__((weak));
+extern void *mono_class_vtable(void *, void *) __attribute__((weak));
+extern void mono_runtime_class_init(void *) __attribute__((weak));
+extern void *mono_class_get_field_from_name(void *, const char *) __attribute__((weak));
+extern void mono_field_static_set_value(void *, void *, void *) __attribute__((weak));
+extern void mono_field_static_get_value(void *, void *, void *) __attribute__((weak));
+extern char *mono_array_addr_with_size(void *, int, uintptr_t) __attribute__((weak));
+
+static void windows_separators(MonoProfiler *prof, void *domain)
+{
+    void *corlib = mono_get_corlib(), *path, *vtable, *chars;
+    unsigned short backslash = '\\';
+    /* The first domain is made before the core library is there: it is set up once the runtime has started. */
+    if (corlib == NULL || (path = mono_class_from_name(corlib, "System.IO", "Path")) == NULL
+        || (vtable = mono_class_vtable(domain, path)) == NULL) return;
+    mono_runtime_class_init(vtable);
+    mono_field_static_set_value(vtable, mono_class_get_field_from_name(path, "AltDirectorySeparatorChar"), &backslash);
+    /* PathSeparatorChars holds { DirectorySeparatorChar, AltDirectorySeparatorChar, VolumeSeparatorChar }. */
+    mono_field_static_get_value(vtable, mono_class_get_field_from_name(path, "PathSeparatorChars"), &chars);
+    memcpy(mono_array_addr_with_size(chars, sizeof backslash, 1), &backslash, sizeof backslash);
+}
+
+static void runtime_initialized(MonoProfiler *prof)
+{
+    windows_separators(prof, mono_domain_get());
+}
+
+void mono_profiler_init_iomap(const char *desc)
+{
+    void *handle;
+    if (mono_profiler_create == NULL) return;
+    handle = mono_profiler_create(NULL);
+    mono_profiler_set_runtime_initialized_callback(handle, runtime_initialized);
+    mono_profiler_set_domain_loaded_callback(handle, windows_separators);
 }

@@ -37,6 +37,7 @@ namespace SystemUpdate.Tests.Support
                 RedirectStandardInput = true,
             };
             psi.EnvironmentVariables["LD_PRELOAD"] = IoMap;
+            psi.EnvironmentVariables["MONO_ENV_OPTIONS"] = "--profile=iomap";
             if (env != null)
                 foreach (var pair in env)
                     psi.EnvironmentVariables[pair.Key] = pair.Value;
