@@ -33,7 +33,8 @@ namespace Telrevex.Helpcenter.LocalRepository
 		}
 
 		/// <summary>
-		/// Adds a descriptor to the file list for each .xml file of a package folder.
+		/// Adds a descriptor to the file list for each .xml file of a package folder; its Url is the file's path
+		/// in the repository (\folder\file.xml), as a repository database gives it.
 		/// </summary>
 		private static void FindFile(string directory, string shareName)
 		{
@@ -42,7 +43,11 @@ namespace Telrevex.Helpcenter.LocalRepository
 				sfolderDelegate(directory);
 			if (!ViaConnector)
 			{
-				FileList.AddRange(GetFiles(directory));
+				foreach (Descriptor descriptor in GetFiles(directory))
+				{
+					descriptor.Url = PathInRepository(directory, descriptor.FileName);
+					FileList.Add(descriptor);
+				}
 				return;
 			}
 			Connector connector = UNCAuthenticator.UNCConnector;
@@ -54,11 +59,16 @@ namespace Telrevex.Helpcenter.LocalRepository
 				connector.DoEvent(UNCAction.QueryFile, file);
 				FileStatus status = (FileStatus)connector.Current;
 				Descriptor temp = new Descriptor();
-				temp.Url = status.FullName.ToLower();
+				temp.Url = PathInRepository(directory, status.FileShortName.ToLower());
 				temp.Size = (int)status.FileSize;
 				temp.FileName = status.FileShortName.ToLower();
 				FileList.Add(temp);
 			}
+		}
+
+		private static string PathInRepository(string directory, string fileName)
+		{
+			return @"\" + Path.GetFileName(directory.TrimEnd('\\', '/')).ToLower() + @"\" + fileName;
 		}
 	}
 }
