@@ -11,6 +11,7 @@ using Tvsu.Sdk.Event;
 using Telrevex.XmlPackageProcessor;
 using Telrevex.UNC_Authenticator;
 using Telrevex.FileDownloader;
+using Evritra.CertificateValidation;
 
 namespace Tvsu.Engine.Process
 {
@@ -160,7 +161,8 @@ namespace Tvsu.Engine.Process
         /// <summary> 
         /// Start method
         /// Loads the downloaded XML descriptor of every candidate update into a new Update that keeps the
-        /// candidate's repository data; candidates whose descriptor is missing or unreadable are left out.
+        /// candidate's repository data; candidates whose descriptor is missing, unreadable or (when package
+        /// signatures are checked) not signed by a trusted signer are left out.
         /// </summary>
         public override void Start()
         {
@@ -183,6 +185,12 @@ namespace Tvsu.Engine.Process
                     if (!File.Exists(path))
                     {
                         tvsuLogger.Info("The descriptor " + path + " was not downloaded, the update is skipped.");
+                        continue;
+                    }
+                    if (EnvironmentManager.Instance.PackageSignature && new XMLFileValidator().GetTrustStatus(path) != TrustStatus.TRUST)
+                    {
+                        tvsuLogger.Info("The digital signature of the descriptor " + path + " is invalid, the update is skipped.");
+                        Directory.Delete(localPath, true);
                         continue;
                     }
                     Update update;
