@@ -41,6 +41,7 @@ namespace Tvsu.Coreq
 				try
 				{
 					update.Status = UpdateStatus.PICK_LIST;
+					DataBase.Instance.Add(update);
 					DataBase.Instance.ChangeStatus(update, UpdateStatus.PICK_LIST);
 				}
 				catch(Exception ex)
