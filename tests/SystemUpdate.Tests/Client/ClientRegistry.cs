@@ -20,15 +20,16 @@ namespace SystemUpdate.Tests.Client
         {
             { "DebugEnable", "NO" }, { "RecoveryFlag", "FALSE" }, { "RetryLimit", "1" }, { "RetryWaitTime", "0" },
             { "BlockSize", "4096" }, { "CSMaxAttempts", "3" }, { "UNCMaxAttempts", "3" }, { "MetricsEnabled", "NO" },
-            { "ContactQuest", "YES" }, { "SelectionServer", Server + "catalog" }, { "ServerName", Server },
+            { "ContactQuest", "YES" }, { "SelectionServer", Server + "catalog" }, { "ServerName", Server.TrimEnd('/') },
         };
 
         public static void Seed()
         {
             if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
                 Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "client014-registry"));
+            // The data the client keeps (session copies, update database, history) starts empty in each test run.
             if (Environment.GetEnvironmentVariable("ALLUSERSPROFILE") == null)
-                Environment.SetEnvironmentVariable("ALLUSERSPROFILE", Path.Combine(Path.GetTempPath(), "client014-allusers"));
+                Environment.SetEnvironmentVariable("ALLUSERSPROFILE", Path.Combine(Path.GetTempPath(), "client014-allusers-" + Guid.NewGuid().ToString("N")));
             // TvsuLogger writes to the all-users data folder's logs, which the installer creates (the name joined with '\').
             Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Evritra\SystemUpdate\", @"logs\"));
             // Every Windows user has the Internet Settings key (the proxy settings); a direct connection unless a test sets one.

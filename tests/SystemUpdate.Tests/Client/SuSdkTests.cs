@@ -3,8 +3,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Xml.Linq;
 using Microsoft.Win32;
 using SystemUpdate.Tests.Downloads;
 using SystemUpdate.Tests.Support;
@@ -26,7 +28,11 @@ namespace SystemUpdate.Tests.Client
         public EngineFixture()
         {
             ClientRegistry.Seed();
-            Environment.SetEnvironmentVariable("SYSTEMUPDATE_WMI_FILE", Path.Combine(ProgramRunner.RepoRoot, "stubs", "System.Management", "machine.xml"));
+            // The sample machine, with the disk that holds Mono's paths ("/"), whose free space the downloads check.
+            XDocument machine = XDocument.Load(Path.Combine(ProgramRunner.RepoRoot, "stubs", "System.Management", "machine.xml"));
+            machine.Root.Add(new XElement("Win32_LogicalDisk", new XElement("Name", "/"), new XElement("FreeSpace", new XAttribute("type", "uint64"), 1L << 34)));
+            machine.Save(Path.Combine(Dir, "machine.xml"));
+            Environment.SetEnvironmentVariable("SYSTEMUPDATE_WMI_FILE", Path.Combine(Dir, "machine.xml"));
             trusted = LocalHttpServer.TrustCertificate(Dir, "download.evritra.com");
             Server = new LocalHttpServer(new X509Certificate2(Path.Combine(Dir, "c.pfx"), "t"), true);
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(InternetSettings))
@@ -41,6 +47,31 @@ namespace SystemUpdate.Tests.Client
         }
 
         public SuSdk Sdk => SuSdk.Instance;
+
+        // A signed package descriptor at folder\id\id.xml: applies when the dependency rule holds and the detect rule does not.
+        public string Descriptor(string folder, string id, string dependencies, string files = "")
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(folder, id)).FullName, file = Path.Combine(dir, id + ".xml");
+            File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Package name=\"" + id.ToUpper() + "\" id=\"" + id
+                + "\" version=\"1.0\" hide=\"False\"><Title default=\"EN\"><Desc id=\"EN\">Update " + id + "</Desc></Title><Severity type=\"2\" />"
+                + "<Reboot type=\"0\" /><Install type=\"cmd\" default=\"EN\"><Cmdline id=\"EN\">" + id + ".exe</Cmdline></Install>"
+                + "<DetectInstall><_RegistryKey><Key>HKLM\\SOFTWARE\\SuSdkTest\\" + id + "</Key></_RegistryKey></DetectInstall>"
+                + "<Dependencies>" + dependencies + "</Dependencies><Files>" + files + "</Files></Package>");
+            TestSigning.SignXml(file);
+            return dir;
+        }
+
+        public const string Holds = "<_RegistryKey><Key>HKLM\\SOFTWARE\\Evritra\\System Update</Key></_RegistryKey>";
+        public const string Fails = "<_RegistryKey><Key>HKLM\\SOFTWARE\\SuSdkTest\\Missing</Key></_RegistryKey>";
+
+        public static string Sha256(byte[] data) => BitConverter.ToString(SHA256.Create().ComputeHash(data)).Replace("-", "");
+
+        public Update[] Search(params string[] repositories)
+        {
+            EnvironmentManager.Instance.AryStrLocalRepositories = repositories;
+            Sdk.GetSystemProperties();
+            return Sdk.GetApplicableUpdates(null, null);
+        }
 
         public void Dispose()
         {
@@ -74,6 +105,56 @@ namespace SystemUpdate.Tests.Client
             Assert.Equal("20AN00CAUS", properties.Mtm);
             Assert.Equal("Windows 10", properties.Os);
             Assert.Equal("EN", properties.OsLanguage);
+        }
+
+        [Fact]
+        public void SearchesALocalFolderRepository()
+        {
+            string repository = Path.Combine(engine.Dir, "local");
+            engine.Descriptor(repository, "loca", EngineFixture.Holds);
+            engine.Descriptor(repository, "locb", EngineFixture.Fails);
+            engine.Descriptor(repository, "locc", EngineFixture.Holds);
+            Update[] updates = engine.Search(repository);
+            Assert.Equal(new[] { "loca", "locc" }, updates.Select(u => u.Id).OrderBy(id => id));
+        }
+
+        [Fact]
+        public void SearchesTheSupportCenterCatalog()
+        {
+            // The catalog of this machine type and system (named by its descriptor file), listing two signed descriptors.
+            var packages = new StringBuilder();
+            foreach (var (id, rule) in new[] { ("cata", EngineFixture.Holds), ("catb", EngineFixture.Fails) })
+            {
+                byte[] xml = File.ReadAllBytes(Path.Combine(engine.Descriptor(Path.Combine(engine.Dir, "catalog"), id, rule), id + ".xml"));
+                engine.Server.Files["/packages/" + id + "/" + id + "_2_.xml"] = xml;
+                packages.Append("<package><location>packages/" + id + "/" + id + "_2_.xml</location><category>Driver</category>"
+                    + "<oslangs><oslang>EN</oslang></oslangs><checksum>" + EngineFixture.Sha256(xml) + "</checksum></package>");
+            }
+            byte[] catalog = Encoding.UTF8.GetBytes("<catalog count=\"2\">" + packages + "</catalog>");
+            engine.Server.Files["/catalog/20AN_Win10.xml"] = catalog;
+            engine.Server.Files["/catalog/20AN_Win10_DESC.xml"] = Encoding.UTF8.GetBytes(
+                "<descriptor><location>20AN_Win10.xml</location><checksum>" + EngineFixture.Sha256(catalog) + "</checksum></descriptor>");
+            Assert.Equal(new[] { "cata" }, engine.Search("SUPPORTCENTER").Select(u => u.Id));
+        }
+
+        [Fact]
+        public void DeclinesReloadsAndRestoresAnUpdate()
+        {
+            string repository = Path.Combine(engine.Dir, "hidden");
+            engine.Descriptor(repository, "hida", EngineFixture.Holds);
+            engine.Descriptor(repository, "hidb", EngineFixture.Holds);
+            engine.Sdk.DeclineUpdate(engine.Search(repository).Single(u => u.Id == "hidb"));
+
+            // The next search brings it back declined, out of the pick list; the hidden list reloads its descriptor.
+            Assert.Equal(UpdateStatus.DECLINED, engine.Search(repository).Single(u => u.Id == "hidb").Status);
+            engine.Sdk.ReloadUpdateData();
+            Update hidden = engine.Sdk.GetUpdatesByStatus(UpdateStatus.DECLINED).Single(u => u.Id == "hidb");
+            Assert.Equal("Update hidb", hidden.Title);
+            Assert.DoesNotContain(engine.Sdk.GetUpdatesByStatus(UpdateStatus.PICK_LIST), u => u.Id == "hidb");
+
+            engine.Sdk.RestoreDeclinedUpdates(new[] { hidden });
+            Assert.Empty(engine.Sdk.GetUpdatesByStatus(UpdateStatus.DECLINED));
+            Assert.Contains(engine.Sdk.GetUpdatesByStatus(UpdateStatus.PICK_LIST), u => u.Id == "hidb");
         }
     }
 }
