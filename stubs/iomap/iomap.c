@@ -1,7 +1,8 @@
 /* Stands in for the Windows file system's path handling (what Mono's removed MONO_IOMAP gave):
    loaded with LD_PRELOAD into a Mono process, it maps '\' to '/' in the paths of file-system calls, and a name that is
    not there to the one that differs only in case, so the program's Windows paths ("dir\\local\\collect\\X.dll") reach
-   the files they name; as a Mono profiler too (MONO_ENV_OPTIONS=--profile=iomap), it has Path split them at '\'. */
+   the files they name, and a share's (\\server\share) to the network folder of stubs/mpr; as a Mono profiler too
+   (MONO_ENV_OPTIONS=--profile=iomap), it has Path split them at '\'. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <dirent.h>
@@ -47,6 +48,24 @@ static void fix_case(char *buf)
     }
 }
 
+/* A Windows share \\server\share, which Mono reaches as /server/share, is on the network that SYSTEMUPDATE_SHARES names:
+   its paths are found there once stubs/mpr has connected it (as connected/server/share). */
+static void map_share(char *buf)
+{
+    const char *network = getenv("SYSTEMUPDATE_SHARES");
+    char share[PATH_MAX];
+    size_t n;
+    if (network == NULL || buf[0] != '/' || faccessat(AT_FDCWD, buf, F_OK, AT_SYMLINK_NOFOLLOW) == 0) return;
+    n = strcspn(buf + 1, "/") + 1;
+    if (buf[n] == '\0') return;
+    n += strcspn(buf + n + 1, "/") + 1;
+    if (snprintf(share, sizeof share, "%s/connected%.*s", network, (int)n, buf) >= (int)sizeof share
+        || faccessat(AT_FDCWD, share, F_OK, 0) != 0
+        || snprintf(share, sizeof share, "%s/connected%s", network, buf) >= (int)sizeof share) return;
+    strcpy(buf, share);
+    fix_case(buf);
+}
+
 static const char *map(const char *path, char *buf)
 {
     size_t i, n;
@@ -56,6 +75,7 @@ static const char *map(const char *path, char *buf)
     for (i = 0; i <= n; i++)
         buf[i] = path[i] == '\\' ? '/' : path[i];
     fix_case(buf);
+    map_share(buf);
     return buf;
 }
 
