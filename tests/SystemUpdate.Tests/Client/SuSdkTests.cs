@@ -8,6 +8,9 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml.Linq;
 using Microsoft.Win32;
+using Telrevex.ConnectionSettings;
+using Telrevex.UNC_Authenticator;
+using Telrevex.Util;
 using SystemUpdate.Tests.Downloads;
 using SystemUpdate.Tests.Support;
 using Tvsu.Beans;
@@ -33,6 +36,9 @@ namespace SystemUpdate.Tests.Client
             machine.Root.Add(new XElement("Win32_LogicalDisk", new XElement("Name", "/"), new XElement("FreeSpace", new XAttribute("type", "uint64"), 1L << 34)));
             machine.Save(Path.Combine(Dir, "machine.xml"));
             Environment.SetEnvironmentVariable("SYSTEMUPDATE_WMI_FILE", Path.Combine(Dir, "machine.xml"));
+            Environment.SetEnvironmentVariable("SYSTEMUPDATE_SHARES", Path.Combine(Dir, "network"));
+            // As Tvsukernel's command-line modes: no credential dialogs.
+            ConnectionSettings.ShowDialog = false;
             trusted = LocalHttpServer.TrustCertificate(Dir, "download.evritra.com");
             Server = new LocalHttpServer(new X509Certificate2(Path.Combine(Dir, "c.pfx"), "t"), true);
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(InternetSettings))
@@ -135,6 +141,20 @@ namespace SystemUpdate.Tests.Client
             engine.Server.Files["/catalog/20AN_Win10_DESC.xml"] = Encoding.UTF8.GetBytes(
                 "<descriptor><location>20AN_Win10.xml</location><checksum>" + EngineFixture.Sha256(catalog) + "</checksum></descriptor>");
             Assert.Equal(new[] { "cata" }, engine.Search("SUPPORTCENTER").Select(u => u.Id));
+        }
+
+        [Fact]
+        public void SearchesAUncRepositoryWithTheSavedCredentials()
+        {
+            // The share \\susdkserver\updates (on the network folder of the mpr stand-in) takes one account.
+            string share = Path.Combine(engine.Dir, "network", "susdkserver", "updates");
+            engine.Descriptor(share, "unca", EngineFixture.Holds);
+            File.WriteAllText(share + ".account", "alice\nsecret\n");
+            UNCAccessWithCredentials.SaveCredential(@"\\susdkserver\updates", "alice", "wrong", false);
+            Assert.Throws<ConnectionFailureException>(() => engine.Search(@"\\susdkserver\updates"));
+
+            UNCAccessWithCredentials.SaveCredential(@"\\susdkserver\updates", "alice", "secret", false);
+            Assert.Equal(new[] { "unca" }, engine.Search(@"\\susdkserver\updates").Select(u => u.Id));
         }
 
         [Fact]
