@@ -1,12 +1,15 @@
 // The client engine's jobs through Tvsu.Sdk.SuSdk, as Tvsukernel calls them. The install folder is the test's output folder
 // (ClientRegistry); the servers the code names (download.evritra.com) are a local server that the proxy setting reaches.
 using System;
+using System.CodeDom.Compiler;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml.Linq;
+using Microsoft.CSharp;
 using Microsoft.Win32;
 using Telrevex.ConnectionSettings;
 using Telrevex.UNC_Authenticator;
@@ -25,6 +28,8 @@ namespace SystemUpdate.Tests.Client
         private const string InternetSettings = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings";
         public readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "susdk-" + Guid.NewGuid().ToString("N"))).FullName;
         internal readonly LocalHttpServer Server;
+        // The registry keys that the packages' detect rules look for, this run's own.
+        public readonly string Keys = @"SOFTWARE\SuSdkTest\" + Guid.NewGuid().ToString("N");
         private readonly string trusted;
         private readonly object[] saved;
 
@@ -60,11 +65,24 @@ namespace SystemUpdate.Tests.Client
             string dir = Directory.CreateDirectory(Path.Combine(folder, id)).FullName, file = Path.Combine(dir, id + ".xml");
             File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Package name=\"" + id.ToUpper() + "\" id=\"" + id
                 + "\" version=\"1.0\" hide=\"False\"><Title default=\"EN\"><Desc id=\"EN\">Update " + id + "</Desc></Title><Severity type=\"2\" />"
-                + "<Reboot type=\"0\" /><Install type=\"cmd\" default=\"EN\"><Cmdline id=\"EN\">" + id + ".exe</Cmdline></Install>"
-                + "<DetectInstall><_RegistryKey><Key>HKLM\\SOFTWARE\\SuSdkTest\\" + id + "</Key></_RegistryKey></DetectInstall>"
+                + "<Reboot type=\"0\" /><Install type=\"cmd\" default=\"EN\" rc=\"0\"><Cmdline id=\"EN\">%PACKAGEPATH%\\" + id + ".exe " + id
+                + "</Cmdline></Install>"
+                + "<DetectInstall><_RegistryKey><Key>HKLM\\" + Keys + "\\" + id + "</Key></_RegistryKey></DetectInstall>"
                 + "<Dependencies>" + dependencies + "</Dependencies><Files>" + files + "</Files></Package>");
             TestSigning.SignXml(file);
             return dir;
+        }
+
+        // A file of a package folder as its descriptor lists it.
+        public static string FileEntry(string dir, string name, string id = "") => "<File" + id + "><Name>" + name + "</Name><CRC>"
+            + Sha256(File.ReadAllBytes(Path.Combine(dir, name))) + "</CRC><Size>" + new FileInfo(Path.Combine(dir, name)).Length + "</Size></File>";
+
+        // An installer that writes the registry key Keys\<its argument> (the key the descriptor's detect rule looks for).
+        public void Installer(string exe)
+        {
+            CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters { GenerateExecutable = true, OutputAssembly = exe },
+                "class Setup { static int Main(string[] args) { Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@\"" + Keys + "\\\" + args[0]).Close(); return 0; } }");
+            Assert.Empty(built.Errors);
         }
 
         public const string Holds = "<_RegistryKey><Key>HKLM\\SOFTWARE\\Evritra\\System Update</Key></_RegistryKey>";
@@ -155,6 +173,34 @@ namespace SystemUpdate.Tests.Client
 
             UNCAccessWithCredentials.SaveCredential(@"\\susdkserver\updates", "alice", "secret", false);
             Assert.Equal(new[] { "unca" }, engine.Search(@"\\susdkserver\updates").Select(u => u.Id));
+        }
+
+        [Fact]
+        public void InstallsWhenTheInstallerIsSignedAndRecordsTheHistory()
+        {
+            string repository = Path.Combine(engine.Dir, "install");
+            foreach (string id in new[] { "insa", "insb" })
+            {
+                string dir = Directory.CreateDirectory(Path.Combine(repository, id)).FullName;
+                engine.Installer(Path.Combine(dir, id + ".exe"));
+                if (id == "insa") TestSigning.SignFile(Path.Combine(dir, id + ".exe"));
+                engine.Descriptor(repository, id, EngineFixture.Holds, "<Installer>" + EngineFixture.FileEntry(dir, id + ".exe") + "</Installer>");
+            }
+            Update[] installed = engine.Sdk.InstallUpdates(engine.Search(repository), null, null);
+
+            Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, installed.Single(u => u.Id == "insa").Status);
+            Assert.NotNull(Registry.LocalMachine.OpenSubKey(engine.Keys + @"\insa"));
+            Assert.Equal(UpdateStatus.INSTALL_FAILED, installed.Single(u => u.Id == "insb").Status);
+            Assert.Null(Registry.LocalMachine.OpenSubKey(engine.Keys + @"\insb"));
+
+            string history = Path.Combine(Environment.GetEnvironmentVariable("ALLUSERSPROFILE"), "Evritra", "SystemUpdate", "sessionSE", "update_history.db");
+            using (var connection = new SQLiteConnection("Data Source=" + history))
+            {
+                connection.Open();
+                var query = new SQLiteCommand("select status from updatehistory where id in ('insa', 'insb') order by id", connection);
+                using (SQLiteDataReader rows = query.ExecuteReader())
+                    Assert.Equal(new[] { "InstallSuccess", "InstallFailed" }, rows.Cast<System.Data.IDataRecord>().Select(r => r.GetString(0)).ToArray());
+            }
         }
 
         [Fact]
