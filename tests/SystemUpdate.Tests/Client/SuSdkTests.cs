@@ -2,6 +2,7 @@
 // (ClientRegistry); the servers the code names (download.evritra.com) are a local server that the proxy setting reaches.
 using System;
 using System.CodeDom.Compiler;
+using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
@@ -17,6 +18,7 @@ using Telrevex.Util;
 using SystemUpdate.Tests.Downloads;
 using SystemUpdate.Tests.Support;
 using Tvsu.Beans;
+using Tvsu.Engine;
 using Tvsu.Environment;
 using Tvsu.Sdk;
 using Xunit;
@@ -201,6 +203,52 @@ namespace SystemUpdate.Tests.Client
                 using (SQLiteDataReader rows = query.ExecuteReader())
                     Assert.Equal(new[] { "InstallSuccess", "InstallFailed" }, rows.Cast<System.Data.IDataRecord>().Select(r => r.GetString(0)).ToArray());
             }
+        }
+
+        [Fact]
+        public void FetchesTheReadmeAndLicense()
+        {
+            string repository = Path.Combine(engine.Dir, "docs"), dir = Directory.CreateDirectory(Path.Combine(repository, "doca")).FullName;
+            File.WriteAllText(Path.Combine(dir, "doca.txt"), "Read me first");
+            File.WriteAllText(Path.Combine(dir, "doca_lic.txt"), "Licensed to the test");
+            engine.Descriptor(repository, "doca", EngineFixture.Holds, "<Readme default=\"EN\">" + EngineFixture.FileEntry(dir, "doca.txt", " id=\"EN\"")
+                + "</Readme><License default=\"EN\">" + EngineFixture.FileEntry(dir, "doca_lic.txt", " id=\"EN\"") + "</License>");
+            Update update = engine.Search(repository).Single();
+            Assert.Equal("Read me first", File.ReadAllText(engine.Sdk.GetReadme(update)));
+            Assert.Equal("Licensed to the test", File.ReadAllText(engine.Sdk.GetLicense(update)));
+        }
+
+        [Fact]
+        public void CancelsARunningSearch()
+        {
+            string repository = Path.Combine(engine.Dir, "cancel");
+            engine.Descriptor(repository, "cana", EngineFixture.Holds);
+            EnvironmentManager.Instance.AryStrLocalRepositories = new[] { repository };
+            engine.Sdk.GetSystemProperties();
+            // The user cancels while the repository's folders are searched.
+            bool running = false;
+            Assert.Throws<UserCancelException>(() => engine.Sdk.GetApplicableUpdates(folder =>
+            {
+                running = engine.Sdk.IsTaskRunning();
+                engine.Sdk.CancelCurrentTask();
+            }, null));
+            Assert.True(running);
+        }
+
+        [Fact]
+        public void ReportsAMissingRepositoryAndLeavesOutMalformedAndTamperedDescriptors()
+        {
+            string repository = Path.Combine(engine.Dir, "errors");
+            engine.Descriptor(repository, "erra", EngineFixture.Holds);
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(repository, "errb")).FullName, "errb.xml"), "<Package name=\"ERRB\"");
+            string tampered = Path.Combine(engine.Descriptor(repository, "errc", EngineFixture.Holds), "errc.xml");
+            File.WriteAllText(tampered, File.ReadAllText(tampered).Replace("Update errc", "Update errc, changed"));
+            EnvironmentManager.Instance.AryStrLocalRepositories = new[] { Path.Combine(engine.Dir, "missing"), repository };
+            engine.Sdk.GetSystemProperties();
+            var errors = new List<Exception>();
+            Assert.Equal(new[] { "erra" }, engine.Sdk.GetApplicableUpdates(null, errors.Add).Select(u => u.Id));
+            // The error delegate hears of the missing folder (and of the downloaders that pass over a repository they do not serve).
+            Assert.Contains("missing", Assert.Single(errors.OfType<ConnectionFailureException>()).Message);
         }
 
         [Fact]
