@@ -22,7 +22,6 @@ namespace Tvsu.Util
         private const string APP_NAME = "SystemUpdate";
         private const string SUPPORTCENTER = "SUPPORTCENTER";
         private static readonly object sync = new object();
-        private static TvsuLogger logger = TvsuLogger.Instance;
         private static string launchMode = "manual";
 
         /// <summary>
@@ -112,8 +111,10 @@ namespace Tvsu.Util
         // Name/value pairs become the event's data; telemetry never stops System Update.
         private static void Record(string eventName, params string[] data)
         {
+            TvsuLogger logger = null;
             try
             {
+                logger = TvsuLogger.Instance;
                 if (!EnvironmentManager.IsMetricsEnabled())
                 {
                     return;
@@ -149,7 +150,10 @@ namespace Tvsu.Util
             }
             catch (System.Exception e)
             {
-                logger.Info("The " + eventName + " usage event could not be recorded: " + e.Message);
+                if (logger != null)
+                {
+                    logger.Info("The " + eventName + " usage event could not be recorded: " + e.Message);
+                }
             }
         }
     }
