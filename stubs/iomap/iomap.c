@@ -143,10 +143,22 @@ TWO_PATHS(int, rename, (const char *from, const char *to), (from, to))
 TWO_PATHS(int, link, (const char *from, const char *to), (from, to))
 TWO_PATHS(int, symlink, (const char *from, const char *to), (from, to))
 
+/* The program runs from its mapped path; an argument naming a file (as Mono passes a managed program to the runtime that
+   runs it) is mapped too, as MONO_IOMAP did with the program of a new process, so the program's folder is its own. */
 int execve(const char *path, char *const argv[], char *const envp[])
 {
-    char b[PATH_MAX]; REAL(execve);
-    return real(map(path, b), argv, envp);
+    char b[PATH_MAX], **args; const char *m; int i, n, rc; REAL(execve);
+    for (n = 0; argv[n] != NULL; n++) ;
+    if ((args = malloc((n + 1) * sizeof *args)) == NULL) return real(map(path, b), argv, envp);
+    for (i = 0; i <= n; i++) {
+        args[i] = argv[i];
+        if (i > 0 && i < n && strchr(argv[i], '\\') != NULL && (m = map(argv[i], b)) != argv[i]
+            && faccessat(AT_FDCWD, m, F_OK, 0) == 0)
+            args[i] = strdup(m);
+    }
+    rc = real(map(path, b), args, envp);
+    free(args);
+    return rc;
 }
 
 /* Mono under MONO_IOMAP took '\' for Path's alternate directory separator, so Path.GetFileName, GetDirectoryName and
