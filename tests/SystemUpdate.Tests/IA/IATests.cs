@@ -196,7 +196,7 @@ namespace SystemUpdate.Tests.IA
             try
             {
                 var runner = (CompareRunner)domain.CreateInstanceAndUnwrap(typeof(CompareRunner).Assembly.FullName, typeof(CompareRunner).FullName);
-                Assert.Equal(new[] { "False", "True", "DIFFERENT" }, runner.Compare(ia));
+                Assert.Equal(new[] { "False", "True", "DIFFERENT", "True" }, runner.Compare(ia));
             }
             finally
             {
@@ -219,7 +219,8 @@ namespace SystemUpdate.Tests.IA
                 var compare = new Evritra.TELREVEX.IA.XML.XMLCompare();
                 compare.SetCHKList(0, 1);
                 return new[] { compare.CompareVersions("ENVIRONMENT", "Current").ToString(), compare.CompareVersions("PRINTERS", "").ToString(),
-                    ((Evritra.TELREVEX.IA.XML.FlagTreeView)compare.CompareVersionsForTreeViewDisplay("GATHERER INFORMATION", "Parameters")).ToString() };
+                    ((Evritra.TELREVEX.IA.XML.FlagTreeView)compare.CompareVersionsForTreeViewDisplay("GATHERER INFORMATION", "Parameters")).ToString(),
+                    Evritra.TELREVEX.IA.XML.XMLCompare.CompareVersions("NETWORK", "", 0, 1).ToString() }; // the sixth section, five tables
             }
             finally
             {

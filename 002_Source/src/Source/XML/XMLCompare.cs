@@ -329,7 +329,8 @@ namespace Evritra.TELREVEX.IA.XML
 							}
 							else if(strAttrHead.ToUpper()=="SECTION" && nType == XmlNodeType.Element)
 							{
-								tr.Skip();
+								tr.MoveToElement();
+								tr.ReadSubtree().Close();
 							}
 						}
 						else if(intTableRowNum==0 && intSectionFindRowNum>0)
@@ -470,7 +471,8 @@ namespace Evritra.TELREVEX.IA.XML
 							}
 							else if(strAttrHead.ToUpper()=="SECTION" && nType == XmlNodeType.Element)
 							{
-								tr.Skip();
+								tr.MoveToElement();
+								tr.ReadSubtree().Close();
 							}
 						}
 						else if(intTableRowNum==0 && intPointRowNum>0)
@@ -486,7 +488,8 @@ namespace Evritra.TELREVEX.IA.XML
 							}
 							else if(strAttrHead.ToUpper()=="TABLE" && nType == XmlNodeType.Element)
 							{
-								tr.Skip();
+								tr.MoveToElement();
+								tr.ReadSubtree().Close();
 							}
 		
 						}
