@@ -70,6 +70,13 @@ namespace SystemUpdate.Tests.Engine
         }
 
         [Fact]
+        public void LikeNotLikeAndEscape()
+        {
+            Assert.Equal(new[] { "disk4", "disk5" }, Query("SELECT hardware.disks.name" + T + " WHERE hardware.disks.vendor LIKE '%ta'"
+                + " AND hardware.disks.name NOT LIKE '%3' AND 'a%b' LIKE 'a!%_' ESCAPE '!'"));
+        }
+
+        [Fact]
         public void DistinctStarAndTableStar()
         {
             Assert.Equal(new[] { "ACME", "Zeta", "Beta" }, Query("SELECT DISTINCT hardware.disks.vendor" + T));

@@ -128,7 +128,7 @@ namespace SystemUpdate.Tests.IA
         [Fact]
         public void QueryPrintsTheRows()
         {
-            string output = Run("-query \"select environment.current.value from environment.current where environment.current.variable_name = 'IA_TEST'\"", "queried");
+            string output = Run("-query \"select environment.current.value from environment.current where environment.current.variable_name like 'IA_TES%'\"", "queried");
             Assert.EndsWith("reserved.\n\nqueried", output.Trim());
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Parser.Item
 {
@@ -39,11 +40,27 @@ namespace Parser.Item
             return 1;
         }
         
+        // SQL LIKE: % any run of characters, _ any one, the escape character makes the next one plain.
+        // The walker passes neg true for LIKE and false for NOT LIKE.
         public override bool like(MatheOperator item, MatheOperator literal, bool neg)
         {
             if (item is NullItem)
                 return false;
-            throw new NotImplementedException();
+            String pattern = item.ToString();
+            String escape = literal == null ? "" : literal.ToString();
+            StringBuilder regex = new StringBuilder("^");
+            for (int i = 0; i < pattern.Length; i++)
+            {
+                if (escape.Length > 0 && pattern[i] == escape[0] && i + 1 < pattern.Length)
+                    regex.Append(Regex.Escape(pattern[++i].ToString()));
+                else if (pattern[i] == '%')
+                    regex.Append(".*");
+                else if (pattern[i] == '_')
+                    regex.Append('.');
+                else
+                    regex.Append(Regex.Escape(pattern[i].ToString()));
+            }
+            return Regex.IsMatch(this.value, regex.Append('$').ToString(), RegexOptions.Singleline) == neg;
         }
 
         public override MatheOperator plus(MatheOperator item)
