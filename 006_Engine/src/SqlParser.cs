@@ -1356,7 +1356,7 @@ namespace Parser.Walker
 			if (synPredCondition)
 			{
 				match(LPAREN);
-				search_condition();
+				logical_expression();
 				if (inputState.guessing == 0)
 				{
 					astFactory.addASTChild(currentAST, returnAST);

@@ -224,7 +224,7 @@ namespace Parser.Relative
 		{
 			this.name = name;
 			System.String[] parts = name.Split(new char[]{'.'});
-			if (parts.Length == 3)
+			if (parts.Length == 3 && name.IndexOf('(') < 0)
 			{
 				schema = parts[0];
 				table = parts[1];

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Parser.Relative;
 using Xunit;
 
@@ -74,6 +75,21 @@ namespace SystemUpdate.Tests.Engine
         {
             Assert.Equal(new[] { "disk4", "disk5" }, Query("SELECT hardware.disks.name" + T + " WHERE hardware.disks.vendor LIKE '%ta'"
                 + " AND hardware.disks.name NOT LIKE '%3' AND 'a%b' LIKE 'a!%_' ESCAPE '!'"));
+        }
+
+        [Fact]
+        public void NotOfAConditionInParentheses()
+        {
+            Assert.Equal(new[] { "disk3", "disk5" },
+                Query("SELECT hardware.disks.name" + T + " WHERE NOT (hardware.disks.vendor = 'ACME' OR hardware.disks.size = 500)"));
+        }
+
+        [Fact]
+        public void AggregateColumnsAreNamedByTheirExpression()
+        {
+            IResultSetMetaData meta = new Parser.Engine(snapshot).Query("SELECT hardware.disks.vendor, sum(hardware.disks.size), max(hardware.disks.size) big"
+                + T + " GROUP BY hardware.disks.vendor").GetMetaData();
+            Assert.Equal(new[] { "vendor", "sum(hardware.disks.size)", "big" }, Enumerable.Range(0, meta.GetColumnCount()).Select(meta.GetColumnName));
         }
 
         [Fact]
