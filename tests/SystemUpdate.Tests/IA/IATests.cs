@@ -175,7 +175,9 @@ namespace SystemUpdate.Tests.IA
         [Fact]
         public void WrongArgumentPrintsHelp()
         {
-            Assert.StartsWith("Usage: IA", Run("-bogus"));
+            string help = Run("-bogus");
+            Assert.StartsWith("Usage: IA [-filename<file>]", help);
+            Assert.Contains("\n-filename<file>\n", help); // the path follows the switch directly, as IA reads it
             Assert.Equal("Invalid level\n-level <1-5> [-listsections | -listtables]", string.Join("\n", Run("-level x").Split('\n').Take(2)));
         }
 
