@@ -1,9 +1,11 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
+using Microsoft.CSharp;
 using SystemUpdate.Tests.Support;
 using Xunit;
 
@@ -142,9 +144,12 @@ namespace SystemUpdate.Tests.IA
         }
 
         [Fact]
-        public void CustomCollectorIsRegisteredUnregisteredAndDeleted()
+        public void CustomCollectorIsRegisteredScannedUnregisteredAndDeleted()
         {
-            File.WriteAllText(Path.Combine(ia, "mycol.dll"), "collector");
+            CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters { OutputAssembly = Path.Combine(ia, "mycol.dll") },
+                "public static class Collector { public static int Execute(string path) { System.IO.File.WriteAllText(path, \"<GATHERED_DATA><SECTION ID='MY SECTION'>" +
+                "<TABLE ID='Mine'><ROW><STR ID='Value'>\" + System.Environment.GetEnvironmentVariable(\"IA_TEST\") + \"</STR></ROW></TABLE></SECTION></GATHERED_DATA>\"); return 0; } }");
+            Assert.Empty(built.Errors);
             File.WriteAllText(Path.Combine(work, "CCD_MANIFEST.xml"), "<CCD_MANIFEST><CCD_NAME>MY SECTION</CCD_NAME><FILES>" +
                 "<FILE ID=\"0\">mycol.dll</FILE><FILE ID=\"1\">..\\..\\escape.txt</FILE></FILES></CCD_MANIFEST>");
             File.WriteAllText(Path.Combine(scratch, "escape.txt"), "outside");
@@ -153,6 +158,10 @@ namespace SystemUpdate.Tests.IA
             Assert.False(File.Exists(Path.Combine(ia, "escape.txt")));
             Assert.Contains("<SECTION ID=\"MY SECTION\" CLTNAME=\"mycol\" CLTTYPE=\"2\" />", File.ReadAllText(Path.Combine(ia, "metadata.xml")));
             Assert.Contains("MY_SECTION", Run("-listsections"));
+            Run("-filename" + Path.Combine(work, "snap"));
+            XElement snapshot = Load(Path.Combine(work, "snap.xml"));
+            Assert.Equal(All.Concat(new[] { "MY SECTION" }), Sections(snapshot));
+            Assert.Equal("first", Value(snapshot, "MY SECTION", "Mine", null, "Value"));
 
             Run("-unregister CCD_MANIFEST.xml -delete CCD_MANIFEST.xml");
             Assert.DoesNotContain("MY SECTION", File.ReadAllText(Path.Combine(ia, "metadata.xml")) + File.ReadAllText(Path.Combine(ia, "level.xml")));
