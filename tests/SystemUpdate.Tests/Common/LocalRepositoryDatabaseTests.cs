@@ -18,36 +18,21 @@ namespace SystemUpdate.Tests.Common
         }
 
         [Fact]
-        public void PackageListComesFromTheDatabaseOrElseFromTheFolders()
+        public void EachRepositoryOfASessionIsAnsweredFromItsOwnDatabaseOrFolders()
         {
             if (Environment.GetEnvironmentVariable("ALLUSERSPROFILE") == null)
                 Environment.SetEnvironmentVariable("ALLUSERSPROFILE", Path.Combine(Path.GetTempPath(), "lr004-allusers"));
-            // The manager copies the database into this session folder and deletes the copies through kernel32,
-            // which Mono lacks (they stay): start empty. It reads the schema copy through a URI, where Mono turns
-            // '\' into '/': link that spelling of the folder to the one the file calls use.
+            // The manager reads its copy of the schema through a URI, where Mono turns '\' into '/':
+            // link that spelling of its session folder to the one the file calls use.
             string session = Path.Combine(Environment.GetEnvironmentVariable("ALLUSERSPROFILE"), @"Evritra\SystemUpdate\sessionSE");
             string mapped = session.Replace('\\', '/');
-            if (Directory.Exists(session))
-                Directory.Delete(session, true);
-            Directory.CreateDirectory(session);
             if (!Directory.Exists(mapped))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(mapped));
-                Process.Start("ln", "-s \"" + session + "\" \"" + mapped + "\"").WaitForExit();
+                Process.Start("ln", "-sfn \"" + session + "\" \"" + mapped + "\"").WaitForExit();
             }
             LocalRepositoryDatabaseManager.Logger = new NullLogger();
             string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lr004-" + Guid.NewGuid().ToString("N"))).FullName;
-
-            // No database.xml: every .xml of the package folders.
-            string folders = Path.Combine(root, "folders");
-            foreach (string name in new[] { "pkga", "pkgb" })
-            {
-                Directory.CreateDirectory(Path.Combine(folders, name));
-                File.WriteAllText(Path.Combine(folders, name, name + ".xml"), "<Package />");
-                File.WriteAllText(Path.Combine(folders, name, name + ".exe"), "MZ");
-            }
-            var scanned = LocalRepositoryDatabaseManager.GetDescriptors(folders, "2373MS1", "WIN10", "EN", "");
-            Assert.Equal(new[] { "pkga.xml", "pkgb.xml" }, scanned.Select(d => d.FileName).OrderBy(n => n));
 
             // database.xml (and its schema) beside the packages, at the path the code joins with '\'.
             string share = Path.Combine(root, "database");
@@ -61,6 +46,17 @@ namespace SystemUpdate.Tests.Common
             Assert.Equal(@"\match\match.xml", only.Url);
             Assert.Equal(2048, only.Size);
             Assert.Equal("match driver", only.FileDescription);
+
+            // Then, in the same session, a repository with no database.xml: every .xml of its package folders.
+            string folders = Path.Combine(root, "folders");
+            foreach (string name in new[] { "pkga", "pkgb" })
+            {
+                Directory.CreateDirectory(Path.Combine(folders, name));
+                File.WriteAllText(Path.Combine(folders, name, name + ".xml"), "<Package />");
+                File.WriteAllText(Path.Combine(folders, name, name + ".exe"), "MZ");
+            }
+            var scanned = LocalRepositoryDatabaseManager.GetDescriptors(folders, "2373MS1", "WIN10", "EN", "");
+            Assert.Equal(new[] { "pkga.xml", "pkgb.xml" }, scanned.Select(d => d.FileName).OrderBy(n => n));
         }
     }
 }
