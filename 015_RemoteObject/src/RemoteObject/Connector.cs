@@ -69,6 +69,13 @@ namespace UNCRemoting
                 case UNCAction.LaunchOSCLicense:
                     UNCEvent(this, new UNCEventArgs(UNCAction.LaunchOSCLicense, eventObj));
                     break;
+                case UNCAction.OpenFile:
+                case UNCAction.OpenSilentFile:
+                case UNCAction.BrowserRedirect:
+                case UNCAction.ChangeUrl:
+                case UNCAction.ExecuteExplorer:
+                    UNCEvent(this, new UNCEventArgs(action, eventObj));
+                    break;
                 default:
                     break;
             }

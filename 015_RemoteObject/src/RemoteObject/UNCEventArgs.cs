@@ -20,14 +20,14 @@ namespace UNCRemoting
         LaunchOSCLicense,
 
         None,
+        OpenFile,
+        OpenSilentFile,
+        BrowserRedirect,
+        ChangeUrl,
+        ExecuteExplorer,
         DOWNLOAD = DownloadBean,
-        OpenFile = LaunchHelp,
-        OpenSilentFile = LaunchHelp,
         WEB_LAUNCH_URL = LaunchIE,
-        LENMETRICS_OPEN_URL = LaunchIE,
-        BrowserRedirect = LaunchIE,
-        ChangeUrl = LaunchIE,
-        ExecuteExplorer = LaunchIE
+        LENMETRICS_OPEN_URL = LaunchIE
     }
 
     [Serializable]

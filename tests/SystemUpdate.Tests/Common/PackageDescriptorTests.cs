@@ -11,6 +11,7 @@ namespace SystemUpdate.Tests.Common
             + "<Title default=\"EN\"><Desc id=\"EN\">Test driver</Desc></Title><Severity type=\"2\" /><Vendor>Evritra</Vendor>"
             + "<ReleaseDate>2020-01-31</ReleaseDate><DiskSpaceNeeded>1024</DiskSpaceNeeded><Reboot type=\"3\" />"
             + "<Install rc=\"0,3010\" type=\"cmd\" default=\"EN\"><Cmdline id=\"EN\">setup.exe -s</Cmdline></Install>"
+            + "<Uninstall rc=\"0\" type=\"inf\"><PnPID><![CDATA[PCI\\VEN_8086]]></PnPID></Uninstall>"
             + "<Files><Installer><File><Name>setup.exe</Name><CRC>00</CRC><Size>10</Size></File></Installer></Files></Package>";
         readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pcd004-" + Guid.NewGuid().ToString("N"))).FullName;
         readonly string schema = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PCDSchema2_30.xsd");
@@ -39,6 +40,8 @@ namespace SystemUpdate.Tests.Common
             Assert.Equal("2.0", again.Version);
             Assert.Equal("0,3010", again.Install.RC);
             Assert.Equal("setup.exe -s", again.Install.Cmdline[0].Commad);
+            Assert.Equal(new[] { @"PCI\VEN_8086" }, again.Uninstall.PNPID);
+            Assert.Contains("<Uninstall rc=\"0\" type=\"inf\">", File.ReadAllText(file));
 
             // Refused: a descriptor that is not XML loads as no package; one without a Title fails the schema.
             File.WriteAllText(file, Descriptor.Substring(0, 200));

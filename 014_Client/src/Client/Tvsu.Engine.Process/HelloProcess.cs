@@ -135,7 +135,7 @@ namespace Tvsu.Engine.Process
 				//Download the UDF
 				this.IsProcessCancelled();
 				FileToDownloadBean fBean = DownloadUDF(helloClientLevel);
-				logger.Logger.Log(Level.INFORM, "UDF download status is -> " + fBean.Status.ToString());
+				logger.Logger.Log(Level.INFORM, "UDF download status is -> " + Telrevex.Util.EnumName.Of(fBean.Status));
 				this.milestones++;
 				this.IsProcessCancelled();
 				if (fBean.Status == DownloadStatus.DOWNLOADED)
@@ -434,7 +434,7 @@ namespace Tvsu.Engine.Process
 
 					//Status
 					FileToDownloadBean downloadBean = fd.FileToDownloadBeanList[0] as FileToDownloadBean;
-					logger.Logger.Log(Level.INFORM, "Status for the Help file download: " + downloadBean.Status.ToString());
+					logger.Logger.Log(Level.INFORM, "Status for the Help file download: " + Telrevex.Util.EnumName.Of(downloadBean.Status));
 				}
 				else
 				{

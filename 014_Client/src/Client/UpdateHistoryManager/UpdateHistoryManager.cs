@@ -42,7 +42,7 @@ namespace Tvsu.UpdateHistory
                     Title = update.Title,
                     Status = statusForWmi,
                     Version = update.Package.Version,
-                    Severity = update.Package.Severity.Type.ToString(),
+                    Severity = Telrevex.Util.EnumName.Of(update.Package.Severity.Type),
                     AddtionalInfo = additionalInfo,
                     InstallDate = installDate,
                 };

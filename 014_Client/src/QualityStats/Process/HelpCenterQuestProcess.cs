@@ -589,7 +589,7 @@ namespace Tvsu.Engine.Process
             if (gd.Download(fileBean) == false || fileBean.Status == DownloadStatus.FAIL)
             {
                 exFlag = true;
-                tvsuLogger.Logger.Log(LogLevel.TELREVEX_SEVERE, "failed to download catalog file, fileBean.Status:" + fileBean.Status.ToString());
+                tvsuLogger.Logger.Log(LogLevel.TELREVEX_SEVERE, "failed to download catalog file, fileBean.Status:" + EnumName.Of(fileBean.Status));
 
                 gex = new CatalogNotFoundException(gd.ExceptionMessage);
                 throw new Exception(gd.ExceptionMessage);

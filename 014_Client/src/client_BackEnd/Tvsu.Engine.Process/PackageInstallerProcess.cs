@@ -186,7 +186,7 @@ namespace Tvsu.Engine.Process
                                 string oldVersion = up.GetDetectVersion();
                                 string version = string.Empty == oldVersion ? "none" : oldVersion;
                                 version = version + "," + up.Package.Version;
-                                MetricCollection.InstallUpdate(MetricCollection.LaunchMode, up.Id, up.Title, up.Package.Severity.Type.ToString(), "success", up.RepositoryType.ToString(), version, user, "false", "");
+                                MetricCollection.InstallUpdate(MetricCollection.LaunchMode, up.Id, up.Title, EnumName.Of(up.Package.Severity.Type), "success", up.RepositoryType.ToString(), version, user, "false", "");
 
                                 if (up.Package.Severity.Type == SeverityType.CRITICAL)
                                 {
@@ -552,7 +552,7 @@ namespace Tvsu.Engine.Process
                             string oldVersion = updCanceled.GetDetectVersion();
                             string version = string.Empty == oldVersion ? "none" : oldVersion;
                             version = version + "," + updCanceled.Package.Version;
-                            MetricCollection.InstallUpdate(MetricCollection.LaunchMode, updCanceled.Id, updCanceled.Title, updCanceled.Package.Severity.Type.ToString(), "canceled", updCanceled.RepositoryType.ToString(), version, user, string.Empty, "");
+                            MetricCollection.InstallUpdate(MetricCollection.LaunchMode, updCanceled.Id, updCanceled.Title, EnumName.Of(updCanceled.Package.Severity.Type), "canceled", updCanceled.RepositoryType.ToString(), version, user, string.Empty, "");
                         }
                     }
 					EgatherManager.InvalidateEgather();

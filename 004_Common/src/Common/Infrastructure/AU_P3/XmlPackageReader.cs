@@ -366,7 +366,7 @@ namespace Telrevex.XmlPackageProcessor
                         }
 					}
 
-                    logger.Log(Log.Level.Info, "Loading DetectVersion type: "+ detectVersion.Type+" Show: "+detectVersion.ShowFlag);
+                    logger.Log(Log.Level.Info, "Loading DetectVersion type: "+ Telrevex.Util.EnumName.Of(detectVersion.Type)+" Show: "+detectVersion.ShowFlag);
 				}
 				catch (ArgumentException argEx)
 				{

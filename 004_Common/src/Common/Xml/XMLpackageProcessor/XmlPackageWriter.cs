@@ -646,7 +646,7 @@ namespace Telrevex.XmlPackageProcessor
 					if (uninstall.Cmdline.Length != 0)
 					{
 						writer.WriteAttributeString("rc", uninstall.RC);
-						writer.WriteAttributeString("type", (uninstall.Type).ToString());
+						writer.WriteAttributeString("type", EnumName.Of(uninstall.Type));
 						if (uninstall.Default != Language.NULLTYPE)
 						{
 							writer.WriteAttributeString("default", (uninstall.Default).ToString());
@@ -662,7 +662,7 @@ namespace Telrevex.XmlPackageProcessor
 					if (uninstall.PNPID.Length != 0)
 					{
 						writer.WriteAttributeString("rc", uninstall.RC);
-						writer.WriteAttributeString("type", (uninstall.Type).ToString());
+						writer.WriteAttributeString("type", EnumName.Of(uninstall.Type));
 						foreach (string i in uninstall.PNPID)
 						{
 							writer.WriteStartElement("PnPID");
@@ -674,7 +674,7 @@ namespace Telrevex.XmlPackageProcessor
 				else if (uninstall.Command != null && uninstall.Command.Length != 0)
 				{
 					writer.WriteAttributeString("rc", uninstall.RC);
-					writer.WriteAttributeString("type", (uninstall.Type).ToString());
+					writer.WriteAttributeString("type", EnumName.Of(uninstall.Type));
 					foreach (string i in uninstall.Command)
 						writeElementText("Command", i, writer);
 				}

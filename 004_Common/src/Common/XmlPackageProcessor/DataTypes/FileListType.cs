@@ -26,10 +26,6 @@ namespace Telrevex.XmlPackageProcessor
     /// </summary>
     External = 3,
 
-    ExtrasImage = 4,
-    File = Installer,
-    Image = External,
-    LanguageFile = License,
-    LanguageSpecific = Readme
+    ExtrasImage = 4
   }
 }

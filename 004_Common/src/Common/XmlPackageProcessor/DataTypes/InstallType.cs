@@ -26,7 +26,10 @@ namespace Telrevex.XmlPackageProcessor
         pnp = inf,
         INF = inf,
         SETUP_INSTALLER_TYPE = inf,
-        INSTALL_SUCCESSFUL = inf,
+        /// <summary>
+        /// No install type yet: what 014's install commands hold until the package's type is set.
+        /// </summary>
+        INSTALL_SUCCESSFUL = 3,
         SHELL_INSTALLER_TYPE = shell,
         CMD_INSTALLER_TYPE = cmd
     }

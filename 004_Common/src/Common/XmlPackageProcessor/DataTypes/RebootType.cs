@@ -43,7 +43,10 @@ namespace Telrevex.XmlPackageProcessor
         FORCED = RebootForced,
         forcereboot = RebootForced,
         IMMEDIATE = RebootForced,
-        OPTIONAL = Reserved,
+        /// <summary>
+        /// An optional reboot, which 014's install summary counts with a required one; not a descriptor's reboot code.
+        /// </summary>
+        OPTIONAL = 6,
         REQUIRED = RebootRequired,
         REBOOT = RebootRequired,
         SHUTDOWN = Shutdown,

@@ -110,7 +110,7 @@ namespace Telrevex.LocalRepositoryDatabase
                 }
                 logger.Log(Level.Info, "We will start downloading database.xml");
                 downloader.GeneralDownload(fileDatabase, null);
-                logger.Log(Level.Info, "download file:" + serverPath + " " + fileDatabase.Status.ToString());
+                logger.Log(Level.Info, "download file:" + serverPath + " " + EnumName.Of(fileDatabase.Status));
             }
             catch (Exception)
             {

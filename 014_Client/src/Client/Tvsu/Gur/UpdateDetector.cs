@@ -123,7 +123,7 @@ namespace Tvsu.Beans
                 if (overrideOccurred)
                 {
                     tvsuLog.Logger.Log(Level.WARN, "Severity override changed severity. Update: " + update.Package.Name +
-                            " id: " + update.Id + " original severity: " + originalType + " new severity: " + updated);
+                            " id: " + update.Id + " original severity: " + EnumName.Of(originalType) + " new severity: " + EnumName.Of(updated));
                 }
             }
             return updated;

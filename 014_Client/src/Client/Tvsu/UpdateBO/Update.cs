@@ -544,7 +544,7 @@ namespace Tvsu.Beans
             {
                 return new ArrayList();
             }
-            if (fileType.Type == FileListType.File || fileType.Type == FileListType.Image)
+            if (fileType.Type == FileListType.Installer || fileType.Type == FileListType.External)
             {
                 IList list = new ArrayList();
                 for (int i = 0; i < fileType.Count; i++)
@@ -563,7 +563,7 @@ namespace Tvsu.Beans
                 }
                 return list;
             }
-            if (fileType.Type == FileListType.LanguageFile || fileType.Type == FileListType.LanguageSpecific)
+            if (fileType.Type == FileListType.License || fileType.Type == FileListType.Readme)
             {
                 IList nonDefaultList = new ArrayList();
                 IList defaultList = new ArrayList();
@@ -645,7 +645,7 @@ namespace Tvsu.Beans
         {
             if (extras != null && external == null)
             {
-                external = new FileList(FileListType.Image);
+                external = new FileList(FileListType.External);
             }
             if (extras == null && external == null)
             {
@@ -655,7 +655,7 @@ namespace Tvsu.Beans
             {
                 return external;
             }
-            FileList list = new FileList(FileListType.Image);
+            FileList list = new FileList(FileListType.External);
             IList fileElementList = new ArrayList();
 
             list.Default = extras.Default;
@@ -734,7 +734,7 @@ namespace Tvsu.Beans
             buffer.Append(LocalPath + System.Environment.NewLine);
             buffer.Append(ServerURL + System.Environment.NewLine);
             buffer.Append(ServerURL + System.Environment.NewLine);
-            buffer.Append(Status.ToString() + System.Environment.NewLine);
+            buffer.Append(EnumName.Of(Status) + System.Environment.NewLine);
             buffer.Append(Title + System.Environment.NewLine);
             return buffer.ToString();
         }
@@ -825,7 +825,7 @@ namespace Tvsu.Beans
             Console.WriteLine(file.LocalPath);
             Console.WriteLine(file.ServerPath);
             Console.WriteLine(file.Size);
-            Console.WriteLine(file.Status);
+            Console.WriteLine(EnumName.Of(file.Status));
             return;
         }
     }

@@ -253,7 +253,7 @@ namespace Tvsu.Gur
 					string updateTitle = currentUpdate.Title;
 					string ruleName = "DetectVersion";
 					DetectVersionType detectType = dve.Type;
-					MetricCollection.ApplicabilityException(updateId, updateTitle, ruleName, detectType.ToString(),
+					MetricCollection.ApplicabilityException(updateId, updateTitle, ruleName, EnumName.Of(detectType),
 						ex.GetType()?.ToString() + "," + ex.Message);
 				}
 			}

@@ -287,7 +287,7 @@ namespace Tvsu.Util
 					else
 					{
 						// NOT INSTALLED
-						Tvsu.Util.Log.TvsuLogger.Instance.Severe("Update status NOT expected at this point: " + updates[i].Status.ToString());
+						Tvsu.Util.Log.TvsuLogger.Instance.Severe("Update status NOT expected at this point: " + EnumName.Of(updates[i].Status));
 					}
 				}
 			}

@@ -147,7 +147,7 @@ namespace Telrevex.FileDownloader
 
 		public override string ToString()
 		{
-			return "URL: " + ServerPath + " , Local destination: " + LocalPath + " , Size: " + Size + " , CRC: " + CRC + " , Status: " + Status.ToString();
+			return "URL: " + ServerPath + " , Local destination: " + LocalPath + " , Size: " + Size + " , CRC: " + CRC + " , Status: " + Telrevex.Util.EnumName.Of(Status);
 		}
 	}
 }
