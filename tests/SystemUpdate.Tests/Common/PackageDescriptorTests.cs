@@ -36,6 +36,7 @@ namespace SystemUpdate.Tests.Common
             processor.Package = package;
             processor.SaveToFile();
 
+            Assert.True(PackageProcessor.ValidateDescriptor(file, schema));
             PackageElement again = Load(file).Package;
             Assert.Equal("2.0", again.Version);
             Assert.Equal("0,3010", again.Install.RC);
@@ -43,11 +44,26 @@ namespace SystemUpdate.Tests.Common
             Assert.Equal(new[] { @"PCI\VEN_8086" }, again.Uninstall.PNPID);
             Assert.Contains("<Uninstall rc=\"0\" type=\"inf\">", File.ReadAllText(file));
 
-            // Refused: a descriptor that is not XML loads as no package; one without a Title fails the schema.
+            // Refused: a descriptor that is not XML loads as no package.
             File.WriteAllText(file, Descriptor.Substring(0, 200));
             Assert.Null(Load(file).Package);
-            File.WriteAllText(file, Descriptor.Replace("<Title default=\"EN\"><Desc id=\"EN\">Test driver</Desc></Title>", ""));
-            Assert.False(PackageProcessor.ValidateDescriptor(file, schema));
+        }
+
+        [Fact]
+        public void SchemaRefusesWhatTheReaderDoesNotTake()
+        {
+            string file = Path.Combine(dir, "refused.xml");
+            foreach (string refused in new[] {
+                Descriptor.Replace("<Title default=\"EN\"><Desc id=\"EN\">Test driver</Desc></Title>", ""),
+                Descriptor.Replace("rc=\"0,3010\"", "rc=\"not-a-code\""),
+                Descriptor.Replace("type=\"cmd\"", "type=\"nonsense\""),
+                Descriptor.Replace("<Severity type=\"2\" />", "<Severity type=\"99\" />"),
+                Descriptor.Replace("<Vendor>", "<Unknown /><Vendor>"),
+                Descriptor.Replace("<Cmdline id=\"EN\">", "<Cmdline id=\"XX\">") })
+            {
+                File.WriteAllText(file, refused);
+                Assert.False(PackageProcessor.ValidateDescriptor(file, schema), refused);
+            }
         }
     }
 }
