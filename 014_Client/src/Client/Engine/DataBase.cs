@@ -279,7 +279,7 @@ namespace Tvsu.Engine
 			}
 			else
 			{
-				throw new DataBaseExceptions.UpdateStatusNotSupportedException("The status '" + updateInfo.Status.ToString() + "' is not supported");
+				throw new DataBaseExceptions.UpdateStatusNotSupportedException("The status '" + Telrevex.Util.EnumName.Of(updateInfo.Status) + "' is not supported");
 			}
 
 			SaveDatabase();

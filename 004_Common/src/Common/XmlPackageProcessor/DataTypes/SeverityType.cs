@@ -38,6 +38,8 @@ namespace Telrevex.XmlPackageProcessor
         RECOMMENDED = Recommended,
         OPTIONAL = Optional,
         OFFER = Offer,
-        ON_EXIT_WINDOW_SHUTDOWN = 11
+        ON_EXIT_WINDOW_SHUTDOWN = 11,
+        Url = 12,
+        DO_NOT_INSTALL = 13
     }
 }

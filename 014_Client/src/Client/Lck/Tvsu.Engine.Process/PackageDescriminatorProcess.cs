@@ -168,7 +168,7 @@ namespace Tvsu.Engine.Process
 			{
 				if (string.Compare(reviewedUpdate.Id, updateList[i].Id, true,System.Globalization.CultureInfo.InvariantCulture)==0)
 				{
-					tvsuLogger.Fine("In -> "+updateList[i].Status.ToString());
+					tvsuLogger.Fine("In -> "+EnumName.Of(updateList[i].Status));
 					tvsuLogger.Fine("true will be returned");
 					containsId = true;
 					break;

@@ -5,6 +5,8 @@ namespace Tvsu.Beans
         UNKNOWN = 0,
         SUPPORTCENTER = 1,
         LOCAL = 2,
-        PRELOAD = 3
+        PRELOAD = 3,
+        MARINESUPPORTCENTER = 4,
+        EXPANDED = 5
     }
 }

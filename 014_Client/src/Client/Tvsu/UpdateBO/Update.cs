@@ -734,7 +734,7 @@ namespace Tvsu.Beans
             buffer.Append(LocalPath + System.Environment.NewLine);
             buffer.Append(ServerURL + System.Environment.NewLine);
             buffer.Append(ServerURL + System.Environment.NewLine);
-            buffer.Append(Status.ToString() + System.Environment.NewLine);
+            buffer.Append(EnumName.Of(Status) + System.Environment.NewLine);
             buffer.Append(Title + System.Environment.NewLine);
             return buffer.ToString();
         }

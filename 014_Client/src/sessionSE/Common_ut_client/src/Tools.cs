@@ -28,7 +28,8 @@ namespace Tvsu.Util
 		{
 			INVALID,
 			EVRITRA,
-			THINK
+			THINK,
+			OTHER = INVALID
 		}
 
 		public enum YesNo
@@ -41,7 +42,11 @@ namespace Tvsu.Util
 		{
 			SHOW,
 			HIDE,
-			DISABLE
+			DISABLE,
+			Scheduler = HIDE,
+			Negotiation = DISABLE,
+			NO_SCHEDULER = HIDE,
+			NO_ACCESS = DISABLE
 		}
 
 		[StructLayout(LayoutKind.Sequential)]
@@ -287,7 +292,7 @@ namespace Tvsu.Util
 					else
 					{
 						// NOT INSTALLED
-						Tvsu.Util.Log.TvsuLogger.Instance.Severe("Update status NOT expected at this point: " + updates[i].Status.ToString());
+						Tvsu.Util.Log.TvsuLogger.Instance.Severe("Update status NOT expected at this point: " + EnumName.Of(updates[i].Status));
 					}
 				}
 			}

@@ -5,7 +5,10 @@ namespace Tvsu.Util
 {
     public class UpdateDetails
     {
-        public enum ReviewType {REVIEW=0, TODEFER = 1, HIDDEN = 2, PICKLIST = 3};
+        public enum ReviewType {REVIEW=0, TODEFER = 1, HIDDEN = 2, PICKLIST = 3,
+            NONE = REVIEW, VISIBLE = REVIEW, FORCE = REVIEW, Selected = REVIEW,
+            DEFER = TODEFER, VISIBLESUBSCRIPTION = TODEFER, INSTALL = TODEFER, Deferred = TODEFER,
+            HIDE = PICKLIST, IGNORED = PICKLIST};
 
         private Update update;
         private bool expanded = false;
