@@ -5,7 +5,7 @@ using Tvsu.Nls;
 using System.Threading.Tasks;
 using Tvsukernel.FlowScreens;
 using Tvsukernel.Logic;
-using Messages;
+using static Tvsukernel.Dialogs.Messages;
 using System.Runtime.InteropServices;
 using Tvsu.Util;
 using System.Windows.Interop;

@@ -15,7 +15,6 @@ namespace Tvsukernel.CustomControls
 
     using Tvsu.Beans;
     using Tvsu.Environment;
-    using Tvsu.Download;
     using Tvsu.Util;
     using Tvsu.Util.Log;
 
@@ -358,11 +357,11 @@ namespace Tvsukernel.CustomControls
             this.img_expand_collapse.IsEnabled = true;
             this.img_expand_collapse.Source = ResourceManager.Expand;
 
-            if (ud.Type.Equals(UpdateDetails.ReviewType.Selected))
+            if (ud.Type.Equals(Tvsu.Util.UpdateDetails.ReviewType.Selected))
             {
                 up.Checked = true;
             }
-            else if (ud.Type.Equals(UpdateDetails.ReviewType.Deferred))
+            else if (ud.Type.Equals(Tvsu.Util.UpdateDetails.ReviewType.Deferred))
             {
                 up.UpdateDeferStatus = DeferStatus.CHECKED;
             }

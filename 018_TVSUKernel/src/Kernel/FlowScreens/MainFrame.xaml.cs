@@ -12,27 +12,15 @@ using System.Runtime.InteropServices;
 using System.IO;
 using Tvsukernel.Dialogs;
 using Tvsukernel.Logic;
-using Telrevex.Progress;
 using Tvsu.Util.Log;
 using Tvsu.Environment;
-using Tvsu.Sdk.UtilityWrappers;
-using Telrevex.RebootMgt;
 using System.Windows.Automation;
 using System.Reflection;
 using System.Windows.Interop;
 using System.ComponentModel;
 using Microsoft.Win32;
-using CommonHelper;
 using Telrevex.Util;
-using Common.FileOperations;
-using Common.TelrevexFileOperatoins;
-using Common.RegistryOperation;
-using SupporterUpdates.Logic;
-using CommonHelper.PowerShellTool;
 using System.Text;
-using Telrevex.Ipc;
-using static Telrevex.Wrapper.UTF8Marshaler;
-using static UNCServerDLL.TransferData;
 using System.Runtime.Remoting.Contexts;
 
 namespace Tvsukernel.FlowScreens

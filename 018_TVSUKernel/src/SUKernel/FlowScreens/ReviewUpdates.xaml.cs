@@ -1,4 +1,4 @@
-using PickList;
+using static Tvsukernel.FlowScreens.PickList;
 using System;
 using System.Collections;
 using System.Windows.Controls;

@@ -6,11 +6,9 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Windows;
 using Tvsu.Environment;
-using Tvsu.Enums;
 using Tvsu.Util.Log;
 using Tvsukernel.CustomControls;
 using Tvsukernel.Logic;
-using Tvsukernel.Logic.Installer;
 
 namespace Tvsukernel.FlowScreens
 {

@@ -7,20 +7,15 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using Tvsu.Beans;
-using Tvsu.Dao;
 using Tvsu.Util;
 using Tvsu.Util.Log;
 using Tvsukernel;
 using Tvsukernel.CustomControls;
 using Tvsukernel.Dialogs;
 using Tvsukernel.Logic;
-using Tvsukernel.XMLProcessor;
-using Tvsu.Dao.Pattern;
 using System.Collections.Generic;
-using ExceptionHandler;
 using System.Net.NetworkInformation;
 using System.ServiceProcess;
-using Tvsu.FUSE.Result_Summary;
 using Tvsu.Environment;
 using Win32 = Microsoft.Win32;
 
@@ -527,7 +522,7 @@ namespace Tvsukernel.FlowScreens
                           for (int i = 0; i < parentpanels.Length; i++)
                           {
 
-                                    parentpanels[i].UpdateCheckState = System.Windows.Forms.CheckState.Indeterminate;
+                                    parentpanels[i].UpdateCheckState = CheckState.Indeterminate;
 
                                     //a deferred update leaves the defer status of its coreqs as it is
                                   if (upp.UpdateDeferStatus != DeferStatus.CHECKED)
@@ -591,12 +586,12 @@ namespace Tvsukernel.FlowScreens
                     {
                         CannotUncheckUpdates.Add(upp.Update.Title + " - "
                                                  + ResourceManager.GetString("VERSION_TEXT", new string[] { upp.Update.Package.Version }));
-                        upp.UpdateCheckState = System.Windows.Forms.CheckState.Indeterminate;
+                        upp.UpdateCheckState = CheckState.Indeterminate;
                     }
                 }
                 else if (SelectedChildUpdate.Count > 0)
                 {
-                    upp.UpdateCheckState = System.Windows.Forms.CheckState.Indeterminate;
+                    upp.UpdateCheckState = CheckState.Indeterminate;
                     string uncheckString = null;
                     
                     for (int i = 0; i < SelectedChildUpdate.Count; i++)
@@ -667,7 +662,7 @@ namespace Tvsukernel.FlowScreens
                     }
                     if (!uncheckParent)
                     {
-                        _upp.UpdateCheckState = System.Windows.Forms.CheckState.Unchecked;
+                        _upp.UpdateCheckState = CheckState.Unchecked;
 
                         
                     }

@@ -345,7 +345,7 @@ namespace Tvsukernel.FlowScreens
 
             try
             {
-                if (update.RepositoryType == RepositoryTypes.TVSU_SERVER)
+                if (update.RepositoryType == RepositoryTypes.PRELOAD)
                 {
                     Environment_.CurrentDirectory = update.ServerURL;
 

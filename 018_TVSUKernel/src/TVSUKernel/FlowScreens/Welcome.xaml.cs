@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Navigation;
 using System;
-using Tvsu.Util.Tools;
+using static Tvsu.Util.Tools;
 using Tvsu.Util.Log;
 using Tvsukernel.Logic;
 

@@ -15,7 +15,6 @@ using Tvsukernel.Logic;
 using Telrevex.UNC_Authenticator;
 using Telrevex.Util.Log;
 using Telrevex.XmlPackageProcessor;
-using PickList = Model.Client.PickList;
 using TextElement = Telrevex.XmlPackageProcessor.TextElement;
 using PackageLanguage = Telrevex.XmlPackageProcessor.Language;
 
@@ -152,7 +151,7 @@ namespace Tvsukernel.FlowScreens
             {
                 if ("PT" == activeLanguage.ToUpper())
                 {
-                    current = PackageLanguage.ET;
+                    current = PackageLanguage.PTB;
                 }
                 else
                 {

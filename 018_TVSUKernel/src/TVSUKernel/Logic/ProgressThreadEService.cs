@@ -25,7 +25,6 @@ namespace Tvsukernel.Logic
   using Tvsu.Beans;
   using Tvsu.Engine.Process;
   using Tvsu.Environment;
-  using Tvsu.Nls.Data.Bundle;
   using Tvsu.Sdk;
   using Tvsu.Sdk.Event;
   using Tvsu.Util.Log;

@@ -305,7 +305,7 @@ namespace Tvsukernel.Logic {
 
 		private bool DisplayPackageLicense(Coreq current) {
 			var ret = false;
-			if (current.RepositoryType == RepositoryTypes.FILE
+			if (current.RepositoryType == RepositoryTypes.LOCAL
 			    || current.RepositoryType == RepositoryTypes.EXPANDED) {
 				// Case of ignoring the license acceptance when installing
 				// from a local media (only reason attached was CD)

@@ -36,7 +36,8 @@ namespace Tvsukernel.Dialogs
         {
             ACCEPT,
             CANCEL,
-            DONOTSHOW
+            DONOTSHOW,
+            OK = ACCEPT
         };
 
         // Handle to window
@@ -239,7 +240,7 @@ namespace Tvsukernel.Dialogs
         /// <param name="title">The title used in the message</param>
         /// <param name="t">The type of message. This defines the color of the message, and the amount of buttons in the dialog</param>
         /// <returns>Returns Message Choice from the Message created</returns>
-        public static MessageChoice ShowStaticMessage(String message, String title, MessageType t, bool check)
+        public static MessageChoice ShowStaticMessage(String message, String title, MessageType t, bool check = false)
         {
             bool doShowMessageException = false;
             try{

@@ -447,7 +447,7 @@ namespace Tvsukernel.Logic
          * This function starts the GUI part, including the main window, any
          * construction dialog (eg. Splash), and finally shows the Welcome screen.
          */
-        public void StartGUI(bool showsplash)
+        public void StartGUI(bool clearFolder)
         {
             Startup.MyApp = new App();
             Startup.MyApp.InitializeComponent();
@@ -1563,7 +1563,7 @@ namespace Tvsukernel.Logic
                 upd.InstallDate = DateTime.Now.Ticks;
                 Tvsu.Engine.DataBase.Instance.ChangeStatus(upd, UpdateStatus.CANCELED);
                 Tvsu.Engine.DataBase.Instance.ChangeInstallDate(upd);
-                Tvsu.Engine.UpdateTaskListDataBase.Instance.ChangeUpdateTaskStatus(upd.Package.Id, UpdateTaskStatus.IGNORED);
+                Tvsu.Engine.UpdateTaskListDataBase.Instance.ChangeUpdateTaskStatus(upd.Package.Id, UpdateTaskStatus.IgnoredDueToACNotPlugged);
 
                 string oldver = upd.GetDetectVersion();
                 string strOldVer = ((string.Empty == oldver) ? "none" : oldver);

@@ -7,5 +7,6 @@ namespace Tvsukernel.CustomControls
         CANNOTDEFFER = 0,
         CHECKED,
         UNCHECKED,
+        RESTRICTED = CANNOTDEFFER,
     }
 }

@@ -6,7 +6,6 @@ using Tvsukernel.Logic;
 using Tvsu.Util.Log;
 using Microsoft.Win32;
 using System.ServiceProcess;
-using Tvsu.Plugin;
 
 namespace Tvsukernel.CustomControls
 {

@@ -24,7 +24,6 @@ using Tvsukernel.Dialogs;
 using Tvsukernel.Logic;
 
 using Tvsu.Sdk;
-using Telrevex.Util.UNCValidate;
 using System.Windows.Threading;
 
 namespace Tvsukernel

@@ -1,5 +1,6 @@
 using System;
 using Telrevex.Nls;
+using Tvsu.Nls;
 using Tvsu.Sdk.Exceptions;
 using Tvsu.Util.Log;
 using Tvsukernel.Dialogs;
@@ -560,7 +561,7 @@ namespace Tvsukernel.Logic
                     MainFrame.Instance.Dispatcher.Invoke(() =>
                     {
                         MainFrame.Instance.Hide();
-                        if (RebootCountingDownWindow.ShowWindow() == Messages.MessageResult.OK)
+                        if (RebootCountingDownWindow.ShowWindow() == Messages.MessageChoice.OK)
                         {
                             SaveMainWindowState();
                             ExitWindows.RestartSystem();
@@ -582,7 +583,7 @@ namespace Tvsukernel.Logic
             {
                 if (Telrevex.ConnectionSettings.ConnectionSettings.ShowDialog)
                 {
-                    Settings.Default.Save();
+                    Properties.Settings.Default.Save();
                     if (MainFrame.Instance != null)
                     {
                         if (WindowState.Maximized == MainFrame.Instance.WindowState)

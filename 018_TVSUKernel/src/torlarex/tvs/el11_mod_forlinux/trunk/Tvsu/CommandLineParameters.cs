@@ -879,7 +879,7 @@ namespace Tvsukernel
                         {
                             foreach (Tvsu.Beans.Update up in updates)
                             {
-                                updatetaskdb.ChangeUpdateTaskStatus(up.Id, Tvsu.Engine.UpdateTaskStatus.InstallationFailed);
+                                updatetaskdb.ChangeUpdateTaskStatus(up.Id, Tvsu.Engine.UpdateTaskStatus.installfailed);
                                 if (up.Package.Reboot != null && up.Package.Reboot.Type == RebootType.RebootDelayed)
                                 {
                                     RecordMetricEventForRebootDelayedInstallation(up, "Cancelled-BeforeInstallationOfRebootDelayedPackagesUserCancelled");
@@ -1566,7 +1566,7 @@ namespace Tvsukernel
         {
             ignoreList.Add(upd);
             this.RecordMetricEventForRebootDelayedInstallation(upd, "Cancelled-ACAdapterNotPluggedIn");
-            Tvsu.Engine.UpdateTaskListDataBase.Instance.ChangeUpdateTaskStatus(upd.Id, Tvsu.Engine.UpdateTaskStatus.RebootDealyedIgnored);
+            Tvsu.Engine.UpdateTaskListDataBase.Instance.ChangeUpdateTaskStatus(upd.Id, Tvsu.Engine.UpdateTaskStatus.IgnoredDueToACNotPlugged);
             Tvsu.Gur.GUR2.CandidateUpdates = updates;
             foreach (Tvsu.Beans.Update up in updates)
             {
@@ -1667,7 +1667,7 @@ namespace Tvsukernel
                         if (needRemoveFromTaskList) //This task list item can't found in latest repository
                         {
                             tvsuLogger.Info(string.Format("{0} need remove from list, set status install failed", tempItemid));
-                            updatetaskdb.ChangeUpdateTaskStatus(tempItemid, Tvsu.Engine.UpdateTaskStatus.InstallationFailed);
+                            updatetaskdb.ChangeUpdateTaskStatus(tempItemid, Tvsu.Engine.UpdateTaskStatus.installfailed);
                         }
                         else if (!ArrayNewPendingUpdateList.Contains(tempItemid))
                         {
@@ -2121,13 +2121,13 @@ namespace Tvsukernel
                 //Get stage first
                 string stage = updatetaskdb.GetUpdateTaskStage();
                 tvsuLogger.Info("CheckUpdateTasklist get stage is " + stage);
-                if (UpdateTaskStage.NoUpdateFound.ToString() == stage)
+                if (UpdateTaskStage.idle.ToString() == stage)
                 {
                     tvsuLogger.Info("Stage is Idle, delete udpate task list");
                     updatetaskdb.DeleteUpdateTaskList();
                 }
-                else if (UpdateTaskStage.DownloadAndInstallStarted.ToString() == stage ||
-                    UpdateTaskStage.DownLoadAndInstallCompleted.ToString() == stage)
+                else if (UpdateTaskStage.downloading.ToString() == stage ||
+                    UpdateTaskStage.installing.ToString() == stage)
                 {
                     tvsuLogger.Info(string.Format("Stage is {0}, check update task list", stage));
                     // Get update task array list
@@ -2262,7 +2262,7 @@ namespace Tvsukernel
                         {
                             foreach (Tvsu.Beans.Update up in updates)
                             {
-                                updatetaskdb.ChangeUpdateTaskStatus(up.Id, Tvsu.Engine.UpdateTaskStatus.InstallationFailed);
+                                updatetaskdb.ChangeUpdateTaskStatus(up.Id, Tvsu.Engine.UpdateTaskStatus.installfailed);
                                 if (up.Package.Reboot != null && up.Package.Reboot.Type == RebootType.RebootDelayed)
                                 {
                                     RecordMetricEventForRebootDelayedInstallation(up, "Cancelled-BeforeInstallationOfRebootDelayedPackagesUserCancelled");
@@ -2271,7 +2271,7 @@ namespace Tvsukernel
                         }
                     }
                 }
-                else if (UpdateTaskStage.Checking.ToString() == stage)
+                else if (UpdateTaskStage.checking.ToString() == stage)
                 {
                     tvsuLogger.Info(string.Format("Stage is checking, delete udpate list", stage));
                     updatetaskdb.DeleteUpdateTaskList();
