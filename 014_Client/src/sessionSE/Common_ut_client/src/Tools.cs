@@ -28,7 +28,8 @@ namespace Tvsu.Util
 		{
 			INVALID,
 			EVRITRA,
-			THINK
+			THINK,
+			OTHER = INVALID
 		}
 
 		public enum YesNo
@@ -41,7 +42,11 @@ namespace Tvsu.Util
 		{
 			SHOW,
 			HIDE,
-			DISABLE
+			DISABLE,
+			Scheduler = HIDE,
+			Negotiation = DISABLE,
+			NO_SCHEDULER = HIDE,
+			NO_ACCESS = DISABLE
 		}
 
 		[StructLayout(LayoutKind.Sequential)]
