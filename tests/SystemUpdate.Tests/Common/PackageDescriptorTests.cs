@@ -11,6 +11,7 @@ namespace SystemUpdate.Tests.Common
             + "<Title default=\"EN\"><Desc id=\"EN\">Test driver</Desc></Title><Severity type=\"2\" /><Vendor>Evritra</Vendor>"
             + "<ReleaseDate>2020-01-31</ReleaseDate><DiskSpaceNeeded>1024</DiskSpaceNeeded><Reboot type=\"3\" />"
             + "<Install rc=\"0,3010\" type=\"cmd\" default=\"EN\"><Cmdline id=\"EN\">setup.exe -s</Cmdline></Install>"
+            + "<Uninstall rc=\"0\" type=\"inf\"><PnPID><![CDATA[PCI\\VEN_8086]]></PnPID></Uninstall>"
             + "<Files><Installer><File><Name>setup.exe</Name><CRC>00</CRC><Size>10</Size></File></Installer></Files></Package>";
         readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pcd004-" + Guid.NewGuid().ToString("N"))).FullName;
         readonly string schema = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PCDSchema2_30.xsd");
@@ -35,16 +36,34 @@ namespace SystemUpdate.Tests.Common
             processor.Package = package;
             processor.SaveToFile();
 
+            Assert.True(PackageProcessor.ValidateDescriptor(file, schema));
             PackageElement again = Load(file).Package;
             Assert.Equal("2.0", again.Version);
             Assert.Equal("0,3010", again.Install.RC);
             Assert.Equal("setup.exe -s", again.Install.Cmdline[0].Commad);
+            Assert.Equal(new[] { @"PCI\VEN_8086" }, again.Uninstall.PNPID);
+            Assert.Contains("<Uninstall rc=\"0\" type=\"inf\">", File.ReadAllText(file));
 
-            // Refused: a descriptor that is not XML loads as no package; one without a Title fails the schema.
+            // Refused: a descriptor that is not XML loads as no package.
             File.WriteAllText(file, Descriptor.Substring(0, 200));
             Assert.Null(Load(file).Package);
-            File.WriteAllText(file, Descriptor.Replace("<Title default=\"EN\"><Desc id=\"EN\">Test driver</Desc></Title>", ""));
-            Assert.False(PackageProcessor.ValidateDescriptor(file, schema));
+        }
+
+        [Fact]
+        public void SchemaRefusesWhatTheReaderDoesNotTake()
+        {
+            string file = Path.Combine(dir, "refused.xml");
+            foreach (string refused in new[] {
+                Descriptor.Replace("<Title default=\"EN\"><Desc id=\"EN\">Test driver</Desc></Title>", ""),
+                Descriptor.Replace("rc=\"0,3010\"", "rc=\"not-a-code\""),
+                Descriptor.Replace("type=\"cmd\"", "type=\"nonsense\""),
+                Descriptor.Replace("<Severity type=\"2\" />", "<Severity type=\"99\" />"),
+                Descriptor.Replace("<Vendor>", "<Unknown /><Vendor>"),
+                Descriptor.Replace("<Cmdline id=\"EN\">", "<Cmdline id=\"XX\">") })
+            {
+                File.WriteAllText(file, refused);
+                Assert.False(PackageProcessor.ValidateDescriptor(file, schema), refused);
+            }
         }
     }
 }

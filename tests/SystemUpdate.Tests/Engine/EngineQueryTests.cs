@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Parser.Relative;
 using Xunit;
 
@@ -67,6 +68,28 @@ namespace SystemUpdate.Tests.Engine
             Assert.Equal(new[] { "ACME|2|350|175|100|250", "Zeta|2|550|275|50|500" },
                 Query("SELECT hardware.disks.vendor, count(*), sum(hardware.disks.size), avg(hardware.disks.size), min(hardware.disks.size), max(hardware.disks.size)"
                     + T + " GROUP BY hardware.disks.vendor HAVING count(*) > 1"));
+        }
+
+        [Fact]
+        public void LikeNotLikeAndEscape()
+        {
+            Assert.Equal(new[] { "disk4", "disk5" }, Query("SELECT hardware.disks.name" + T + " WHERE hardware.disks.vendor LIKE '%ta'"
+                + " AND hardware.disks.name NOT LIKE '%3' AND 'a%b' LIKE 'a!%_' ESCAPE '!'"));
+        }
+
+        [Fact]
+        public void NotOfAConditionInParentheses()
+        {
+            Assert.Equal(new[] { "disk3", "disk5" },
+                Query("SELECT hardware.disks.name" + T + " WHERE NOT (hardware.disks.vendor = 'ACME' OR hardware.disks.size = 500)"));
+        }
+
+        [Fact]
+        public void AggregateColumnsAreNamedByTheirExpression()
+        {
+            IResultSetMetaData meta = new Parser.Engine(snapshot).Query("SELECT hardware.disks.vendor, sum(hardware.disks.size), max(hardware.disks.size) big"
+                + T + " GROUP BY hardware.disks.vendor").GetMetaData();
+            Assert.Equal(new[] { "vendor", "sum(hardware.disks.size)", "big" }, Enumerable.Range(0, meta.GetColumnCount()).Select(meta.GetColumnName));
         }
 
         [Fact]

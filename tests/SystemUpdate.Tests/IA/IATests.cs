@@ -1,9 +1,11 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
+using Microsoft.CSharp;
 using SystemUpdate.Tests.Support;
 using Xunit;
 
@@ -128,7 +130,7 @@ namespace SystemUpdate.Tests.IA
         [Fact]
         public void QueryPrintsTheRows()
         {
-            string output = Run("-query \"select environment.current.value from environment.current where environment.current.variable_name = 'IA_TEST'\"", "queried");
+            string output = Run("-query \"select environment.current.value from environment.current where environment.current.variable_name like 'IA_TES%'\"", "queried");
             Assert.EndsWith("reserved.\n\nqueried", output.Trim());
         }
 
@@ -142,9 +144,12 @@ namespace SystemUpdate.Tests.IA
         }
 
         [Fact]
-        public void CustomCollectorIsRegisteredUnregisteredAndDeleted()
+        public void CustomCollectorIsRegisteredScannedUnregisteredAndDeleted()
         {
-            File.WriteAllText(Path.Combine(ia, "mycol.dll"), "collector");
+            CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters { OutputAssembly = Path.Combine(ia, "mycol.dll") },
+                "public static class Collector { public static int Execute(string path) { System.IO.File.WriteAllText(path, \"<GATHERED_DATA><SECTION ID='MY SECTION'>" +
+                "<TABLE ID='Mine'><ROW><STR ID='Value'>\" + System.Environment.GetEnvironmentVariable(\"IA_TEST\") + \"</STR></ROW></TABLE></SECTION></GATHERED_DATA>\"); return 0; } }");
+            Assert.Empty(built.Errors);
             File.WriteAllText(Path.Combine(work, "CCD_MANIFEST.xml"), "<CCD_MANIFEST><CCD_NAME>MY SECTION</CCD_NAME><FILES>" +
                 "<FILE ID=\"0\">mycol.dll</FILE><FILE ID=\"1\">..\\..\\escape.txt</FILE></FILES></CCD_MANIFEST>");
             File.WriteAllText(Path.Combine(scratch, "escape.txt"), "outside");
@@ -153,6 +158,10 @@ namespace SystemUpdate.Tests.IA
             Assert.False(File.Exists(Path.Combine(ia, "escape.txt")));
             Assert.Contains("<SECTION ID=\"MY SECTION\" CLTNAME=\"mycol\" CLTTYPE=\"2\" />", File.ReadAllText(Path.Combine(ia, "metadata.xml")));
             Assert.Contains("MY_SECTION", Run("-listsections"));
+            Run("-filename" + Path.Combine(work, "snap"));
+            XElement snapshot = Load(Path.Combine(work, "snap.xml"));
+            Assert.Equal(All.Concat(new[] { "MY SECTION" }), Sections(snapshot));
+            Assert.Equal("first", Value(snapshot, "MY SECTION", "Mine", null, "Value"));
 
             Run("-unregister CCD_MANIFEST.xml -delete CCD_MANIFEST.xml");
             Assert.DoesNotContain("MY SECTION", File.ReadAllText(Path.Combine(ia, "metadata.xml")) + File.ReadAllText(Path.Combine(ia, "level.xml")));
@@ -175,7 +184,9 @@ namespace SystemUpdate.Tests.IA
         [Fact]
         public void WrongArgumentPrintsHelp()
         {
-            Assert.StartsWith("Usage: IA", Run("-bogus"));
+            string help = Run("-bogus");
+            Assert.StartsWith("Usage: IA [-filename<file>]", help);
+            Assert.Contains("\n-filename<file>\n", help); // the path follows the switch directly, as IA reads it
             Assert.Equal("Invalid level\n-level <1-5> [-listsections | -listtables]", string.Join("\n", Run("-level x").Split('\n').Take(2)));
         }
 
@@ -196,7 +207,7 @@ namespace SystemUpdate.Tests.IA
             try
             {
                 var runner = (CompareRunner)domain.CreateInstanceAndUnwrap(typeof(CompareRunner).Assembly.FullName, typeof(CompareRunner).FullName);
-                Assert.Equal(new[] { "False", "True", "DIFFERENT" }, runner.Compare(ia));
+                Assert.Equal(new[] { "False", "True", "DIFFERENT", "True" }, runner.Compare(ia));
             }
             finally
             {
@@ -219,7 +230,8 @@ namespace SystemUpdate.Tests.IA
                 var compare = new Evritra.TELREVEX.IA.XML.XMLCompare();
                 compare.SetCHKList(0, 1);
                 return new[] { compare.CompareVersions("ENVIRONMENT", "Current").ToString(), compare.CompareVersions("PRINTERS", "").ToString(),
-                    ((Evritra.TELREVEX.IA.XML.FlagTreeView)compare.CompareVersionsForTreeViewDisplay("GATHERER INFORMATION", "Parameters")).ToString() };
+                    ((Evritra.TELREVEX.IA.XML.FlagTreeView)compare.CompareVersionsForTreeViewDisplay("GATHERER INFORMATION", "Parameters")).ToString(),
+                    Evritra.TELREVEX.IA.XML.XMLCompare.CompareVersions("NETWORK", "", 0, 1).ToString() }; // the sixth section, five tables
             }
             finally
             {
