@@ -1,50 +1,70 @@
 // Stands in for the System Update service SUService (its code is not in the repo). While it runs it is
-// "Running" in the service store of stubs/System.ServiceProcess. It serves the pipe SUPipeServer, one
-// message a connection (framing of Telrevex.Common.NamedPipes.ClientPipeConnection: 4-byte length, UTF-8):
+// "Running" in the service store of stubs/System.ServiceProcess (with its pid, so a killed service reads as
+// Stopped). It serves the pipe SUPipeServer, each client that connects on its own thread, one message a
+// connection (framing of Telrevex.Common.NamedPipes.ClientPipeConnection: 4-byte length, UTF-8):
 //  - a command line "/execute <exe> /arguments <args> /directory <dir> /type COMMAND|SHELL [/timeout N] [/hide]"
-//    is run and its exit code is the answer;
+//    (the order Tvsu.Installer.Executor reads) is run and its exit code is the answer;
 //  - an SURequest XML is answered with an SUResponse: this stand-in keeps no update database, so it
 //    answers that no installer was executed.
-// "SUService.exe /once" serves one connection and stops.
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.ServiceProcess;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Telrevex.DataTypes;
 
 namespace SUService
 {
     public static class Program
     {
+        private static readonly Regex CommandLine = new Regex(
+            @"^\s*/execute\s+(.+?)\s+/arguments(?:\s+(.*?))?\s+/directory\s+(.+?)\s+/type\s+(\S+)(?:\s+/timeout\s+(\d+))?(\s+/hide)?\s*$",
+            RegexOptions.IgnoreCase | RegexOptions.Singleline);
+
         public static int Main(string[] args)
         {
             string state = Path.Combine(ServiceController.StoreFolder, "suservice");
             Directory.CreateDirectory(ServiceController.StoreFolder);
-            bool once = args.Length > 0 && args[0] == "/once";
-            File.WriteAllText(state, ServiceControllerStatus.Running.ToString());
+            File.WriteAllText(state, ServiceControllerStatus.Running + "\n" + Process.GetCurrentProcess().Id);
             try
             {
-                do
+                // The next instance is made before a client is served, so the pipe is never without a listener.
+                var pipe = new NamedPipeServerStream("SUPipeServer", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
+                while (true)
                 {
-                    using (var pipe = new NamedPipeServerStream("SUPipeServer", PipeDirection.InOut, 1))
-                    {
-                        pipe.WaitForConnection();
-                        string request = Encoding.UTF8.GetString(ReadMessage(pipe));
-                        byte[] answer = Encoding.UTF8.GetBytes(Answer(request));
-                        pipe.Write(BitConverter.GetBytes(answer.Length), 0, 4);
-                        pipe.Write(answer, 0, answer.Length);
-                        pipe.Flush();
-                        ReadMessageOrEnd(pipe);
-                    }
-                } while (!once);
+                    pipe.WaitForConnection();
+                    NamedPipeServerStream client = pipe;
+                    pipe = new NamedPipeServerStream("SUPipeServer", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
+                    new Thread(() => Serve(client)).Start();
+                }
             }
             finally
             {
                 File.WriteAllText(state, ServiceControllerStatus.Stopped.ToString());
             }
-            return 0;
+        }
+
+        private static void Serve(NamedPipeServerStream pipe)
+        {
+            using (pipe)
+            {
+                try
+                {
+                    string request = Encoding.UTF8.GetString(ReadMessage(pipe));
+                    byte[] answer = Encoding.UTF8.GetBytes(Answer(request));
+                    pipe.Write(BitConverter.GetBytes(answer.Length), 0, 4);
+                    pipe.Write(answer, 0, answer.Length);
+                    pipe.Flush();
+                    ReadMessageOrEnd(pipe);
+                }
+                catch (Exception)
+                {
+                    // the client gets no answer and reports it; the service goes on serving the others
+                }
+            }
         }
 
         private static string Answer(string request)
@@ -62,23 +82,23 @@ namespace SUService
         /// <summary>Runs "/execute exe /arguments args /directory dir /type T [/timeout N] [/hide]"; int.MinValue when it cannot.</summary>
         public static int Execute(string command)
         {
-            string exe = Part(command, "/execute"), arguments = Part(command, "/arguments"), dir = Part(command, "/directory");
-            string type = Part(command, "/type"), timeout = Part(command, "/timeout");
-            if (exe.Length == 0)
+            Match parts = CommandLine.Match(command);
+            if (!parts.Success)
                 return int.MinValue;
-            var start = new ProcessStartInfo(exe, arguments)
+            string exe = parts.Groups[1].Value, dir = parts.Groups[3].Value;
+            var start = new ProcessStartInfo(exe, parts.Groups[2].Value)
             {
                 WorkingDirectory = dir,
-                UseShellExecute = type.Equals("SHELL", StringComparison.OrdinalIgnoreCase),
-                CreateNoWindow = command.Contains("/hide"),
+                UseShellExecute = parts.Groups[4].Value.Equals("SHELL", StringComparison.OrdinalIgnoreCase),
+                CreateNoWindow = parts.Groups[6].Success,
             };
-            if (dir.Length > 0 && !Path.IsPathRooted(exe) && File.Exists(Path.Combine(dir, exe)))
+            if (!Path.IsPathRooted(exe) && File.Exists(Path.Combine(dir, exe)))
                 start.FileName = Path.Combine(dir, exe);
             try
             {
                 using (Process process = Process.Start(start))
                 {
-                    int limit = timeout.Length > 0 ? int.Parse(timeout) * 1000 : -1;
+                    int limit = parts.Groups[5].Success ? int.Parse(parts.Groups[5].Value) * 1000 : -1;
                     if (!process.WaitForExit(limit))
                     {
                         process.Kill();
@@ -91,18 +111,6 @@ namespace SUService
             {
                 return int.MinValue;
             }
-        }
-
-        /// <summary>The words after a switch, up to the next switch of the command grammar.</summary>
-        private static string Part(string command, string name)
-        {
-            string[] switches = { "/execute", "/arguments", "/directory", "/type", "/timeout", "/hide" };
-            string[] words = command.Split(' ');
-            var value = new StringBuilder();
-            int i = Array.FindIndex(words, w => w.Equals(name, StringComparison.OrdinalIgnoreCase));
-            for (i = i < 0 ? words.Length : i + 1; i < words.Length && Array.IndexOf(switches, words[i].ToLowerInvariant()) < 0; i++)
-                value.Append(value.Length > 0 ? " " : "").Append(words[i]);
-            return value.ToString();
         }
 
         private static byte[] ReadMessage(Stream pipe)

@@ -1,8 +1,10 @@
 // Stands in for the Windows service control manager behind System.ServiceProcess.ServiceController.
 // Services are kept in a store folder (SYSTEMUPDATE_SCM_DIR, else <temp>/SystemUpdate.Services): one file a
-// service, named after it in lower case, holding its status. The SUService, installUtil and sc stand-ins
+// service, named after it in lower case, holding its status (and, for a running service process, its pid on the
+// next line: a service whose process is gone is Stopped). The SUService, installUtil and sc stand-ins
 // (stubs/SUService) write the same files.
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -42,7 +44,22 @@ namespace System.ServiceProcess
             {
                 if (!File.Exists(StateFile))
                     throw new InvalidOperationException("Service " + serviceName + " was not found on computer '.'.");
-                return (ServiceControllerStatus)Enum.Parse(typeof(ServiceControllerStatus), File.ReadAllText(StateFile).Trim());
+                string[] state = File.ReadAllLines(StateFile);
+                var status = (ServiceControllerStatus)Enum.Parse(typeof(ServiceControllerStatus), state[0].Trim());
+                return status == ServiceControllerStatus.Running && state.Length > 1 && !IsAlive(int.Parse(state[1]))
+                    ? ServiceControllerStatus.Stopped : status;
+            }
+        }
+
+        private static bool IsAlive(int pid)
+        {
+            try
+            {
+                return !Process.GetProcessById(pid).HasExited;
+            }
+            catch (ArgumentException)
+            {
+                return false;
             }
         }
 

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.ServiceProcess;
+using System.Threading.Tasks;
 using SystemUpdate.Tests.Support;
 using Xunit;
 
@@ -47,19 +50,71 @@ namespace SystemUpdate.Tests.CommandLauncher
             get { return File.ReadAllText(Path.Combine(scratch, "tmp", "Tvsu.Service.Client.log")); }
         }
 
+        private Process StartService(IDictionary<string, string> environment)
+        {
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "SUService.exe") + "\"") { UseShellExecute = false };
+            foreach (var pair in environment)
+                start.EnvironmentVariables[pair.Key] = pair.Value;
+            return Process.Start(start);
+        }
+
         [Fact]
         public void RunsCommandsThroughTheRunningService()
         {
-            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "SUService.exe") + "\"") { UseShellExecute = false };
-            foreach (var pair in env)
-                start.EnvironmentVariables[pair.Key] = pair.Value;
-            using (Process service = Process.Start(start))
+            Environment.SetEnvironmentVariable("SYSTEMUPDATE_SCM_DIR", env["SYSTEMUPDATE_SCM_DIR"]);
+            var controller = new ServiceController("SUService");
+            using (Process service = StartService(env))
             {
                 try
                 {
                     string output;
                     Assert.Equal(0, Launch("/execute sh /arguments -c true /directory " + scratch + " /type COMMAND", out output));
                     Assert.Equal(7, Launch("/execute sh /arguments -c 'exit 7' /directory " + scratch + " /type COMMAND /hide", out output));
+                    Assert.Equal(4, Launch(" /execute sh  /arguments -c 'exit 4' /directory " + scratch + " /type COMMAND ", out output));
+                    Assert.Equal(ServiceControllerStatus.Running, controller.Status);
+                }
+                finally
+                {
+                    service.Kill();
+                    service.WaitForExit();
+                }
+            }
+            // A service whose process is gone is not running.
+            Assert.Equal(ServiceControllerStatus.Stopped, controller.Status);
+            Environment.SetEnvironmentVariable("SYSTEMUPDATE_SCM_DIR", null);
+        }
+
+        [Fact]
+        public void SeveralLaunchersAtOnceEachGetTheirOwnCommandsExitCode()
+        {
+            using (Process service = StartService(env))
+            {
+                try
+                {
+                    Task<int>[] launchers = Enumerable.Range(1, 4).Select(code => Task.Run(() =>
+                        Launch("/execute sh /arguments -c 'sleep 1; exit " + code + "' /directory " + scratch + " /type COMMAND", out string output))).ToArray();
+                    Assert.Equal(new[] { 1, 2, 3, 4 }, launchers.Select(launcher => launcher.Result));
+                }
+                finally
+                {
+                    service.Kill();
+                }
+            }
+        }
+
+        [Fact]
+        public void ALauncherStartedByACommandOfTheServiceFinishes()
+        {
+            string inner = Path.Combine(scratch, "inner.sh");
+            File.WriteAllText(inner, "mono \"" + Path.Combine(bin, "Tvsu.Service.Client.CommandLauncher.exe")
+                + "\" \"/execute sh /arguments -c 'exit 5' /directory " + scratch + " /type COMMAND\"\n");
+            using (Process service = StartService(env))
+            {
+                try
+                {
+                    Task<int> outer = Task.Run(() => Launch("/execute sh /arguments " + inner + " /directory " + scratch + " /type COMMAND", out string output));
+                    Assert.True(outer.Wait(60000), "the launchers did not finish");
+                    Assert.Equal(5, outer.Result);
                 }
                 finally
                 {
