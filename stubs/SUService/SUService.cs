@@ -4,9 +4,12 @@
 // connection (framing of Telrevex.Common.NamedPipes.ClientPipeConnection: 4-byte length, UTF-8):
 //  - a command line "/execute <exe> /arguments <args> /directory <dir> /type COMMAND|SHELL [/timeout N] [/hide]"
 //    (the order Tvsu.Installer.Executor reads) is run and its exit code is the answer;
-//  - an SURequest XML is answered with an SUResponse: this stand-in keeps no update database, so it
-//    answers that no installer was executed.
+//  - an SURequest XML (014's ServiceInstaller) names an update by its id: the service finds it in the client's
+//    secondary update database (sessionSE\secondaryupdates.ser, which the scheduled search saves), installs it
+//    with the engine's own installers as a service does (EnvironmentManager.IsInstallByService), one request at
+//    a time, and answers with an SUResponse holding the installer's return code and result.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
@@ -15,6 +18,10 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Telrevex.DataTypes;
+using Tvsu.Beans;
+using Tvsu.Engine;
+using Tvsu.Environment;
+using Tvsu.GenericPackageInstaller;
 
 namespace SUService
 {
@@ -23,6 +30,8 @@ namespace SUService
         private static readonly Regex CommandLine = new Regex(
             @"^\s*/execute\s+(.+?)\s+/arguments(?:\s+(.*?))?\s+/directory\s+(.+?)\s+/type\s+(\S+)(?:\s+/timeout\s+(\d+))?(\s+/hide)?\s*$",
             RegexOptions.IgnoreCase | RegexOptions.Singleline);
+
+        private static readonly object installLock = new object();
 
         public static int Main(string[] args)
         {
@@ -70,13 +79,35 @@ namespace SUService
         private static string Answer(string request)
         {
             if (request.TrimStart().StartsWith("<"))
-            {
-                SURequest suRequest = XmlStringSerializer.Deserialize<SURequest>(request);
-                var response = new SUResponse(suRequest.ActionType, DataType.Result, false, "-1");
-                response.IsInstallerExecuted = false;
-                return XmlStringSerializer.Serialize(response);
-            }
+                return XmlStringSerializer.Serialize(Install(XmlStringSerializer.Deserialize<SURequest>(request)));
             return Execute(request).ToString();
+        }
+
+        /// <summary>Installs the update that the request names, the way the client's install process does it.</summary>
+        private static SUResponse Install(SURequest request)
+        {
+            lock (installLock)
+            {
+                var updates = new Dictionary<string, Update>();
+                var ids = new Dictionary<Update, string>();
+                SecondaryDataBase.Instance.GetDataBase(ref updates, ref ids);
+                Update update;
+                int returnCode = int.MinValue;
+                bool success = false;
+                EnvironmentManager.Instance.IsInstallByService = true;
+                EnvironmentManager.Instance.IsInstallerExecuted = false;
+                if (updates.TryGetValue(request.Id, out update))
+                {
+                    Environment.CurrentDirectory = update.RepositoryType == RepositoryTypes.PRELOAD ? update.ServerURL : update.LocalPath;
+                    EnvironmentManager.Instance.InstallerName = update.GetInstallCommands != null ? update.GetInstallCommands.InstallCommand : string.Empty;
+                    Tvsu.GenericPackageInstaller.GenericPackageInstaller installer = request.ActionType == InstallType.MANUALINSTALL
+                        ? new ManualInstaller(update) : GenericPackageInstallerFactory.GetInstallerFromService(update);
+                    success = installer.InstallUpdate(ref returnCode);
+                }
+                var response = new SUResponse(request.ActionType, DataType.STRING, success, returnCode.ToString());
+                response.IsInstallerExecuted = EnvironmentManager.Instance.IsInstallerExecuted;
+                return response;
+            }
         }
 
         /// <summary>Runs "/execute exe /arguments args /directory dir /type T [/timeout N] [/hide]"; int.MinValue when it cannot.</summary>

@@ -1,11 +1,20 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.ServiceProcess;
 using System.Threading.Tasks;
+using Microsoft.CSharp;
+using Microsoft.Win32;
+using SystemUpdate.Tests.Client;
 using SystemUpdate.Tests.Support;
+using Telrevex.Common.NamedPipes;
+using Telrevex.DataTypes;
+using Telrevex.XmlPackageProcessor;
+using Tvsu.Beans;
+using Tvsu.Engine;
 using Xunit;
 
 namespace SystemUpdate.Tests.CommandLauncher
@@ -119,6 +128,53 @@ namespace SystemUpdate.Tests.CommandLauncher
                 finally
                 {
                     service.Kill();
+                }
+            }
+        }
+
+        [Fact]
+        public void AnSURequestInstallsTheUpdateItNamesAndAnswersWithTheInstallersResult()
+        {
+            ClientRegistry.Seed();
+            string package = Directory.CreateDirectory(Path.Combine(scratch, "su01")).FullName + "/";
+            var options = new CompilerParameters { GenerateExecutable = true, OutputAssembly = package + "setup.exe" };
+            Assert.Empty(new CSharpCodeProvider().CompileAssemblyFromSource(options, "class Setup { static int Main() { return 3; } }").Errors);
+            TestSigning.SignFile(package + "setup.exe");
+            File.WriteAllText(package + "su01.xml", "<Package name=\"SU01\" id=\"su01\" version=\"1.0\" hide=\"False\" pcdDescriptor=\"0230\">"
+                + "<Title default=\"EN\"><Desc id=\"EN\">Test update</Desc></Title><Severity type=\"2\" /><Reboot type=\"3\" />"
+                + "<Install rc=\"0,3\" type=\"cmd\" default=\"EN\"><Cmdline id=\"EN\">setup.exe -s</Cmdline></Install></Package>");
+            var processor = new PackageProcessor { File = package + "su01.xml" };
+            using (var stream = File.OpenRead(processor.File))
+                processor.LoadFromFile(stream);
+            var update = new Update { Package = processor.Package, LocalPath = package, FileName = "su01.xml", RepositoryType = RepositoryTypes.LOCAL };
+            // The update as the scheduled search saves it for the service (018 CommandLineParameters.SearchForUpdates).
+            SecondaryDataBase.Instance.SaveDatabase(new Dictionary<string, Update> { { update.Id, update } }, new Dictionary<Update, string> { { update, update.Id } });
+            // The install folder's language resources that the engine reads (its Windows paths name these files under Mono).
+            RegistryKey product = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Evritra\System Update");
+            object installDir = product.GetValue("InstallationDir");
+            product.SetValue("InstallationDir", scratch);
+            product.SetValue("DefaultLanguage", "EN");
+            product.Flush();
+            Directory.CreateDirectory(scratch + @"\resources\translated/EN");
+            File.WriteAllText(scratch + @"\resources\noTranslated\strings\NoTranslatedResources.rpo", "");
+            File.WriteAllText(scratch + @"\resources\translated\EN\strings\TranslatedResources.rpo", "");
+            using (Process service = StartService(new Dictionary<string, string> { { "SYSTEMUPDATE_SCM_DIR", env["SYSTEMUPDATE_SCM_DIR"] } }))
+            {
+                try
+                {
+                    var pipe = new ClientPipeConnection("SUPipeServer", ".");
+                    pipe.Connect();
+                    pipe.Write(XmlStringSerializer.Serialize(new SURequest(Telrevex.DataTypes.InstallType.INSTALL, update.Id)));
+                    SUResponse response = XmlStringSerializer.Deserialize<SUResponse>(pipe.Read());
+                    pipe.Close();
+                    Assert.Equal("3", response.Data);
+                    Assert.True(response.IsInstallSuccess);
+                }
+                finally
+                {
+                    service.Kill();
+                    product.SetValue("InstallationDir", installDir ?? "");
+                    product.Close();
                 }
             }
         }
