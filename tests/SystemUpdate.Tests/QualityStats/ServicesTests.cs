@@ -30,6 +30,12 @@ namespace SystemUpdate.Tests.QualityStats
             Assert.Equal(3u, system.NumberofDaysBetweenSubscriptionFileDownloads);
             Assert.Equal(when, system.SubscriptionFileLastModified);
             Assert.Equal(when.AddDays(1), system.SubscriptionFileLastChecked);
+
+            // A setter on a fresh manager keeps the other stored values.
+            new UserSettingsManager("qstest", dir) { LastEventLogged = "now" };
+            Assert.Equal("abc", new UserSettingsManager("qstest", dir).SessionID);
+            new SystemSettingsManager("qstest", dir) { SubscriptionFileLastChecked = when };
+            Assert.Equal(3u, new SystemSettingsManager("qstest", dir).NumberofDaysBetweenSubscriptionFileDownloads);
         }
 
         [Fact]

@@ -85,9 +85,9 @@ namespace SystemUpdate.Tests.QualityStats
                 File.Delete(Path.Combine(dir, "subscription-1.3.xml"));
                 Assert.Equal(DownloadSubscriptionFileResult.Success, manager.DownloadSubscriptionFile(1, ref modified, ref checkedAt));
                 Assert.Equal(served, modified);
+                Assert.Equal(DateTime.Today, checkedAt.Date);
                 Assert.True(manager.DataCollectionEnabled("tvsu", "ReportUsage"));
 
-                checkedAt = DateTime.Now;
                 Assert.Equal(DownloadSubscriptionFileResult.AlreadyAttemptedDownloadToday, manager.DownloadSubscriptionFile(1, ref modified, ref checkedAt));
                 Assert.Equal(2, requests);
 

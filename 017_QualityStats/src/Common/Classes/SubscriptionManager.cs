@@ -258,6 +258,7 @@ namespace QualityStats.Services.SubscriptionCache
                     if (SubscriptionFileDownloader.UseDevelopmentServer())
                         url = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Evritra\QualityStats", "QSTestUrl", null) as string ?? TestSubscriptionFileUrl;
 
+                    lastCheckedDate = DateTime.Now;
                     result = SubscriptionFileDownloader.DownloadFile(url, filename, xmlFileName, ref lastModifiedDate, false);
 
                     Logger.Log(Logger.LogSeverity.Information, "Result from DownloadFile = {0}", result.ToString());

@@ -52,7 +52,7 @@ namespace QualityStats.Services.Settings
             set
             {
                 if (_settings == null)
-                    _settings = new QualityStatsSystemSettings();
+                    LoadSettings();
 
                 _settings.NumberofDaysBetweenSubscriptionFileDownloads = value.ToString();
                 SaveSettings();
@@ -78,7 +78,7 @@ namespace QualityStats.Services.Settings
             set
             {
                 if (_settings == null)
-                    _settings = new QualityStatsSystemSettings();
+                    LoadSettings();
                 _settings.SubscriptionFileLastModified = value.ToString();
                 SaveSettings();
             }
@@ -103,7 +103,7 @@ namespace QualityStats.Services.Settings
             set
             {
                 if (_settings == null)
-                    _settings = new QualityStatsSystemSettings();
+                    LoadSettings();
                 _settings.SubscriptionFileLastChecked = value.ToString();
                 SaveSettings();
             }

@@ -39,7 +39,7 @@ namespace QualityStats.Services.Settings
             set
             {
                 if (_settings == null)
-                    _settings = new QualityStatsUserSettings();
+                    LoadSettings();
 
                 _settings.UserOptedIn = value.ToString();
                 SaveSettings();
@@ -59,7 +59,7 @@ namespace QualityStats.Services.Settings
             set
             {
                 if (_settings == null)
-                    _settings = new QualityStatsUserSettings();
+                    LoadSettings();
 
                 _settings.SessionInformation.SessionID = value;
                 SaveSettings();
@@ -78,7 +78,7 @@ namespace QualityStats.Services.Settings
             set
             {
                 if (_settings == null)
-                    _settings = new QualityStatsUserSettings();
+                    LoadSettings();
 
                 _settings.SessionInformation.SessionCreated = value;
                 SaveSettings();
@@ -97,7 +97,7 @@ namespace QualityStats.Services.Settings
             set
             {
                 if (_settings == null)
-                    _settings = new QualityStatsUserSettings();
+                    LoadSettings();
 
                 _settings.SessionInformation.LastEventLogged = value;
                 SaveSettings();
