@@ -193,7 +193,8 @@ namespace SystemUpdate.Tests.CommandLauncher
         public void GivesUpWhenNoServiceAnswers()
         {
             string output;
-            Launch("/execute sh /arguments -c true /directory " + scratch + " /type COMMAND", out output);
+            // Nothing ran the command (it would exit 3): the launcher's int.MinValue comes back, of which Linux keeps the low byte.
+            Assert.Equal(int.MinValue & 0xFF, Launch("/execute sh /arguments -c 'exit 3' /directory " + scratch + " /type COMMAND", out output));
             Assert.Contains("Error executing command(Limited user-after a call to suservice)", Log);
         }
     }

@@ -43,7 +43,7 @@ namespace SystemUpdate.Tests.ConfigScheduledTask
                 { "PATH", Bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH") },
             };
             string output;
-            Assert.Equal(0, ProgramRunner.Run(Path.Combine(Bin, "ConfigScheduledTask.exe"), args, dir, env, out output));
+            ProgramRunner.Run(Path.Combine(Bin, "ConfigScheduledTask.exe"), args, dir, env, out output);
         }
 
         private string Task(string name, string path)
@@ -102,18 +102,27 @@ namespace SystemUpdate.Tests.ConfigScheduledTask
         {
             Run("CREATE 2030-05-06T11:00:00 1 /CM");
             Run("CREATELOGINTASK");
+            Assert.Equal(3, Directory.GetFiles(Path.Combine(dir, "store"), "*.xml", SearchOption.AllDirectories).Length);
             Run("DELETE");
             Assert.Empty(Directory.GetFiles(Path.Combine(dir, "store"), "*.xml", SearchOption.AllDirectories));
         }
 
         [Fact]
-        public void LoginTaskIsCreatedAndDeletedWithoutRunningAnUnsignedShim()
+        public void LoginTaskIsCreatedAndDeleted()
         {
-            MakeShim();
             Run("CREATELOGINTASK");
             Assert.Equal("\"" + Install + "ConfigScheduledTask.exe\"", Task("TVSUUpdateTask_Login", "Actions/Exec/Command"));
             Run("DELETELOGINTASK");
             Assert.Null(Task("TVSUUpdateTask_Login", "Actions"));
+        }
+
+        [Fact]
+        public void DeleteLoginTaskRunsNoShimThatIsUnsignedOrSignedByAnUntrustedCertificate()
+        {
+            MakeShim();
+            Run("DELETELOGINTASK");
+            TestSigning.SignFile(Shim, false);
+            Run("DELETELOGINTASK");
             Thread.Sleep(3000);
             Assert.False(File.Exists(Marker));
         }

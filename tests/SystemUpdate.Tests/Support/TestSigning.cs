@@ -22,17 +22,7 @@ namespace SystemUpdate.Tests.Support
             {
                 if (certificate != null) return;
                 var rsa = new RSACryptoServiceProvider(2048) { PersistKeyInCsp = false };
-                var builder = new Mono.Security.X509.X509CertificateBuilder(3)
-                {
-                    SerialNumber = Guid.NewGuid().ToByteArray(),
-                    IssuerName = Name,
-                    SubjectName = Name,
-                    NotBefore = DateTime.UtcNow.AddHours(-1),
-                    NotAfter = DateTime.UtcNow.AddDays(1),
-                    SubjectPublicKey = rsa,
-                    Hash = "SHA256",
-                };
-                var cert = new X509Certificate2(builder.Sign(rsa));
+                X509Certificate2 cert = NewCertificate(Name, rsa);
                 using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
                 {
                     store.Open(OpenFlags.ReadWrite);
@@ -43,6 +33,21 @@ namespace SystemUpdate.Tests.Support
                 key = rsa;
                 certificate = cert;
             }
+        }
+
+        private static X509Certificate2 NewCertificate(string name, RSA rsa)
+        {
+            var builder = new Mono.Security.X509.X509CertificateBuilder(3)
+            {
+                SerialNumber = Guid.NewGuid().ToByteArray(),
+                IssuerName = name,
+                SubjectName = name,
+                NotBefore = DateTime.UtcNow.AddHours(-1),
+                NotAfter = DateTime.UtcNow.AddDays(1),
+                SubjectPublicKey = rsa,
+                Hash = "SHA256",
+            };
+            return new X509Certificate2(builder.Sign(rsa));
         }
 
         // Adds an enveloped XML signature over the whole document, with the signer's certificate in KeyInfo.
@@ -62,12 +67,14 @@ namespace SystemUpdate.Tests.Support
             doc.Save(path);
         }
 
-        // Writes an Authenticode signature into the PE file.
-        public static void SignFile(string pePath)
+        // Writes an Authenticode signature into the PE file, made with the trusted test certificate or one that no store trusts.
+        public static void SignFile(string pePath, bool trusted = true)
         {
             Init();
-            var formatter = new AuthenticodeFormatter { RSA = key, Hash = "SHA256" };
-            formatter.Certificates.Add(new Mono.Security.X509.X509Certificate(certificate.RawData));
+            RSA signer = trusted ? key : new RSACryptoServiceProvider(2048) { PersistKeyInCsp = false };
+            X509Certificate2 cert = trusted ? certificate : NewCertificate("CN=SystemUpdate Tests Untrusted", signer);
+            var formatter = new AuthenticodeFormatter { RSA = signer, Hash = "SHA256" };
+            formatter.Certificates.Add(new Mono.Security.X509.X509Certificate(cert.RawData));
             if (!formatter.Sign(pePath)) throw new InvalidOperationException("Authenticode signing failed: " + pePath);
         }
     }
