@@ -7,7 +7,6 @@ using System.Linq;
 using System.ServiceProcess;
 using System.Threading.Tasks;
 using Microsoft.CSharp;
-using Microsoft.Win32;
 using SystemUpdate.Tests.Client;
 using SystemUpdate.Tests.Support;
 using Telrevex.Common.NamedPipes;
@@ -149,15 +148,6 @@ namespace SystemUpdate.Tests.CommandLauncher
             var update = new Update { Package = processor.Package, LocalPath = package, FileName = "su01.xml", RepositoryType = RepositoryTypes.LOCAL };
             // The update as the scheduled search saves it for the service (018 CommandLineParameters.SearchForUpdates).
             SecondaryDataBase.Instance.SaveDatabase(new Dictionary<string, Update> { { update.Id, update } }, new Dictionary<Update, string> { { update, update.Id } });
-            // The install folder's language resources that the engine reads (its Windows paths name these files under Mono).
-            RegistryKey product = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Evritra\System Update");
-            object installDir = product.GetValue("InstallationDir");
-            product.SetValue("InstallationDir", scratch);
-            product.SetValue("DefaultLanguage", "EN");
-            product.Flush();
-            Directory.CreateDirectory(scratch + @"\resources\translated/EN");
-            File.WriteAllText(scratch + @"\resources\noTranslated\strings\NoTranslatedResources.rpo", "");
-            File.WriteAllText(scratch + @"\resources\translated\EN\strings\TranslatedResources.rpo", "");
             using (Process service = StartService(new Dictionary<string, string> { { "SYSTEMUPDATE_SCM_DIR", env["SYSTEMUPDATE_SCM_DIR"] } }))
             {
                 try
@@ -173,8 +163,6 @@ namespace SystemUpdate.Tests.CommandLauncher
                 finally
                 {
                     service.Kill();
-                    product.SetValue("InstallationDir", installDir ?? "");
-                    product.Close();
                 }
             }
         }
