@@ -72,7 +72,7 @@ namespace Tvsukernel.CustomControls
 
         private string GetStatus(Tvsu.Beans.UpdateStatus status)
         {
-            string statusText = status.ToString();
+            string statusText = Telrevex.Util.EnumName.Of(status);
             switch (status)
             {
                 case UpdateStatus.DEFERRED:

@@ -1570,7 +1570,7 @@ namespace Tvsukernel.Logic
                 strOldVer += "," + upd.Package.Version;
                 string strUserRight = (System.Environment.UserName.Contains("evritra_tmp_") ? "user" : "admin");
 
-                Tvsu.Util.MetricCollection.InstallUpdate(Tvsu.Util.MetricCollection.LaunchMode, upd.Id, upd.Title, upd.Package.Severity.Type.ToString(), "canceled", upd.RepositoryType.ToString(), strOldVer, strUserRight, "Cancelled-ACAdapterNotPluggedIn", "");
+                Tvsu.Util.MetricCollection.InstallUpdate(Tvsu.Util.MetricCollection.LaunchMode, upd.Id, upd.Title, Telrevex.Util.EnumName.Of(upd.Package.Severity.Type), "canceled", upd.RepositoryType.ToString(), strOldVer, strUserRight, "Cancelled-ACAdapterNotPluggedIn", "");
             }
         }
 

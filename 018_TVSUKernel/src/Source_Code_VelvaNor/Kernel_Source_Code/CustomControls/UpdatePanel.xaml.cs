@@ -372,7 +372,7 @@ namespace Tvsukernel.CustomControls
         }
         private string GetStatus(Tvsu.Beans.UpdateStatus status)
         {
-            string rValue = status.ToString();
+            string rValue = Telrevex.Util.EnumName.Of(status);
             switch (status)
             {
                 case Tvsu.Beans.UpdateStatus.DEFERRED:

@@ -325,7 +325,7 @@ namespace Tvsukernel.CustomControls
         // meaningful to show to the user
         private string GetStatus(UpdateStatus status)
         {
-            string s = status.ToString();
+            string s = Telrevex.Util.EnumName.Of(status);
             switch (status)
             {
                 case UpdateStatus.DEFERRED:

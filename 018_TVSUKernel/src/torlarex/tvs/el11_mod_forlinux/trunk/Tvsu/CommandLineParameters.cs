@@ -217,7 +217,7 @@ namespace Tvsukernel
         {
             try
             {
-                string rebootType = u.Package.Reboot == null ? "default" : u.Package.Reboot.Type.ToString();
+                string rebootType = u.Package.Reboot == null ? "default" : EnumName.Of(u.Package.Reboot.Type);
 
                 bool fromSupportCenter = ((u.RepositoryType == Tvsu.Beans.RepositoryTypes.SUPPORTCENTER || u.RepositoryType == Tvsu.Beans.RepositoryTypes.MARINESUPPORTCENTER) &&
                     StringUtilities.Compare(EnvironmentManager.Instance.IgnoreLocalLicense, "YES", true));
@@ -1404,7 +1404,7 @@ namespace Tvsukernel
                         if (this.arrPackageType.Contains("others") && !updatelist.Contains(update))
                             updatelist.Add(update);
                     }
-                    else if (this.arrPackageType.Contains(update.Package.PackageType.Type.ToString().ToLower())
+                    else if (this.arrPackageType.Contains(EnumName.Of(update.Package.PackageType.Type).ToLower())
                         && !updatelist.Contains(update))
                     {
                         updatelist.Add(update);
@@ -1428,7 +1428,7 @@ namespace Tvsukernel
                         if (!updatelist.Contains(update))
                             updatelist.Add(update);
                     }
-                    else if (this.arrRebootType.Contains(update.Package.Reboot.Type.ToString()) && !updatelist.Contains(update))
+                    else if (this.arrRebootType.Contains(EnumName.Of(update.Package.Reboot.Type)) && !updatelist.Contains(update))
                     {
                         updatelist.Add(update);
                     }
@@ -1489,7 +1489,7 @@ namespace Tvsukernel
                 string detectVersionForMetric = string.Empty == detectVersion ? "none" : detectVersion;
                 detectVersionForMetric = detectVersionForMetric + "," + upd.Package.Version;
 
-                MetricCollection.InstallUpdate(MetricCollection.LaunchMode, upd.Id, upd.Title, upd.Package.Severity.Type.ToString(),
+                MetricCollection.InstallUpdate(MetricCollection.LaunchMode, upd.Id, upd.Title, EnumName.Of(upd.Package.Severity.Type),
                     "canceled", upd.RepositoryType.ToString(), detectVersionForMetric, client, reason, "");
             }
         }
@@ -2422,8 +2422,8 @@ namespace Tvsukernel
 
                         childnodeList.Add("Version", up.Package.Version);
                         childnodeList.Add("InstalledVersion", up.Package.InstalledVersion);
-                        childnodeList.Add("Severity", up.Package.Severity.Type.ToString());
-                        childnodeList.Add("RebootType", up.Package.Reboot.Type.ToString());
+                        childnodeList.Add("Severity", EnumName.Of(up.Package.Severity.Type));
+                        childnodeList.Add("RebootType", EnumName.Of(up.Package.Reboot.Type));
                         childnodeList.Add("DownloadSize", up.DownloadSize.ToString());
                         childnodeList.Add("DiskSpaceNeeded", up.DiskSpaceNeeded.ToString());
 
