@@ -40,7 +40,7 @@ namespace Tvsu.Beans
         INVALID = 17,
         ActionNeeded = 18,
         COREQ = 19,
-        DOWNLOADED = 20,
+        DOWNLOADED = DEFERRED,
         DOWNLOAD_SUCCESS = DOWNLOADED,
         UPDOWN_NOT_ALLOWED_INC = 21,
         UPDOWN_NOT_ALLOWED_DEC = 22

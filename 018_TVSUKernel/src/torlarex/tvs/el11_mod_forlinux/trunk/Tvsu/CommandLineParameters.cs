@@ -1816,7 +1816,7 @@ namespace Tvsukernel
 
                                     foreach (Update up in updates)
                                     {
-                                        if (Tvsu.Beans.UpdateStatus.DOWNLOAD_SUCCESS == up.Status)
+                                        if (Tvsu.Beans.UpdateStatus.DOWNLOAD_SUCCESS != up.Status)
                                         {
                                             outOfDateNumber += 1;
                                         }
