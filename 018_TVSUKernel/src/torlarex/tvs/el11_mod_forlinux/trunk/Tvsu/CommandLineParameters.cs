@@ -1039,7 +1039,7 @@ namespace Tvsukernel
                 {
                     string RS = hasRebootForced ? NlsResources.Instance.TranslatedStrings["S_REBOOT"] : NlsResources.Instance.TranslatedStrings["S_SHUTDOWN"];
                     message = NlsResources.Instance.TranslatedStrings["SCHEDULE_CRITICAL_MESSAGEBOX_CONTENT"];
-                    message = message.Replace("?????", RS) + "\n\n";
+                    message = message.Replace("%1", RS) + "\n\n";
                 }
                 
                 updateTitles = string.Empty;
