@@ -1,0 +1,113 @@
+// Tvsukernel's classic /CM mode (CommandLineParameters), created as Startup.LaunchCommandLine creates it, over a local-folder
+// repository of hand-made packages. Mono cannot compile StartCommanLineParameters itself (its -rebootprompt branch names the
+// WPF dialog Messages), so the tests take the steps it takes, in its order: ValidateArguments, SearchForUpdates,
+// FilterUpdates (then the -packagetypes filter), and for INSTALL the first round of DownloadAndInstallSpecificUpdates.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Win32;
+using SystemUpdate.Tests.Client;
+using SystemUpdate.Tests.Support;
+using Tvsu.Beans;
+using Tvsukernel;
+using Xunit;
+
+namespace SystemUpdate.Tests.Kernel
+{
+    public class CommandLineParametersTests : IClassFixture<EngineFixture>
+    {
+        private readonly EngineFixture engine;
+        private readonly CommandLineParameters cmdLine = new CommandLineParameters();
+
+        public CommandLineParametersTests(EngineFixture engine)
+        {
+            this.engine = engine;
+        }
+
+        private object Step(string name, params object[] args)
+        {
+            return typeof(CommandLineParameters).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(cmdLine, args);
+        }
+
+        private static Update[] Updates => (Update[])typeof(CommandLineParameters).GetField("updates", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+        // Validates the arguments, then searches and filters as the classic mode does; the updates it would act on.
+        private Update[] SearchAndFilter(string arguments)
+        {
+            Assert.True((bool)Step("ValidateArguments", (object)arguments.Split(' ')));
+            Step("SearchForUpdates");
+            Step("FilterUpdates");
+            return Updates;
+        }
+
+        [Fact]
+        public void RejectsFewerThanFourArgumentsAndUnknownFlags()
+        {
+            // StartCommanLineParameters returns at once, doing nothing, when ValidateArguments refuses.
+            Assert.False((bool)Step("ValidateArguments", (object)new[] { "-search", "A", "-action" }));
+            Assert.False((bool)Step("ValidateArguments", (object)new[] { "-search", "A", "-action", "LIST", "-quiet" }));
+        }
+
+        [Fact]
+        public void CriticalSearchLeavesOutANonCriticalUpdate()
+        {
+            string repository = Path.Combine(engine.Dir, "cm-critical");
+            engine.Descriptor(repository, "cmca", EngineFixture.Holds);
+            Assert.Equal(new[] { "cmca" }, SearchAndFilter("-search A -action LIST -repository " + repository).Select(u => u.Id));
+            Assert.Empty(SearchAndFilter("-search C -action LIST -repository " + repository));
+        }
+
+        [Fact]
+        public void PackageTypesFilterByType()
+        {
+            string repository = Path.Combine(engine.Dir, "cm-types");
+            engine.Descriptor(repository, "cmta", EngineFixture.Holds, packageType: 2);
+            engine.Descriptor(repository, "cmtb", EngineFixture.Holds, packageType: 1);
+            engine.Descriptor(repository, "cmtc", EngineFixture.Holds, packageType: 4);
+            SearchAndFilter("-search A -action LIST -packagetypes 24 -repository " + repository);
+            Update[] kept = (Update[])Step("FilterUpdatesByPackageType", (object)Updates);
+            Assert.Equal(new[] { "cmta", "cmtc" }, kept.Select(u => u.Id).OrderBy(id => id));
+        }
+
+        [Fact]
+        public void InstallActionInstallsTheDefaultRebootUpdate()
+        {
+            string repository = Path.Combine(engine.Dir, "cm-install"), dir = Directory.CreateDirectory(Path.Combine(repository, "cmia")).FullName;
+            engine.Installer(Path.Combine(dir, "cmia.exe"));
+            TestSigning.SignFile(Path.Combine(dir, "cmia.exe"));
+            engine.Descriptor(repository, "cmia", EngineFixture.Holds, "<Installer>" + EngineFixture.FileEntry(dir, "cmia.exe") + "</Installer>");
+
+            Update[] firstRound = SearchAndFilter("-search A -action INSTALL -noicon -nolicense -repository " + repository);
+            object[] args = { firstRound };
+            Step("DownloadAndInstallSpecificUpdates", args);
+            Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, ((Update[])args[0]).Single().Status);
+            Assert.NotNull(Registry.LocalMachine.OpenSubKey(engine.Keys + @"\cmia"));
+        }
+
+        [Fact]
+        public void LoginTaskDeletesTheLogOnScheduledTask()
+        {
+            // The log-on task as ConfigScheduledTask makes it, in the schtasks stand-in's store that the programs find through PATH.
+            string bin = AppDomain.CurrentDomain.BaseDirectory, store = Path.Combine(engine.Dir, "tasks"), path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("SCHTASKS_STORE", store);
+            Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + path);
+            try
+            {
+                Assert.Equal(0, ProgramRunner.Run(Path.Combine(bin, "schtasks.exe"), "/Create /TN \"TELREVEX\\TVSUUpdateTask_Login\" /XML \""
+                    + Path.Combine(bin, "TVSUUpdateTask_Login.xml") + "\" /F", engine.Dir, null, out string output));
+                Assert.True(File.Exists(Path.Combine(store, "TELREVEX", "TVSUUpdateTask_Login.xml")), output);
+
+                Assert.True((bool)Step("ValidateArguments", (object)new[] { "-search", "C", "-action", "INSTALL", "logintask" }));
+                Assert.True(cmdLine.IsLoginSchedule);
+                Step("UpdateScheduleTask");
+                Assert.False(File.Exists(Path.Combine(store, "TELREVEX", "TVSUUpdateTask_Login.xml")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                Environment.SetEnvironmentVariable("SCHTASKS_STORE", null);
+            }
+        }
+    }
+}
