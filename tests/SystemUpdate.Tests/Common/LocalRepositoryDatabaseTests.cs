@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Telrevex.LocalRepositoryDatabase;
@@ -22,15 +21,6 @@ namespace SystemUpdate.Tests.Common
         {
             if (Environment.GetEnvironmentVariable("ALLUSERSPROFILE") == null)
                 Environment.SetEnvironmentVariable("ALLUSERSPROFILE", Path.Combine(Path.GetTempPath(), "lr004-allusers"));
-            // The manager reads its copy of the schema through a URI, where Mono turns '\' into '/':
-            // link that spelling of its session folder to the one the file calls use.
-            string session = Path.Combine(Environment.GetEnvironmentVariable("ALLUSERSPROFILE"), @"Evritra\SystemUpdate\sessionSE");
-            string mapped = session.Replace('\\', '/');
-            if (!Directory.Exists(mapped))
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(mapped));
-                Process.Start("ln", "-sfn \"" + session + "\" \"" + mapped + "\"").WaitForExit();
-            }
             LocalRepositoryDatabaseManager.Logger = new NullLogger();
             string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lr004-" + Guid.NewGuid().ToString("N"))).FullName;
 
