@@ -113,7 +113,14 @@ namespace SystemUpdate.Tests.Client
         }
     }
 
-    public class SuSdkTests : IClassFixture<EngineFixture>
+    // The engine is one per process (SuSdk.Instance, its settings and proxy): the test classes that drive it share one fixture.
+    [CollectionDefinition("Engine")]
+    public class EngineCollection : ICollectionFixture<EngineFixture>
+    {
+    }
+
+    [Collection("Engine")]
+    public class SuSdkTests
     {
         private readonly EngineFixture engine;
 

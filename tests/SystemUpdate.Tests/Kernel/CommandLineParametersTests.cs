@@ -15,7 +15,8 @@ using Xunit;
 
 namespace SystemUpdate.Tests.Kernel
 {
-    public class CommandLineParametersTests : IClassFixture<EngineFixture>
+    [Collection("Engine")]
+    public class CommandLineParametersTests
     {
         private readonly EngineFixture engine;
         private readonly CommandLineParameters cmdLine = new CommandLineParameters();
