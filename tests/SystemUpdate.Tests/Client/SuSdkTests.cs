@@ -68,7 +68,7 @@ namespace SystemUpdate.Tests.Client
             // A package type is read from descriptors of version 2.30.
             File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + (packageType == null ? "" : "<?pcdDescriptor version=\"0230\"?>") + "<Package name=\"" + id.ToUpper() + "\" id=\"" + id
                 + "\" version=\"1.0\" hide=\"False\"><Title default=\"EN\"><Desc id=\"EN\">Update " + id + "</Desc></Title><Severity type=\"2\" />"
-                + "<Reboot type=\"0\" />" + (packageType == null ? "" : "<PackageType type=\"" + packageType + "\" />") + "<Install type=\"cmd\" default=\"EN\" rc=\"0\"><Cmdline id=\"EN\">%PACKAGEPATH%\\" + id + ".exe " + id
+                + "<Reboot type=\"0\" /><DiskSpaceNeeded>4096</DiskSpaceNeeded>" + (packageType == null ? "" : "<PackageType type=\"" + packageType + "\" />") + "<Install type=\"cmd\" default=\"EN\" rc=\"0\"><Cmdline id=\"EN\">%PACKAGEPATH%\\" + id + ".exe " + id
                 + "</Cmdline></Install>"
                 + "<DetectInstall><_RegistryKey><Key>HKLM\\" + Keys + "\\" + id + "</Key></_RegistryKey></DetectInstall>"
                 + "<Dependencies>" + dependencies + "</Dependencies><Files>" + files + "</Files></Package>");

@@ -6,10 +6,13 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Xml.Linq;
 using Microsoft.Win32;
 using SystemUpdate.Tests.Client;
 using SystemUpdate.Tests.Support;
+using XmlHelp = Telrevex.XmlHelp.XmlHelp;
 using Tvsu.Beans;
+using Tvsu.Environment;
 using Tvsukernel;
 using Xunit;
 
@@ -48,6 +51,25 @@ namespace SystemUpdate.Tests.Kernel
             // StartCommanLineParameters returns at once, doing nothing, when ValidateArguments refuses.
             Assert.False((bool)Step("ValidateArguments", (object)new[] { "-search", "A", "-action" }));
             Assert.False((bool)Step("ValidateArguments", (object)new[] { "-search", "A", "-action", "LIST", "-quiet" }));
+        }
+
+        [Fact]
+        public void EServiceSearchWritesTheApplicableUpdatesAndItsProgress()
+        {
+            // /CM SEARCH: StartCommanLineParametersForEService names its two files, then takes these steps.
+            string repository = Path.Combine(engine.Dir, "cm-eservice"), session = EnvironmentManager.GetAppDataFolder() + "sessionSE\\";
+            engine.Descriptor(repository, "cmsa", EngineFixture.Holds);
+            engine.Descriptor(repository, "cmsb", EngineFixture.Fails);
+            EnvironmentManager.Instance.AryStrLocalRepositories = new[] { repository };
+            typeof(CommandLineParameters).GetField("strXmlFileForEService", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, XmlHelp.StrXmlFileForEService = session + "searchresult.xml");
+            typeof(CommandLineParameters).GetField("strProgressFileForEService", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, XmlHelp.StrProgressFileForEService = session + "searchprogress.xml");
+            foreach (string step in new[] { "CleanUpBeforeEServiceSearch", "SearchForUpdatesEService", "SaveDatabase", "LogSearchResultForEService" })
+                Step(step);
+
+            Assert.Equal(new[] { "cmsa" }, XDocument.Load(session + "searchresult.xml").Root.Elements("Package").Select(p => (string)p.Attribute("id")));
+            XElement progress = XDocument.Load(session + "searchprogress.xml").Root;
+            Assert.Equal("Finished", (string)progress.Element("Step"));
+            Assert.Equal("100", (string)progress.Element("Percentage"));
         }
 
         [Fact]
