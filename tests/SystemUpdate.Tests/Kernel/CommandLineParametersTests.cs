@@ -56,15 +56,23 @@ namespace SystemUpdate.Tests.Kernel
         [Fact]
         public void EServiceSearchWritesTheApplicableUpdatesAndItsProgress()
         {
-            // /CM SEARCH: StartCommanLineParametersForEService names its two files, then takes these steps.
+            // /CM SEARCH: StartCommanLineParametersForEService sets the EService mode and names its two files, then takes these steps.
             string repository = Path.Combine(engine.Dir, "cm-eservice"), session = EnvironmentManager.GetAppDataFolder() + "sessionSE\\";
             engine.Descriptor(repository, "cmsa", EngineFixture.Holds);
             engine.Descriptor(repository, "cmsb", EngineFixture.Fails);
             EnvironmentManager.Instance.AryStrLocalRepositories = new[] { repository };
             typeof(CommandLineParameters).GetField("strXmlFileForEService", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, XmlHelp.StrXmlFileForEService = session + "searchresult.xml");
             typeof(CommandLineParameters).GetField("strProgressFileForEService", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, XmlHelp.StrProgressFileForEService = session + "searchprogress.xml");
-            foreach (string step in new[] { "CleanUpBeforeEServiceSearch", "SearchForUpdatesEService", "SaveDatabase", "LogSearchResultForEService" })
-                Step(step);
+            EnvironmentManager.BOOBEUpdate = EnvironmentManager.BEServiceMode = true;
+            try
+            {
+                foreach (string step in new[] { "CleanUpBeforeEServiceSearch", "SearchForUpdatesEService", "SaveDatabase", "LogSearchResultForEService" })
+                    Step(step);
+            }
+            finally
+            {
+                EnvironmentManager.BOOBEUpdate = EnvironmentManager.BEServiceMode = false;
+            }
 
             Assert.Equal(new[] { "cmsa" }, XDocument.Load(session + "searchresult.xml").Root.Elements("Package").Select(p => (string)p.Attribute("id")));
             XElement progress = XDocument.Load(session + "searchprogress.xml").Root;
