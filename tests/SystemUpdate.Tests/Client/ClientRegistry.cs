@@ -8,7 +8,7 @@ using Tvsu.Environment;
 namespace SystemUpdate.Tests.Client
 {
     /// <summary>Writes the settings that System Update's installer puts in the registry, as EnvironmentManager reads them
-    /// (Mono's file registry under MONO_REGISTRY_PATH), and the folders the client writes to. The install folder is the
+    /// (Mono's file registry under MONO_REGISTRY_PATH, which the test settings name), and the folders the client writes to. The install folder is the
     /// test's output folder, which holds the engine's files (resources\, egather\, the schemas) through its project reference.</summary>
     static class ClientRegistry
     {
@@ -25,8 +25,6 @@ namespace SystemUpdate.Tests.Client
 
         public static void Seed()
         {
-            if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
-                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "client014-registry"));
             // The data the client keeps (session copies, update database, history) starts empty in each test run.
             if (Environment.GetEnvironmentVariable("ALLUSERSPROFILE") == null)
                 Environment.SetEnvironmentVariable("ALLUSERSPROFILE", Path.Combine(Path.GetTempPath(), "client014-allusers-" + Guid.NewGuid().ToString("N")));

@@ -20,7 +20,7 @@ namespace SystemUpdate.Tests.Common
         public void EachRepositoryOfASessionIsAnsweredFromItsOwnDatabaseOrFolders()
         {
             if (Environment.GetEnvironmentVariable("ALLUSERSPROFILE") == null)
-                Environment.SetEnvironmentVariable("ALLUSERSPROFILE", Path.Combine(Path.GetTempPath(), "lr004-allusers"));
+                Environment.SetEnvironmentVariable("ALLUSERSPROFILE", Path.Combine(Path.GetTempPath(), "lr004-allusers-" + Guid.NewGuid().ToString("N")));
             LocalRepositoryDatabaseManager.Logger = new NullLogger();
             string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lr004-" + Guid.NewGuid().ToString("N"))).FullName;
 

@@ -6,6 +6,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Xml;
 using System.Xml.Linq;
 using Microsoft.Win32;
 using SystemUpdate.Tests.Client;
@@ -75,7 +77,13 @@ namespace SystemUpdate.Tests.Kernel
             }
 
             Assert.Equal(new[] { "cmsa" }, XDocument.Load(session + "searchresult.xml").Root.Elements("Package").Select(p => (string)p.Attribute("id")));
-            XElement progress = XDocument.Load(session + "searchprogress.xml").Root;
+            // The search's progress thread is a foreground thread: the program ends once it has written its last step.
+            XElement progress = null;
+            for (int wait = 0; wait < 300 && (string)progress?.Element("Step") != "Finished"; wait++)
+            {
+                Thread.Sleep(100);
+                try { progress = XDocument.Load(session + "searchprogress.xml").Root; } catch (XmlException) { } catch (IOException) { }
+            }
             Assert.Equal("Finished", (string)progress.Element("Step"));
             Assert.Equal("100", (string)progress.Element("Percentage"));
         }

@@ -19,11 +19,9 @@ namespace SystemUpdate.Tests.QualityStats
             + "<AppList><App AppId=\"tvsu\" ReportUsageStatistics=\"true\" /><App AppId=\"other\" ReportUsageStatistics=\"false\" /></AppList></QualityStatsSubscription>";
         readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "qs017-" + Guid.NewGuid().ToString("N"))).FullName;
 
-        // The registry the code reads: Mono's file registry, in a scratch folder unless another test chose one first.
+        // The registry the code reads: Mono's file registry, under the MONO_REGISTRY_PATH that the test settings name.
         static RegistryKey Key(string path)
         {
-            if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
-                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "qs017-registry"));
             return Registry.LocalMachine.CreateSubKey(path);
         }
 
