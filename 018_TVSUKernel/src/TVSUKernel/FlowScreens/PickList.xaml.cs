@@ -18,6 +18,7 @@ using System.Net.NetworkInformation;
 using System.ServiceProcess;
 using Tvsu.Environment;
 using Win32 = Microsoft.Win32;
+using SeverityEnum = Telrevex.XmlPackageProcessor.SeverityType;
 
 namespace Tvsukernel.FlowScreens
 {

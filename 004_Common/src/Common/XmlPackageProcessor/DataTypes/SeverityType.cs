@@ -38,6 +38,7 @@ namespace Telrevex.XmlPackageProcessor
         RECOMMENDED = Recommended,
         OPTIONAL = Optional,
         OFFER = Offer,
+        OBSOLESCENT = Extra,
         ON_EXIT_WINDOW_SHUTDOWN = 11,
         Url = 12,
         DO_NOT_INSTALL = 13
