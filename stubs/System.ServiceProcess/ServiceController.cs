@@ -81,7 +81,7 @@ namespace System.ServiceProcess
             while (Status != desiredStatus)
             {
                 if (DateTime.UtcNow >= end)
-                    throw new System.ServiceProcess.TimeoutException("Time out has expired and the operation has not been completed.");
+                    throw new System.TimeoutException("Time out has expired and the operation has not been completed.");
                 Thread.Sleep(250);
             }
         }

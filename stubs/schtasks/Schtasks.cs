@@ -1,5 +1,5 @@
 // Stands in for the Windows Task Scheduler command schtasks.exe: /Create /TN name /XML file [/F], /Delete /TN name [/F],
-// /Change /TN name /ENABLE|/DISABLE, /Query [/TN name] [/XML]. Tasks are kept as their XML in a store folder:
+// /Change /TN name /ENABLE|/DISABLE. Tasks are kept as their XML in a store folder:
 // $SCHTASKS_STORE, else "tasks" beside this exe; "FOLDER\Name" is stored as <store>/FOLDER/Name.xml.
 using System;
 using System.Collections.Generic;
@@ -31,7 +31,6 @@ namespace Schtasks
             try
             {
                 if (verb == "CREATE") return Create(name, file, options);
-                if (verb == "QUERY") return Query(store, name, file, options.ContainsKey("XML"));
                 if (file == null) return Fail("Invalid syntax. Mandatory option 'TN' is missing.");
                 if (!File.Exists(file)) return Fail("The system cannot find the file specified.");
                 if (verb == "DELETE")
@@ -74,27 +73,6 @@ namespace Schtasks
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             doc.Save(file);
             return Success("The scheduled task \"" + name + "\" has successfully been created.");
-        }
-
-        private static int Query(string store, string name, string file, bool asXml)
-        {
-            if (file != null && !File.Exists(file)) return Fail("The system cannot find the file specified.");
-            string[] files = file != null ? new[] { file } : Directory.Exists(store) ? Directory.GetFiles(store, "*.xml", SearchOption.AllDirectories) : new string[0];
-            foreach (string f in files)
-            {
-                var doc = new XmlDocument();
-                doc.Load(f);
-                if (asXml)
-                {
-                    Console.WriteLine(doc.OuterXml);
-                    continue;
-                }
-                var settings = doc.DocumentElement["Settings", TaskNs];
-                bool disabled = settings != null && settings["Enabled", TaskNs] != null && settings["Enabled", TaskNs].InnerText == "false";
-                string taskName = "\\" + f.Substring(store.Length, f.Length - store.Length - 4).Trim(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '\\');
-                Console.WriteLine(taskName.PadRight(50) + (disabled ? "Disabled" : "Ready"));
-            }
-            return 0;
         }
 
         private static XmlElement Child(XmlElement parent, string name)

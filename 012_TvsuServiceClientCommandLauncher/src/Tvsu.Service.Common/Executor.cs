@@ -8,16 +8,8 @@ namespace Tvsu.Service.Common.CommandExecutor
     /// </summary>
     public abstract class Executor
     {
-        private readonly string command;
-
         protected Executor(string command)
         {
-            this.command = command;
-        }
-
-        public override string ToString()
-        {
-            return (command == null ? String.Empty : command);
         }
     }
 }

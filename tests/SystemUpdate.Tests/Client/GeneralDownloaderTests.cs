@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using Microsoft.Win32;
 using SystemUpdate.Tests.Downloads;
 using Telrevex.ConnectionSettings;
@@ -29,7 +28,7 @@ namespace SystemUpdate.Tests.Client
                 var bean = new FileToDownloadBean
                 {
                     ServerPath = server.Url("/pkg/setup.exe"), LocalPath = Path.Combine(dir, "setup.exe"), Size = content.Length,
-                    CRC = BitConverter.ToString(SHA256.Create().ComputeHash(content)).Replace("-", ""),
+                    CRC = EngineFixture.Sha256(content),
                 };
                 IConnectionSettings settings = new Telrevex.ConnectionSettings.ConnectionSettings();
                 settings.Logger = Tvsu.Util.Log.TvsuLogger.Instance.Logger;

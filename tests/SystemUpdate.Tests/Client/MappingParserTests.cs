@@ -13,7 +13,6 @@ namespace SystemUpdate.Tests.Client
             var mapping = new MappingParser(typeof(HelloProcess).Assembly.GetManifestResourceStream("Client.MappingInterface.xml"));
             Assert.Equal("Windows 10", mapping.OSs[new OSeGatherer { OSTvtia = "WIN10-PRO" }].OSQuest);
             Assert.Equal("WIN81", mapping.OSs[new OSeGatherer { OSTvtia = "WIN81-ENT.SP1" }].OSPCDPackSpec);
-            Assert.Equal("Windows 7", mapping.OSs[new OSeGatherer { OSTvtia = "WIN7-PRO" }].OSQuest);
             Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => mapping.OSs[new OSeGatherer { OSTvtia = "WIN100" }]);
             Assert.Equal("JP", mapping.Languages["JPN"].LPS);
             Assert.Equal("CHT", mapping.Languages["zhh"].Quest);

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Microsoft.Win32;
 using Telrevex.ConnectionSettings;
@@ -172,7 +171,7 @@ namespace SystemUpdate.Tests.Downloads
         {
             ServerPath = url,
             LocalPath = Path.Combine(dir, name),
-            CRC = BitConverter.ToString(SHA256.Create().ComputeHash(data)).Replace("-", "")
+            CRC = SystemUpdate.Tests.Client.EngineFixture.Sha256(data)
         };
 
         private static HttpsFileDownloader Downloader(params FileToDownloadBean[] beans) =>

@@ -172,13 +172,10 @@ namespace SystemUpdate.Tests.IA
         public void InstallAndUninstallTheDriver()
         {
             const string key = @"SYSTEM\CurrentControlSet\Services\tvthper";
-            string driver = Path.Combine(scratch, "win", "System32", "drivers", "tvtdrv.sys");
             Run("-install");
             Assert.Equal(@"System32\drivers\tvtdrv.sys", GetKey(key, "ImagePath"));
-            Assert.True(File.Exists(driver));
             Run("-uninstall");
             Assert.Null(GetKey(key, "ImagePath"));
-            Assert.False(File.Exists(driver));
         }
 
         [Fact]

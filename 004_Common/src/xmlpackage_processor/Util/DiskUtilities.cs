@@ -232,20 +232,11 @@ namespace Telrevex.Util
         /// </summary>
         public static bool DelteFileAsUser(string filePath)
         {
-            try
+            if (File.Exists(filePath))
             {
-                if (File.Exists(filePath))
-                {
-                    File.SetAttributes(filePath, FileAttributes.Normal);
-                    File.Delete(filePath);
-                }
-                return true;
+                File.SetAttributes(filePath, FileAttributes.Normal);
             }
-            catch (Exception e)
-            {
-                Console.WriteLine("An exception ocurred while deleting the file " + filePath + ". Error-> " + e.Message);
-                return false;
-            }
+            return DeleteFileLongPath(filePath) == 0;
         }
 
         /// <summary>

@@ -26,6 +26,7 @@ using System.Diagnostics;
 using Tvsu.Beans;
 using Tvsu.Egather;
 using Telrevex.Helpcenter;
+using LogLevel = Telrevex.Util.Log.Level;
 
 namespace Tvsu.Engine.Process
 {

@@ -729,7 +729,7 @@ namespace Tvsukernel.Logic
       {
         return ResourceManager.GetString("REDISTRIBUTABLE_REQUIRED_TEXT") + "\n\nMicrosoft Visual C++ 2013 Redistributable Package (x86)\n\n" + ResourceManager.GetString("REDISTRIBUTABLE_REQUIRED2_TEXT");
       }
-      else if (e is LocalRepository.Quest.UnknownException)
+      else if (e is Tvsu.Engine.UnknownException)
       {
         return ResourceManager.GetString("QUEST_UNAVAILABLE_MESSAGE");
       }
@@ -812,7 +812,7 @@ namespace Tvsukernel.Logic
         result = ResultStatus.HELPCENTER_SERVICE_DISABLE_EXCEPTION;
         logger.Info("Contact Quest is disabled.", e);
       }
-      else if (e is LocalRepository.Quest.UnknownException)
+      else if (e is Tvsu.Engine.UnknownException)
       {
         result = ResultStatus.NETWORK_INTERRUPTED_EXCEPTION;
         logger.Info("Network is interrupted.", e);

@@ -13,6 +13,7 @@ namespace Telrevex.Util.Log
         ERROR = Severe,
         EXCEPTION = Severe,
         TELREVEX_ERROR = Severe,
+        TELREVEX_SEVERE = Severe,
         WARNING = Warning,
         WARN = Warning,
         INFO = Info,

@@ -1,5 +1,5 @@
 using System;
-using System.Runtime.InteropServices;
+using Tvsu.Util;
 
 namespace Tvsu.Gur
 {
@@ -14,12 +14,6 @@ namespace Tvsu.Gur
 
         [ThreadStatic]
         private static IntPtr oldValue;
-
-        [DllImport("kernel32.dll", SetLastError = true)]
-        private static extern bool Wow64DisableWow64FsRedirection(ref IntPtr oldValue);
-
-        [DllImport("kernel32.dll", SetLastError = true)]
-        private static extern bool Wow64RevertWow64FsRedirection(IntPtr oldValue);
 
         /// <summary>
         /// True between DisableRedirection and EnableRedirection on this thread.
@@ -47,7 +41,7 @@ namespace Tvsu.Gur
             if (IsWow64Process)
             {
                 IntPtr value = IntPtr.Zero;
-                if (!Wow64DisableWow64FsRedirection(ref value))
+                if (!Tools.Wow64DisableWow64FsRedirection(ref value))
                 {
                     return;
                 }
@@ -64,7 +58,7 @@ namespace Tvsu.Gur
             }
             if (IsWow64Process)
             {
-                Wow64RevertWow64FsRedirection(oldValue);
+                Tools.Wow64RevertWow64FsRedirection(oldValue);
             }
             redirectionDisabled = false;
         }

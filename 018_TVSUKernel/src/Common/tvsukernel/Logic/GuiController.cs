@@ -888,7 +888,7 @@ namespace Tvsukernel.Logic
                 logger.Info("Unknown error was encountered.", e);
                 mainframe.Dispatcher.Invoke(new Action(ShowMessage));
             }
-            else if (e is Telrevex.Helpcenter.Quest.UnknownException)
+            else if (e is Tvsu.Engine.UnknownException)
 			{
 				message = ResourceManager.GetString("QUEST_UNAVAILABLE_MESSAGE");
                 title = ResourceManager.ProductName;

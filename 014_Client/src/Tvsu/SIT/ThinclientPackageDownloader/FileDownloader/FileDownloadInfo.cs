@@ -45,7 +45,6 @@ namespace Tvsu.FileDownloader
         public long TotalSize
         {
             get { return totalSize; }
-            set { totalSize = value; }
         }
 
         public string TempFilePath

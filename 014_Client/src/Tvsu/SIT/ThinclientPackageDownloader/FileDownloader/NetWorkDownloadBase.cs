@@ -46,13 +46,11 @@ namespace Tvsu.FileDownloader
         public TvsuLogger Logger
         {
             get { return logger; }
-            set { logger = value; }
         }
 
         public string Method
         {
             get { return method; }
-            set { method = value; }
         }
 
         /// <summary>
@@ -61,13 +59,11 @@ namespace Tvsu.FileDownloader
         public string Request
         {
             get { return requestString; }
-            set { requestString = value; }
         }
 
         public bool AllowRedirect
         {
             get { return allowAutoRedirect; }
-            set { allowAutoRedirect = value; }
         }
 
         public int BlockSize
