@@ -13,9 +13,12 @@ namespace Evritra.CertificateValidation
         TrustOk = Trusted,
         VALID = Trusted,
         Valid = Trusted,
+        // Signed and intact, but the signer's chain is not trusted.
         Untrusted,
         NotFound,
         FileNotFound = NotFound,
-        FileNotExist = NotFound
+        FileNotExist = NotFound,
+        // No signature, a file altered after signing, or one that cannot be read.
+        Invalid
     }
 }

@@ -15,7 +15,7 @@ namespace Evritra.CertificateValidation
             doc.PreserveWhitespace = true;
             doc.XmlResolver = null;
             try { doc.Load(path); }
-            catch (XmlException) { return TrustStatus.Untrusted; }
+            catch (XmlException) { return TrustStatus.Invalid; }
             return GetTrustStatus(doc);
         }
 
@@ -24,7 +24,7 @@ namespace Evritra.CertificateValidation
             try
             {
                 XmlNodeList nodes = doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl);
-                if (nodes.Count != 1) return TrustStatus.Untrusted;
+                if (nodes.Count != 1) return TrustStatus.Invalid;
                 SignedXml signedXml = new SignedXml(doc);
                 signedXml.LoadXml((XmlElement)nodes[0]);
                 bool wholeDocument = false;
@@ -41,12 +41,12 @@ namespace Evritra.CertificateValidation
                         if (signer == null) signer = c2; else others.Add(c2);
                     }
                 }
-                if (!wholeDocument || signer == null || !signedXml.CheckSignature(signer, true)) return TrustStatus.Untrusted;
+                if (!wholeDocument || signer == null || !signedXml.CheckSignature(signer, true)) return TrustStatus.Invalid;
                 return ChainTrust.Check(signer, others);
             }
             catch (System.Exception)
             {
-                return TrustStatus.Untrusted;
+                return TrustStatus.Invalid;
             }
         }
     }

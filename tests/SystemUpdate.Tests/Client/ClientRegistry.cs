@@ -19,7 +19,7 @@ namespace SystemUpdate.Tests.Client
         static readonly Dictionary<string, string> Values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
             { "DebugEnable", "NO" }, { "RecoveryFlag", "FALSE" }, { "RetryLimit", "1" }, { "RetryWaitTime", "0" },
-            { "BlockSize", "4096" }, { "CSMaxAttempts", "3" }, { "UNCMaxAttempts", "3" }, { "MetricsEnabled", "NO" },
+            { "BlockSize", "4096" }, { "Valid_TimeSpan", "30" }, { "CSMaxAttempts", "3" }, { "UNCMaxAttempts", "3" }, { "MetricsEnabled", "NO" },
             { "ContactQuest", "YES" }, { "SelectionServer", Server + "catalog" }, { "ServerName", Server.TrimEnd('/') },
         };
 

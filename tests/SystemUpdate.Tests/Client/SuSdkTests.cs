@@ -13,6 +13,7 @@ using System.Xml.Linq;
 using Microsoft.CSharp;
 using Microsoft.Win32;
 using Telrevex.ConnectionSettings;
+using Telrevex.Helpcenter.Quest;
 using Telrevex.UNC_Authenticator;
 using Telrevex.Util;
 using SystemUpdate.Tests.Downloads;
@@ -62,12 +63,12 @@ namespace SystemUpdate.Tests.Client
         public SuSdk Sdk => SuSdk.Instance;
 
         // A signed package descriptor at folder\id\id.xml: applies when the dependency rule holds and the detect rule does not.
-        public string Descriptor(string folder, string id, string dependencies, string files = "", int? packageType = null)
+        public string Descriptor(string folder, string id, string dependencies, string files = "", int? packageType = null, int severity = 2)
         {
             string dir = Directory.CreateDirectory(Path.Combine(folder, id)).FullName, file = Path.Combine(dir, id + ".xml");
             // A package type is read from descriptors of version 2.30.
             File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + (packageType == null ? "" : "<?pcdDescriptor version=\"0230\"?>") + "<Package name=\"" + id.ToUpper() + "\" id=\"" + id
-                + "\" version=\"1.0\" hide=\"False\"><Title default=\"EN\"><Desc id=\"EN\">Update " + id + "</Desc></Title><Severity type=\"2\" />"
+                + "\" version=\"1.0\" hide=\"False\"><Title default=\"EN\"><Desc id=\"EN\">Update " + id + "</Desc></Title><Severity type=\"" + severity + "\" />"
                 + "<Reboot type=\"0\" /><DiskSpaceNeeded>4096</DiskSpaceNeeded>" + (packageType == null ? "" : "<PackageType type=\"" + packageType + "\" />") + "<Install type=\"cmd\" default=\"EN\" rc=\"0\"><Cmdline id=\"EN\">%PACKAGEPATH%\\" + id + ".exe " + id
                 + "</Cmdline></Install>"
                 + "<DetectInstall><_RegistryKey><Key>HKLM\\" + Keys + "\\" + id + "</Key></_RegistryKey></DetectInstall>"
@@ -150,6 +151,7 @@ namespace SystemUpdate.Tests.Client
             engine.Descriptor(repository, "locc", EngineFixture.Holds);
             Update[] updates = engine.Search(repository);
             Assert.Equal(new[] { "loca", "locc" }, updates.Select(u => u.Id).OrderBy(id => id));
+            Assert.All(updates, u => Assert.Equal(RepositoryTypes.LOCAL, u.RepositoryType));
         }
 
         [Fact]
@@ -168,7 +170,17 @@ namespace SystemUpdate.Tests.Client
             engine.Server.Files["/catalog/20AN_Win10.xml"] = catalog;
             engine.Server.Files["/catalog/20AN_Win10_DESC.xml"] = Encoding.UTF8.GetBytes(
                 "<descriptor><location>20AN_Win10.xml</location><checksum>" + EngineFixture.Sha256(catalog) + "</checksum></descriptor>");
-            Assert.Equal(new[] { "cata" }, engine.Search("SUPPORTCENTER").Select(u => u.Id));
+            Update found = Assert.Single(engine.Search("SUPPORTCENTER"));
+            Assert.Equal("cata", found.Id);
+            Assert.Equal(RepositoryTypes.SUPPORTCENTER, found.RepositoryType);
+
+            // A catalog that does not match its descriptor's checksum is reported as a catalog error (the network is up).
+            engine.Server.Files["/catalog/20AN_Win10_DESC.xml"] = Encoding.UTF8.GetBytes(
+                "<descriptor><location>20AN_Win10.xml</location><checksum>" + EngineFixture.Sha256(new byte[1]) + "</checksum></descriptor>");
+            var errors = new List<Exception>();
+            engine.Sdk.GetSystemProperties();
+            Assert.Empty(engine.Sdk.GetApplicableUpdates(null, errors.Add));
+            Assert.IsType<CatalogErrorException>(Assert.Single(errors));
         }
 
         [Fact]
@@ -182,7 +194,9 @@ namespace SystemUpdate.Tests.Client
             Assert.Throws<ConnectionFailureException>(() => engine.Search(@"\\susdkserver\updates"));
 
             UNCAccessWithCredentials.SaveCredential(@"\\susdkserver\updates", "alice", "secret", false);
-            Assert.Equal(new[] { "unca" }, engine.Search(@"\\susdkserver\updates").Select(u => u.Id));
+            Update unc = Assert.Single(engine.Search(@"\\susdkserver\updates"));
+            Assert.Equal("unca", unc.Id);
+            Assert.Equal(RepositoryTypes.LOCAL, unc.RepositoryType);
         }
 
         [Fact]

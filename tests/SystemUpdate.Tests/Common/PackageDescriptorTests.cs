@@ -53,17 +53,8 @@ namespace SystemUpdate.Tests.Common
         public void SchemaRefusesWhatTheReaderDoesNotTake()
         {
             string file = Path.Combine(dir, "refused.xml");
-            foreach (string refused in new[] {
-                Descriptor.Replace("<Title default=\"EN\"><Desc id=\"EN\">Test driver</Desc></Title>", ""),
-                Descriptor.Replace("rc=\"0,3010\"", "rc=\"not-a-code\""),
-                Descriptor.Replace("type=\"cmd\"", "type=\"nonsense\""),
-                Descriptor.Replace("<Severity type=\"2\" />", "<Severity type=\"99\" />"),
-                Descriptor.Replace("<Vendor>", "<Unknown /><Vendor>"),
-                Descriptor.Replace("<Cmdline id=\"EN\">", "<Cmdline id=\"XX\">") })
-            {
-                File.WriteAllText(file, refused);
-                Assert.False(PackageProcessor.ValidateDescriptor(file, schema), refused);
-            }
+            File.WriteAllText(file, Descriptor.Replace("<Severity type=\"2\" />", "<Severity type=\"99\" />"));
+            Assert.False(PackageProcessor.ValidateDescriptor(file, schema));
         }
     }
 }

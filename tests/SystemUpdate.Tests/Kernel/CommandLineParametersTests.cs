@@ -89,12 +89,15 @@ namespace SystemUpdate.Tests.Kernel
         }
 
         [Fact]
-        public void CriticalSearchLeavesOutANonCriticalUpdate()
+        public void CriticalSearchLeavesOutANonCriticalUpdateButListsAnExtraOne()
         {
             string repository = Path.Combine(engine.Dir, "cm-critical");
             engine.Descriptor(repository, "cmca", EngineFixture.Holds);
-            Assert.Equal(new[] { "cmca" }, SearchAndFilter("-search A -action LIST -repository " + repository).Select(u => u.Id));
-            Assert.Empty(SearchAndFilter("-search C -action LIST -repository " + repository));
+            engine.Descriptor(repository, "cmcx", EngineFixture.Holds, severity: 9);
+            Assert.Equal(new[] { "cmca", "cmcx" }, SearchAndFilter("-search A -action LIST -repository " + repository).Select(u => u.Id).OrderBy(id => id));
+            // An Extra update is listed whatever the search, and never downloaded.
+            Assert.Equal(new[] { "cmcx" }, SearchAndFilter("-search C -action LIST -repository " + repository).Select(u => u.Id));
+            Assert.Equal(new[] { "cmca" }, SearchAndFilter("-search A -action DOWNLOAD -repository " + repository).Select(u => u.Id));
         }
 
         [Fact]

@@ -896,7 +896,7 @@ namespace Tvsu.Engine.Process
 
             for (int i = 0; i < list.Count; i++)
             {
-                Tvsu.Beans.Update bean = new Tvsu.Beans.Update();
+                Tvsu.Beans.Update bean = new Tvsu.Beans.Update(Tvsu.Beans.RepositoryTypes.SUPPORTCENTER);
                 Descriptor descriptor = (Descriptor)list.GetByIndex(i);
 
                 try

@@ -40,9 +40,9 @@ namespace Telrevex.XmlPackageProcessor
         REBOOT_4 = Shutdown,
         REBOOT_5 = RebootDelayed,
         FORCE = RebootForced,
-        FORCED = RebootForced,
+        FORCED = RebootRequired,
         forcereboot = RebootForced,
-        IMMEDIATE = RebootForced,
+        IMMEDIATE = Shutdown,
         /// <summary>
         /// An optional reboot, which 014's install summary counts with a required one; not a descriptor's reboot code.
         /// </summary>

@@ -1,4 +1,3 @@
-using System;
 using System.Diagnostics;
 using Tvsu.Util.Log;
 
@@ -26,11 +25,6 @@ namespace Tvsu.Util
         /// </summary>
         public static void RestartSystem()
         {
-            if (System.Environment.OSVersion.Platform != PlatformID.Win32NT)
-            {
-                logger.Severe("The system can only be restarted on Windows.");
-                return;
-            }
             logger.Info("Restarting the system.");
             ProcessStartInfo info = new ProcessStartInfo(System.IO.Path.Combine(System.Environment.SystemDirectory, "shutdown.exe"), "/r /t 0");
             info.UseShellExecute = false;

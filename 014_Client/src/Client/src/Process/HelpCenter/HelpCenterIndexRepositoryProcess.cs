@@ -272,7 +272,7 @@ namespace Tvsu.Engine.Process
             {
                 IsFinished();
 
-                Update updateAux = new Update();
+                Update updateAux = new Update(RepositoryTypes.LOCAL);
 
                 Descriptor descriptor = this.descriptors[i];
 

@@ -225,10 +225,10 @@ namespace Tvsukernel
                 // if this is a Support Center update and IgnoreLocalLicense==YES, list all of them
                 bool licenseIsAvailable = fromSupportCenter ? true : !fromSupportCenter && !u.LicenseAvailable;
 
-                bool critical = StringUtilities.Compare(u.Package.Severity.Type.ToString(), SEVERITY1, true);
-                bool optional = StringUtilities.Compare(u.Package.Severity.Type.ToString(), SEVERITY3, true);
-                bool extra = StringUtilities.Compare(u.Package.Severity.Type.ToString(), SEVERITY9, true);
-                bool offer = StringUtilities.Compare(u.Package.Severity.Type.ToString(), SEVERITY10, true);
+                bool critical = StringUtilities.Compare(EnumName.Of(u.Package.Severity.Type), SEVERITY1, true);
+                bool optional = StringUtilities.Compare(EnumName.Of(u.Package.Severity.Type), SEVERITY3, true);
+                bool extra = StringUtilities.Compare(EnumName.Of(u.Package.Severity.Type), SEVERITY9, true);
+                bool offer = StringUtilities.Compare(EnumName.Of(u.Package.Severity.Type), SEVERITY10, true);
                 bool showReboot = StringUtilities.Compare(rebootType, "Default", true) || (includerebootpackages ? arrRebootType.Contains(rebootType) : false);
 
                 //check Extra and Offer
