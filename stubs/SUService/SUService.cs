@@ -110,8 +110,8 @@ namespace SUService
             }
         }
 
-        /// <summary>Runs "/execute exe /arguments args /directory dir /type T [/timeout N] [/hide]"; int.MinValue when it cannot.</summary>
-        public static int Execute(string command)
+        /// <summary>Runs "/execute exe /arguments args /directory dir /type T [/timeout milliseconds] [/hide]"; int.MinValue when it cannot.</summary>
+        private static int Execute(string command)
         {
             Match parts = CommandLine.Match(command);
             if (!parts.Success)
@@ -129,7 +129,7 @@ namespace SUService
             {
                 using (Process process = Process.Start(start))
                 {
-                    int limit = parts.Groups[5].Success ? int.Parse(parts.Groups[5].Value) * 1000 : -1;
+                    int limit = parts.Groups[5].Success ? int.Parse(parts.Groups[5].Value) : -1;
                     if (!process.WaitForExit(limit))
                     {
                         process.Kill();

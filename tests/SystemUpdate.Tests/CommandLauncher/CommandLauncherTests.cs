@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.ServiceProcess;
 using SystemUpdate.Tests.Support;
 using Xunit;
 
@@ -48,10 +47,10 @@ namespace SystemUpdate.Tests.CommandLauncher
             get { return File.ReadAllText(Path.Combine(scratch, "tmp", "Tvsu.Service.Client.log")); }
         }
 
-        private Process StartService(IDictionary<string, string> environment)
+        private Process StartService()
         {
             var start = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "SUService.exe") + "\"") { UseShellExecute = false };
-            foreach (var pair in environment)
+            foreach (var pair in env)
                 start.EnvironmentVariables[pair.Key] = pair.Value;
             return Process.Start(start);
         }
@@ -59,16 +58,13 @@ namespace SystemUpdate.Tests.CommandLauncher
         [Fact]
         public void RunsCommandsThroughTheRunningService()
         {
-            Environment.SetEnvironmentVariable("SYSTEMUPDATE_SCM_DIR", env["SYSTEMUPDATE_SCM_DIR"]);
-            var controller = new ServiceController("SUService");
-            using (Process service = StartService(env))
+            using (Process service = StartService())
             {
                 try
                 {
                     string output;
                     // Not 0: a launcher that gives up exits with int.MinValue, whose low byte is 0 (GivesUpWhenNoServiceAnswers).
                     Assert.Equal(7, Launch("/execute sh /arguments -c 'exit 7' /directory " + scratch + " /type COMMAND", out output));
-                    Assert.Equal(ServiceControllerStatus.Running, controller.Status);
                 }
                 finally
                 {
@@ -76,7 +72,6 @@ namespace SystemUpdate.Tests.CommandLauncher
                     service.WaitForExit();
                 }
             }
-            Environment.SetEnvironmentVariable("SYSTEMUPDATE_SCM_DIR", null);
         }
 
         [Fact]

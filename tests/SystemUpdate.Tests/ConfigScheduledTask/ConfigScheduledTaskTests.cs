@@ -42,8 +42,7 @@ namespace SystemUpdate.Tests.ConfigScheduledTask
                 { "SCHTASKS_STORE", Path.Combine(dir, "store") },
                 { "PATH", Bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH") },
             };
-            string output;
-            ProgramRunner.Run(Path.Combine(Bin, "ConfigScheduledTask.exe"), args, dir, env, out output);
+            ProgramRunner.Run(Path.Combine(Bin, "ConfigScheduledTask.exe"), args, dir, env, out _);
         }
 
         private string Task(string name, string path)

@@ -156,7 +156,7 @@ namespace SystemUpdate.Tests.Downloads
             }
         }
 
-        // The engine's authenticator (014 TvsuUNCAuthenticator) is not in this build; a local folder needs no connection.
+        // A local folder needs no connection (the engine's TvsuUNCAuthenticator is 014's, which these 004 downloads do not reach).
         private sealed class LocalFolderAuthenticator : IUncAuthenticator
         {
             public void Connect(string share) => throw new InvalidOperationException("A local folder needs no connection: " + share);

@@ -1,7 +1,8 @@
-// Tvsukernel's classic /CM mode (CommandLineParameters), created as Startup.LaunchCommandLine creates it, over a local-folder
-// repository of hand-made packages. Mono cannot compile StartCommanLineParameters itself (its -rebootprompt branch names the
-// WPF dialog Messages), so the tests take the steps it takes, in its order: ValidateArguments, SearchForUpdates,
-// FilterUpdates (then the -packagetypes filter), and for INSTALL the first round of DownloadAndInstallSpecificUpdates.
+// Tvsukernel's /CM modes (CommandLineParameters), created as Startup.LaunchCommandLine creates it, over local-folder
+// repositories of hand-made packages. Mono cannot compile StartCommanLineParameters or StartCommanLineParametersForEService
+// (they name the WPF dialog Messages), so the tests take the steps they take, in their order: for the classic mode
+// ValidateArguments, SearchForUpdates, FilterUpdates (then the -packagetypes filter), and for INSTALL the
+// DownloadAndInstallSpecificUpdates call; for /CM SEARCH the EService steps.
 using System;
 using System.IO;
 using System.Linq;

@@ -19,7 +19,7 @@ namespace SystemUpdate.Tests.QualityStats
         public void UserAndSystemSettingsPersist()
         {
             Assert.True(new UserSettingsManager("qstest", dir).UserOptedIn);
-            var user = new UserSettingsManager("qstest", dir) { UserOptedIn = false, SessionID = "abc" };
+            new UserSettingsManager("qstest", dir) { UserOptedIn = false, SessionID = "abc" };
             var userAgain = new UserSettingsManager("qstest", dir);
             Assert.False(userAgain.UserOptedIn);
             Assert.Equal("abc", userAgain.SessionID);

@@ -19,12 +19,6 @@ namespace SystemUpdate.Tests.QualityStats
             + "<AppList><App AppId=\"tvsu\" ReportUsageStatistics=\"true\" /><App AppId=\"other\" ReportUsageStatistics=\"false\" /></AppList></QualityStatsSubscription>";
         readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "qs017-" + Guid.NewGuid().ToString("N"))).FullName;
 
-        // The registry the code reads: Mono's file registry, under the MONO_REGISTRY_PATH that the test settings name.
-        static RegistryKey Key(string path)
-        {
-            return Registry.LocalMachine.CreateSubKey(path);
-        }
-
         string WriteSubscription(bool signed)
         {
             string path = Path.Combine(dir, "subscription-1.3.xml");
@@ -64,7 +58,7 @@ namespace SystemUpdate.Tests.QualityStats
                     c.Response.Close();
                 }
             }) { IsBackground = true }.Start();
-            using (var key = Key(@"Software\Evritra\QualityStats"))
+            using (var key = Registry.LocalMachine.CreateSubKey(@"Software\Evritra\QualityStats"))
             {
                 key.SetValue("QSTest", 1);
                 key.SetValue("QSTestUrl", url + "subscription-1.3.xml");
@@ -104,7 +98,7 @@ namespace SystemUpdate.Tests.QualityStats
         {
             WriteSubscription(true);
             var manager = new SubscriptionManager(dir);
-            using (var policy = Key(@"SOFTWARE\Policies\Evritra\QualityStats"))
+            using (var policy = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Evritra\QualityStats"))
             {
                 try
                 {

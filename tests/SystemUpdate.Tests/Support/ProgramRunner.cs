@@ -26,7 +26,7 @@ namespace SystemUpdate.Tests.Support
         }
 
         /// <summary>Runs "mono exe args" in workDir with the given environment added; returns the exit code and all output.</summary>
-        public static int Run(string exe, string args, string workDir, IDictionary<string, string> env, out string output, int timeoutMs = 120000)
+        public static int Run(string exe, string args, string workDir, IDictionary<string, string> env, out string output)
         {
             var psi = new ProcessStartInfo("mono", "--debug \"" + exe + "\" " + args)
             {
@@ -46,7 +46,7 @@ namespace SystemUpdate.Tests.Support
                 process.StandardInput.Close();
                 var stderr = process.StandardError.ReadToEndAsync();
                 string stdout = process.StandardOutput.ReadToEnd();
-                if (!process.WaitForExit(timeoutMs))
+                if (!process.WaitForExit(120000))
                 {
                     process.Kill();
                     throw new TimeoutException(exe + " " + args + " did not finish");

@@ -232,9 +232,16 @@ namespace Telrevex.Util
         /// </summary>
         public static bool DelteFileAsUser(string filePath)
         {
-            if (File.Exists(filePath))
+            try
             {
-                File.SetAttributes(filePath, FileAttributes.Normal);
+                if (File.Exists(filePath))
+                {
+                    File.SetAttributes(filePath, FileAttributes.Normal);
+                }
+            }
+            catch (Exception)
+            {
+                return false;
             }
             return DeleteFileLongPath(filePath) == 0;
         }

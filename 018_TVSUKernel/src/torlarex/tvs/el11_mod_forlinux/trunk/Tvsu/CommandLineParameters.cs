@@ -2166,7 +2166,7 @@ namespace Tvsukernel
                                 {
                                     tvsuLogger.Info(string.Format("{0} is reboot forced or shutdown, third round", upd.Id));
                                     hasRebootForcedList.Add(upd);
-                                    hasRebootForced |= upd.Package.Reboot.Type == RebootType.RebootForced;
+                                    hasRebootForced = ((Update)hasRebootForcedList[0]).Package.Reboot.Type == RebootType.RebootForced;
                                     rebootForced = true;
                                 }
                                 else if ((upd.Package.Reboot.Type == RebootType.RebootDelayed))
