@@ -222,6 +222,7 @@ namespace Evritra.TELREVEX.IA.XML
 			for(int i=0;i<al1.Count;i++)
 			{
 				XMLCHK xmlChk1=(XMLCHK)al1[i];
+				bool boolFound=false;
 				if(strTableName.Trim()=="")
 				{
 					if(xmlChk1.SectionName.ToLower()==strSectionName.Trim().ToLower())
@@ -235,6 +236,7 @@ namespace Evritra.TELREVEX.IA.XML
 								if(xmlChk1.CHK.ToLower()==xmlChk2.CHK.ToLower())
 								{
 									returnFlag=true;
+									boolFound=true;
 								}
 								else
 								{
@@ -242,6 +244,8 @@ namespace Evritra.TELREVEX.IA.XML
 								}
 							}
 						}
+						if(!boolFound)
+							return false;
 					}
 				}
 				else
