@@ -168,11 +168,12 @@ namespace Telrevex.XmlHelp
                 }
                 else
                 {
+                    xmlelem = null;
                     foreach (XmlNode node in root.ChildNodes)
                     {
-                        xmlelem = (XmlElement)node;
-                        if (xmlelem.Name == childName)
+                        if (node.Name == childName)
                         {
+                            xmlelem = (XmlElement)node;
                             break;
                         }
                     }
@@ -231,11 +232,12 @@ namespace Telrevex.XmlHelp
                     }
                     else
                     {
+                        xmlelem = null;
                         foreach (XmlNode node in root.ChildNodes)
                         {
-                            xmlelem = (XmlElement)node;
-                            if (xmlelem.Name == childName)
+                            if (node.Name == childName)
                             {
+                                xmlelem = (XmlElement)node;
                                 break;
                             }
                         }
