@@ -183,7 +183,7 @@ namespace Telrevex.XmlPackageProcessor
 					package.Severity = severity;
 
                     int order = 0;
-                    int.TryParse(getAttribute(elements[2], "level"),out order);
+                    int.TryParse((elements[2] != null) ? getAttribute(elements[2], "level") : null, out order);
                     package.OfferOrderID = order;
 				}
 				else
@@ -581,7 +581,7 @@ namespace Telrevex.XmlPackageProcessor
 				{
 					diskSpaceNeed.Space = long.Parse(node.InnerText);
 				}
-				catch (ArgumentException)
+				catch (Exception)
 				{
 					diskSpaceNeed.Space = -1;
 				}
@@ -1263,7 +1263,7 @@ namespace Telrevex.XmlPackageProcessor
 
 							fileDate.Date = dates;
 						}
-						string[] TZStr = getAttribute(eles[1], "TimeZone").Split(',');
+						string[] TZStr = (getAttribute(eles[1], "TimeZone") ?? "0,0").Split(',');
 
 
 						if (TZStr.Length >= 2)
@@ -2021,7 +2021,14 @@ namespace Telrevex.XmlPackageProcessor
 			{
 				retINFCmd = new INFCmdElement();
 				XmlNode[] temNode = getElementsList(node, new string[] { "INFfile", "Mfg" });
-				retINFCmd.Id = (Language)Enum.Parse(Language.EN.GetType(), getAttribute(node, "id"), true);
+				try
+				{
+					retINFCmd.Id = (Language)Enum.Parse(Language.EN.GetType(), getAttribute(node, "id"), true);
+				}
+				catch (ArgumentException)
+				{
+					retINFCmd.Id = Language.EN;
+				}
 				if (temNode != null)
 				{
 					retINFCmd.INFfile = (temNode[0] != null) ? temNode[0].InnerText : null;
