@@ -217,7 +217,8 @@ namespace Telrevex.XmlPackageProcessor
 
 				if ((detectVersion.DetectFileVersion.Length != 0)
 					|| (detectVersion.DetectInfVersion.Length != 0)
-					|| (detectVersion.DetectRegistryVersion.Length != 0))
+					|| (detectVersion.DetectRegistryVersion.Length != 0)
+					|| (detectVersion.DetectServiceVersion != null && detectVersion.DetectServiceVersion.Length != 0))
 				{
 					logger.Log(Level.Finer, "Writing DetectVersion Element");
 
