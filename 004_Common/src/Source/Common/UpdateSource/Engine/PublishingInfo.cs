@@ -68,6 +68,10 @@ namespace Telrevex.XmlPackageProcessor
                         flag = object.Equals(this.OSLangs[i], element.OSLangs[i]);
                     }
                 }
+                else if (flag && (this.OSLangs != element.OSLangs))
+                {
+                    flag = false;
+                }
             }
             return flag;
         }
