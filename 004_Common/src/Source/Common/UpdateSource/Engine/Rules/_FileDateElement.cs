@@ -91,9 +91,20 @@ namespace Telrevex.XmlPackageProcessor
             bool flag = false;
             if (element != null)
             {
-                flag = (((object.Equals(this.File, element.File) && (this.OperatorDT == element.OperatorDT)) && (this.Date == element.Date)) && (this.TimeZone == element.TimeZone));
+                flag = (((object.Equals(this.File, element.File) && (this.OperatorDT == element.OperatorDT)) && ArrayEquals(this.Date, element.Date)) && ArrayEquals(this.TimeZone, element.TimeZone));
             }
             return flag;
+        }
+
+        private static bool ArrayEquals<T>(T[] a, T[] b)
+        {
+            if (a == b) return true;
+            if ((a == null) || (b == null) || (a.Length != b.Length)) return false;
+            for (int i = 0; i < a.Length; i++)
+            {
+                if (!object.Equals(a[i], b[i])) return false;
+            }
+            return true;
         }
 
         public override string ToString()
