@@ -997,7 +997,7 @@ namespace Telrevex.XmlPackageProcessor
                 fileVersion = new FileVersion[value.Length];
                 for (int i = 0; i < value.Length; i++)
                 {
-                    fileVersion[i] = new FileVersion();
+                    fileVersion[i] = value[i] ?? new FileVersion();
                 }
             }
         }
@@ -1015,7 +1015,7 @@ namespace Telrevex.XmlPackageProcessor
                 infVersion = new InfVersion[value.Length];
                 for (int i = 0; i < value.Length; i++)
                 {
-                    infVersion[i] = new InfVersion();
+                    infVersion[i] = value[i] ?? new InfVersion();
                 }
 
             }
@@ -1034,7 +1034,7 @@ namespace Telrevex.XmlPackageProcessor
                 registryVersion = new RegistryVersion[value.Length];
                 for (int i = 0; i < value.Length; i++)
                 {
-                    registryVersion[i] = new RegistryVersion();
+                    registryVersion[i] = value[i] ?? new RegistryVersion();
                 }
 
             }
@@ -1054,7 +1054,7 @@ namespace Telrevex.XmlPackageProcessor
                 serviceVersion = new ServiceVersion[value.Length];
                 for (int i = 0; i < value.Length; i++)
                 {
-                    serviceVersion[i] = new ServiceVersion();
+                    serviceVersion[i] = value[i] ?? new ServiceVersion();
                 }
             }
         }
