@@ -32,6 +32,7 @@ namespace Telrevex.ConnectionSettings
 			{
 				hostIP = hostIP.Substring(4);
 			}
+			hostIP = hostIP.TrimStart(':', '/');
 
 			try
 			{
@@ -64,6 +65,7 @@ namespace Telrevex.ConnectionSettings
             } else if(hostIP.IndexOf("socks") >=0) {
                 hostIP = hostIP.Substring(5); //cut off "socks"
             }
+            hostIP = hostIP.TrimStart(':', '/');
 
             try {
                 colonIdx = hostIP.IndexOf(":");
