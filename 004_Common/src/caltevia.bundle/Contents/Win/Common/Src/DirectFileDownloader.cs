@@ -236,7 +236,7 @@ namespace Telrevex.FileDownloader
 				if(cancel)
 					return;
 				
-				webRequest.AddRange((int)DownloadedBytes);
+				webRequest.AddRange(DownloadedBytes);
 				webResponse =(HttpWebResponse)webRequest.GetResponse();
 				
 				if(cancel)
@@ -270,8 +270,10 @@ namespace Telrevex.FileDownloader
 								logger.Log(Level.Fine,"The directory structure: "+file.DirectoryName+" created successfully");
 					}
 	
-					if((DownloadedBytes == 0) || !File.Exists(localPath))
+					if((DownloadedBytes == 0) || !File.Exists(localPath) || webResponse.StatusCode != HttpStatusCode.PartialContent)
 					{
+						if (webResponse.StatusCode != HttpStatusCode.PartialContent)
+							this.downloadedBytes = 0;
 						stream= new FileStream(localPath,FileMode.Create);
 					}
 					else
