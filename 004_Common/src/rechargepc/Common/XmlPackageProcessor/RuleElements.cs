@@ -655,7 +655,7 @@ namespace Telrevex.XmlPackageProcessor
         {
             UrlTextElement element = obj as UrlTextElement;
 
-            return element != null && ((this.Desc).Equals(element.Desc) && this.Id == element.Id);
+            return element != null && (Object.Equals(this.Desc, element.Desc) && this.Id == element.Id);
         }
         public override string ToString()
         {
@@ -704,7 +704,7 @@ namespace Telrevex.XmlPackageProcessor
         {
             CmdlineElement element = obj as CmdlineElement;
 
-            return element != null && ((this.Commad).Equals(element.Commad) && this.Id == element.Id && this.UserContext == element.userContext);
+            return element != null && (Object.Equals(this.Commad, element.Commad) && this.Id == element.Id && this.UserContext == element.userContext);
         }
         public override string ToString()
         {
