@@ -138,7 +138,7 @@ namespace Telrevex.XmlPackageProcessor
                             }
                             else
                             {
-                                pcd.PCDDescriptorVersion = version.Substring(10, version.Length - 1 - 10).ToUpper();
+                                pcd.PCDDescriptorVersion = (version.Length >= 11 ? version.Substring(10, version.Length - 1 - 10) : version).ToUpper();
                                 logger.Log(Level.Severe, "version = " + pcd.PCDDescriptorVersion + ", It is not a valid version string");
                             }
                         }
@@ -286,7 +286,9 @@ namespace Telrevex.XmlPackageProcessor
 				schemas=new System.Xml.Schema.XmlSchemaCollection();
 				schemas.Add("",schemaReader);
 
-				validatingReader=new XmlValidatingReader(xml,XmlNodeType.Document,null);
+				XmlReaderSettings xml_setting = new XmlReaderSettings();
+				xml_setting.DtdProcessing = DtdProcessing.Ignore;
+				validatingReader=new XmlValidatingReader(XmlReader.Create(new StringReader(xml),xml_setting));
 				validatingReader.Schemas.Add(schemas);
 				validatingReader.ValidationType=ValidationType.Schema;
                 validatingReader.ValidationEventHandler +=new ValidationEventHandler(ValidationHandler);
