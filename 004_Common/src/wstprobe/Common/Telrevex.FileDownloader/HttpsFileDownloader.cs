@@ -281,7 +281,7 @@ namespace Telrevex.FileDownloader
                             if (finished)
                                 return;
 
-                            if (fileBean.CRC != null)
+                            if (fileBean.CRC != null && fileBean.CRC.Length > 0)
                             {
                                 if (!CacheFile(fileBean) && !saveBook.Contains(fileBean.LocalPath))
                                 {
