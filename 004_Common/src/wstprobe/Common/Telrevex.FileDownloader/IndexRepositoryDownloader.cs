@@ -315,7 +315,8 @@ namespace Telrevex.FileDownloader
                             return;
 
                         //If connect from com_downloadcenter.dll.
-                        if (UNCAuthenticator.ConnectFromConnector && !UNCAuthenticator.ConnectFromMapDrv)
+                        if (UNCAuthenticator.ConnectFromConnector && !UNCAuthenticator.ConnectFromMapDrv
+                            && fileBean.Status != DownloadStatus.AlreadyDownloaded)
                         {
                             DownloadViaConnector(fileBean);
 
