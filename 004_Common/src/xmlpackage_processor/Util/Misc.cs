@@ -24,16 +24,20 @@ namespace Telrevex.XmlPackageProcessor.Util
 		private static bool compareArraysWithoutOrder(object[] a1,object[] a2)
 		{					
 			Hashtable table=new Hashtable();
+			int nulls=0;
 			foreach (object o in a1)
 			{
-				table[o]=o;
+				if (o == null) { nulls++; continue; }
+				table[o]=table.ContainsKey(o) ? (int)table[o]+1 : 1;
 			}
 			foreach (object o in a2)
 			{
-				if (o == null || !table.ContainsKey(o))					
+				if (o == null) { if (--nulls < 0) return false; continue; }
+				if (!table.ContainsKey(o) || (int)table[o] == 0)
 				{
 					return false;
 				}
+				table[o]=(int)table[o]-1;
 			}
 
 			return true;
