@@ -12,6 +12,7 @@ namespace Telrevex.Util
         private const uint TOKEN_QUERY = 0x0008;
         private const uint TOKEN_ADJUST_PRIVILEGES = 0x0020;
         private const uint SE_PRIVILEGE_ENABLED = 0x0002;
+        private const int ERROR_NOT_ALL_ASSIGNED = 1300;
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
         private struct TOKEN_PRIVILEGES
@@ -61,6 +62,10 @@ namespace Telrevex.Util
                     || !AdjustTokenPrivileges(token, false, ref tp, 0, IntPtr.Zero, IntPtr.Zero))
                 {
                     throw new Win32Exception(Marshal.GetLastWin32Error());
+                }
+                if (enable && Marshal.GetLastWin32Error() == ERROR_NOT_ALL_ASSIGNED)
+                {
+                    throw new Win32Exception(ERROR_NOT_ALL_ASSIGNED);
                 }
             }
             finally
