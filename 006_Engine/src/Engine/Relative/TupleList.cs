@@ -28,6 +28,7 @@ namespace Parser.Relative
         {
             this.meta = meta;
             this.factors = factors;
+            this.cursor = values();
         }
 
         public void addTuple(Tuple tup)
