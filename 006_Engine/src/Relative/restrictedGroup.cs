@@ -559,6 +559,7 @@ namespace Parser.Relative
 					slice[count++] = tup.getValue(name);
 				}
 			}
+			System.Array.Resize(ref slice, count);
 			int t = getMetaData().getColumnType(name);
 			int d = getMetaData().getColumnDepth(name);
 			return new Parser.Item.DataVector(slice, d, t);
