@@ -464,6 +464,7 @@ namespace Source.Provider
 				}
 				snaps = temp;
 				AddSnapshot(shot);
+				shot.index = index;
 			}
 			catch (Exception)
 			{
