@@ -190,7 +190,7 @@ namespace taltaVel
                     if ((VersionMajor == 4) && (VersionMinor == 10)) //Windows 98
                     {
                         osType = "98";
-                        if (spMin.Length >= 2)
+                        if ((spMin != null) && (spMin.Length >= 2))
                         {
                             if ((spMin[1] == 'A') || (spMin[1] == 'B'))
                                 osType = osType + "SE";
