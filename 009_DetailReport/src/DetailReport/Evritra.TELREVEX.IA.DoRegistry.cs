@@ -12,7 +12,7 @@ namespace Evritra.TELREVEX.IA.Pub
 		{
 			try
 			{
-				return Registry.LocalMachine.OpenSubKey(dir,true).GetValue(name).ToString();
+				return Registry.LocalMachine.OpenSubKey(dir,false).GetValue(name).ToString();
 			}
 			catch
 			{
@@ -105,7 +105,7 @@ namespace Evritra.TELREVEX.IA.Pub
 			{
 				bool blnResult = false;
 
-				RegistryKey key = Registry.LocalMachine.OpenSubKey(dir,true);
+				RegistryKey key = Registry.LocalMachine.OpenSubKey(dir,false);
 				string [] keys = key.GetSubKeyNames();
 				foreach(string v in keys)
 				{
