@@ -255,7 +255,7 @@ namespace Evritra.TELREVEX.IA.IA
 
       //计算不含空字符串的总长度
       int count = 0;
-      for (int i = 0; i < param.Length; i++)
+      for (int i = start; i < param.Length; i++)
       {
         if (param[i] != null && param[i].Length > 0)
         {
