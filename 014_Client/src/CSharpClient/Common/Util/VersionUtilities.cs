@@ -409,7 +409,7 @@ namespace Tvsu.Util
                 foreach (string str in pnpIDArray)
                 {
                     if (str != string.Empty)
-                        tmp = tmp + "(?=.*?" + str.ToLower() + ")";
+                        tmp = tmp + "(?=.*?" + Regex.Escape(str.ToLower()) + ")";
                 }
                 r = new Regex(tmp); 
             }
