@@ -880,7 +880,7 @@ namespace Tvsu.Gur
 				{
 					if( pnpSubID != string.Empty)
 					{
-						fnPID = fnPID + "(?=.*?" + pnpSubID.ToLower() + ")";
+						fnPID = fnPID + "(?=.*?" + Regex.Escape(pnpSubID.ToLower()) + ")";
 					}
 				}
 
