@@ -571,6 +571,7 @@ namespace Tvsu.Engine
 								{
 									tvsuLogger.Logger.Log(Level.DEBUG, string.Format("Fail to validate {0}. Cannot process package because the xml file digital signature is invalid", fileLocation));
 									Directory.Delete(update.LocalPath, true);
+									updateToRemove.Add(entry);
 									continue;
 								}
 							}
