@@ -57,6 +57,8 @@ namespace Tvsu.Engine.Process
 
         bool processfinished = true;
 
+        bool downloadended = false;
+
         private static long totalDownloadSize = 0;
         public static long TotalDownloadSize
         {
@@ -142,6 +144,7 @@ namespace Tvsu.Engine.Process
                         if (fBean != null)
                             this.DownloadTatalSizes += fBean.Size;
                     }
+                    this.downloadended = false;
                     ThreadStart progressDelegate = new ThreadStart(DownloadProgress);
                     listprogressthread = new Thread(progressDelegate);
                     listprogressthread.Name = "CMDFileToDownloadThread";
@@ -262,6 +265,7 @@ namespace Tvsu.Engine.Process
                     }
                 }
 
+                this.downloadended = true;
                 doingdownload = false;
                 SetUpdateListStatusAfterDownload();
                 returnEvent.Set();
@@ -321,16 +325,17 @@ namespace Tvsu.Engine.Process
             {
                 int curProgress = 0;
                 this.processfinished = false;
-                while(!this.processfinished)
+                while(!this.processfinished && !this.cancelled)
                 {
                     Thread.Sleep(20);
+                    bool ended = this.downloadended;
                     double readystap = ((double)(HttpsDownload.CurPackageDownloadSize + TotalDownloadSize) / this.DownloadTatalSizes) * 100.0;
                     curProgress = (int)Math.Ceiling(readystap);
                     this.progressList.Clear();
                     this.progressList.Add("Progress", curProgress.ToString());
                     XmlHelp.UpdateNode(XmlHelp.StrXmlFileForEService, "DownloadAndInstall", "Download", "Progress", null, this.progressList, null);
 
-                    if(readystap >= 100)
+                    if(readystap >= 100 || ended)
                     {
                         this.processfinished = true;
                     }
@@ -338,7 +343,7 @@ namespace Tvsu.Engine.Process
             }
             catch(Exception ex)
             {
-                throw new Exception("DownloadProgress catch an error:" + ex.Message);
+                logger.Info("DownloadProgress catch an error:" + ex.Message, ex);
             }
         }
 
