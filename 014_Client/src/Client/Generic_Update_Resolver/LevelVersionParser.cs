@@ -92,7 +92,7 @@ namespace Tvsu.Gur
                     if (!retVal)
                     {
                         tvsuLog.Logger.Log(Level.DEBUG, "Level Parser second check!!!");
-                        if (val.StartsWith(strOp.Substring(0, (strOp.Length - 2))))
+                        if (val.Equals(strOp.Substring(0, (strOp.Length - 1))))
                         {
                             retVal = true;
                         }
