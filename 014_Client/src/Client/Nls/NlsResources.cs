@@ -227,6 +227,7 @@ namespace Tvsu.Nls
                     }
                 }
 
+                result = Lic.ToString();
                 if (tag != null && str2Retrieve != null)
                 {
                     result = Lic.ToString().Replace(tag, this.NoTranslatedStrings[str2Retrieve]);
