@@ -245,6 +245,11 @@ namespace Tvsu.Engine.Process
 			}
 			catch (Exception exc)
 			{
+				if (exc is UserCancelException)
+				{
+					throw;
+				}
+
 				logger.Logger.Log(Level.ERROR, "Error getting the Egather parser", exc);
 				throw new EgatherException(exc.Message);
 			}
@@ -325,6 +330,11 @@ namespace Tvsu.Engine.Process
 			}
 			catch (Exception exc)
 			{
+				if (exc is UserCancelException)
+				{
+					throw;
+				}
+
 				logger.Logger.Log(Level.ERROR, "A value could not be mapped when using the MappingParser or eGather execution failed", exc);
 				string MappingKey = string.Empty;
 				if (egather != null)
@@ -800,7 +810,7 @@ namespace Tvsu.Engine.Process
 			int LCID = 0;
 			const UInt32 MUI_LANGUAGE_ID = 0x4;
 			const UInt32 MUI_MACHINE_LANGUAGE_SETTINGS = 0x400;
-			StringBuilder mszLanguagesBuffer = new StringBuilder();
+			StringBuilder mszLanguagesBuffer = new StringBuilder(1024);
 			ulong pulNumLanguages = 0;
 			ulong cchLanguagesBuffer = 1024;
 			string lcid_hexString = string.Empty;
