@@ -171,7 +171,10 @@ namespace Tvsu.GenericPackageInstaller
             try
             {
                 extractEvent = new EventWaitHandle(false, EventResetMode.AutoReset, "Global\\InstallerExtracted");
-                extractEvent.WaitOne();
+                if (!extractEvent.WaitOne(new TimeSpan(0, 5, 0)))
+                {
+                    TvsuLogger.Instance.Severe("Extract event was not signaled, continue to read response");
+                }
             }
             catch (Exception e)
             {
