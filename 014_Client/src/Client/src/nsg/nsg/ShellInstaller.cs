@@ -131,6 +131,7 @@ namespace Tvsu.GenericPackageInstaller
             catch (Exception)
             {
                 logger.Logger.Log(Level.WARNING, String.Format("An error ocurred trying to install {0} update", update.Title));
+                return false;
             }
             finally
             {
