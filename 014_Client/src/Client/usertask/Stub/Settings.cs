@@ -191,6 +191,7 @@ namespace Tvsu.Environment
 		/// <returns>The value string array of the field. Throws exceptions when the field doesn't exist or something goes wrong.</returns>
 		public static string[] getRegistryValueSZM (string root, string key, string field)
 		{
+            val1 = null;
             bool isRedirectSuccess = false;
 
 			try
@@ -277,6 +278,7 @@ namespace Tvsu.Environment
                     }
 					catch(Exception)
 					{
+						Wow64.EnableRedirection();
 						throw new Exception(" The convert is not exist");
                     }
 				}
