@@ -545,24 +545,24 @@ namespace Tvsu.Gur
 						int hardwareIDlength = hardwareID.Length;
 						bool IsDriverUnsigned = false;
 						
-						if(sons.Length-hardwareIDlength > 2)
+						if(sons.Length-hardwareIDlength > 1)
 						{
-							if(sons[2].Id.Equals("Level"))
+							if(sons[hardwareIDlength+1].Id.Equals("Level"))
 							{
 								n.Status = edm.EvalDriverVersionByHardwareIDByLevel(hardwareID, sons[hardwareIDlength+1].NodeValue, sons[hardwareIDlength].NodeValue, ref IsDriverUnsigned);
 							}
-							else if(sons[2].Id.Equals("Version"))
+							else if(sons[hardwareIDlength+1].Id.Equals("Version"))
 							{
 								n.Status = edm.EvalDriverVersionByHardwareIDByVersion(hardwareID, sons[hardwareIDlength+1].NodeValue, sons[hardwareIDlength].NodeValue, ref IsDriverUnsigned);
 							}							
 						}
 						else
 						{
-							if(sons[1].Id.Equals("Level"))
+							if(sons[hardwareIDlength].Id.Equals("Level"))
 							{
 								n.Status = edm.EvalDriverVersionByHardwareIDByLevel(hardwareID, sons[hardwareIDlength].NodeValue, null, ref IsDriverUnsigned);
 							}
-							else if(sons[1].Id.Equals("Version"))
+							else if(sons[hardwareIDlength].Id.Equals("Version"))
 							{
 								n.Status = edm.EvalDriverVersionByHardwareIDByVersion(hardwareID, sons[hardwareIDlength].NodeValue, null, ref IsDriverUnsigned);
 							}
