@@ -242,7 +242,8 @@ namespace Tvsu.GenericPackageInstaller
 			{
 				int commaPosition= s.IndexOf(",");
 				if(commaPosition>0)
-					hardwareids+= s.Substring(commaPosition+1).Trim() + ",";
+					foreach(string id in s.Substring(commaPosition+1).Split( commaDelimiter ))
+						hardwareids+= id.Trim() + ",";
 			}
 			return hardwareids;
 		}
@@ -366,6 +367,8 @@ namespace Tvsu.GenericPackageInstaller
 				// C      1
 				if(temp.MajorVersion > current.MajorVersion)
 					return true;
+				if(temp.MajorVersion < current.MajorVersion)
+					return false;
 
 				// T      -1
 				// C       10
