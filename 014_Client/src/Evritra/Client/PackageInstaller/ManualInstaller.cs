@@ -138,7 +138,8 @@ namespace Tvsu.GenericPackageInstaller
 			}
 			catch(Exception)
 			{
-				logger.Logger.Log(Telrevex.Util.Log.Level.INFO, string.Format("An error ocurred trying to install {0} update", update.Title));
+				logger.Logger.Log(Telrevex.Util.Log.Level.ERROR, string.Format("An error ocurred trying to install {0} update", update.Title));
+				return false;
 			}
 			return true;
 		}
