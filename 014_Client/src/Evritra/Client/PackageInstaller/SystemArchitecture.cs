@@ -22,9 +22,9 @@ namespace Tvsu.GenericPackageInstaller
 			internal _PROCESSOR_INFO_UNION uProcessorInfo;
 
 			public uint dwPageSize;
-			public uint lpMinimumApplicationAddress;
-			public uint lpMaximumApplicationAddress;
-			public uint dwActiveProcessorMask;
+			public System.UIntPtr lpMinimumApplicationAddress;
+			public System.UIntPtr lpMaximumApplicationAddress;
+			public System.UIntPtr dwActiveProcessorMask;
 			public uint dwNumberOfProcessors;
 			public uint dwProcessorType;
 			public uint dwAllocationGranularity;
