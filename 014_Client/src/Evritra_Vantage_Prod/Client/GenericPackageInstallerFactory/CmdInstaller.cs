@@ -158,6 +158,7 @@ namespace Tvsu.GenericPackageInstaller
             catch(Exception ex)
             {
                 logger.Logger.Log(Log.Level.WARNING, string.Format("An error ocurred trying to install {0} update", update.Title));
+                return false;
             }
             finally
             {
