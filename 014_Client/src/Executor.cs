@@ -355,6 +355,10 @@ namespace Tvsu.Installer
                 throw new Exception("Failed to validate digital signature of " + oInfo.FileName);
             }
             isWaitProcessExecutionResult = oProcess.Start();
+            if (oInfo.RedirectStandardOutput)
+            {
+                oProcess.StandardOutput.ReadToEnd();
+            }
             while (oProcess.HasExited == false)
             {
                 oProcess.WaitForExit();
@@ -424,7 +428,7 @@ namespace Tvsu.Installer
                 {
                     System.Management.Automation.Signature signed = outputValue[0].BaseObject as System.Management.Automation.Signature;
                     tvsuLogger.Info(file + " verified by Get-AuthenticodeSignature is " + signed.StatusMessage);
-                    isSigned = signed.Status == System.Management.Automation.SignatureStatus.NotSigned ? false : true;
+                    isSigned = signed.Status == System.Management.Automation.SignatureStatus.Valid;
                 }
                 else
                 {
