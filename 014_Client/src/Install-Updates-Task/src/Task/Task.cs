@@ -468,7 +468,7 @@ namespace Tvsu.Engine.Task
                     }
                 }
             }
-            this.Response = new System.Collections.ArrayList(CurrentProcess.session.UpdateResponse);
+            this.Response = new System.Collections.ArrayList(CurrentProcess != null ? CurrentProcess.session.UpdateResponse : session.UpdateResponse);
 		}
 	}
 }
