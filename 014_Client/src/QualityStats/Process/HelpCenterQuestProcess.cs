@@ -698,7 +698,7 @@ namespace Tvsu.Engine.Process
                     Uri uriCatalogLocation = new Uri(fileLocation);
                     if (uriCatalogLocation.Scheme == Uri.UriSchemeFile)
                     {
-                        string path = fileLocation.TrimStart("file://".ToCharArray());
+                        string path = fileLocation.Substring("file://".Length).TrimStart('/');
                         string fileName = System.IO.Path.GetFileName(path.Replace("/", @"\"));
                         urlOfCatalogFile = new Uri(new Uri(environment.SelectionServer + @"/"), path).ToString();
                         localCatalogFile = Path.Combine(EnvironmentManager.GetAppDataFolder(), @"sessionSE\" + fileName);
@@ -906,7 +906,7 @@ namespace Tvsu.Engine.Process
                         Uri uriProgramLocation = new Uri(descriptor.Url);
                         if (uriProgramLocation.Scheme == Uri.UriSchemeFile)
                         {
-                            string filePath = sessionTemp + descriptor.Url.TrimStart("file://".ToCharArray()).Replace("/", @"\");
+                            string filePath = sessionTemp + descriptor.Url.Substring("file://".Length).TrimStart('/').Replace("/", @"\");
                             bean.FileName = Path.GetFileName(filePath);
 
                             serverPath = filePath.Substring(filePath.LastIndexOf(@"\") + 1);
@@ -916,7 +916,7 @@ namespace Tvsu.Engine.Process
 
                             bean.LocalPath = serverPath;
 
-                            string serverURL = new Uri(new Uri(repositoryLocation + @"/"), descriptor.Url.TrimStart("file://".ToCharArray())).ToString();
+                            string serverURL = new Uri(new Uri(repositoryLocation + @"/"), descriptor.Url.Substring("file://".Length).TrimStart('/')).ToString();
                             bean.ServerURL = serverURL.Substring(0, (serverURL.LastIndexOf(@"/") + 1));
                         }
                         else
