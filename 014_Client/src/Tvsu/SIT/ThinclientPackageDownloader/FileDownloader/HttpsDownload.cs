@@ -344,7 +344,7 @@ namespace Tvsu.FileDownloader
 
                 if (IsCancel(fileInfo)) return;
 
-                webRequest.AddRange((int)(fileInfo.DownloadSize));
+                webRequest.AddRange(fileInfo.DownloadSize);
 
                 webResponse = (HttpWebResponse)webRequest.GetResponse();
 
