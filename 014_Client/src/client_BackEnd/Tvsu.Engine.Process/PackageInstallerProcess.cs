@@ -56,6 +56,7 @@ namespace Tvsu.Engine.Process
         private const bool FILE_DO_NOT_EXIST = false;
         private Tvsu.GenericPackageInstaller.GenericPackageInstaller currentInstaller = null;
         private Update[] tempUpds;
+        private int currentInstallIndex = 0;
         private Dictionary<string, string> progressList = new Dictionary<string, string>();
         private Dictionary<string, string> propertyList = new Dictionary<string, string>();
 
@@ -330,7 +331,7 @@ namespace Tvsu.Engine.Process
         {
             logger.Info("Saving status of the updates for the reboot");
             DataBase database = DataBase.Instance;
-            for (int i = totalInstall; i < InstallUpdates.Count; i++)
+            for (int i = currentInstallIndex + 1; i < InstallUpdates.Count; i++)
             {
                 Update updateToInstall = (Update)InstallUpdates[i];
                 if ((updateToInstall.Status != UpdateStatus.DOWNLOAD_FAILED)
@@ -588,12 +589,14 @@ namespace Tvsu.Engine.Process
                         if (totalInstall < InstallUpdates.Count)
                         {
                             logger.Logger.Log(Level.INFO, string.Format("********The package has reboot type forced or shutdown********"));
+                            currentInstallIndex = i;
                             SaveStatus();
                             WriteInRegistry();
                         }
                     }
                 }
                 string temporalCurrent = System.Environment.CurrentDirectory;
+                bool installed = false;
 
                 try
                 {
@@ -676,6 +679,7 @@ namespace Tvsu.Engine.Process
                     }
                     if (givenInstaller.InstallUpdate(ref rc))
                     {
+                        installed = true;
                         if (SeverityType.ON_EXIT_WINDOW_SHUTDOWN != updateToInstall.Package.Severity.Type)
                         {
                             string oldVersion = updateToInstall.GetDetectVersion();
@@ -813,11 +817,15 @@ namespace Tvsu.Engine.Process
                 catch (FileNotFoundException fnfe)
                 {
                     logger.Logger.Log(Level.ERROR, string.Format("File not found"));
+                    if (!installed)
+                        database.ChangeStatus(updateToInstall, UpdateStatus.INSTALL_FAILED);
                     continue;
                 }
                 catch (System.Exception e)
                 {
                     logger.Logger.Log(Level.ERROR, string.Format("Unknown error ocurred while installing {0}", currentUpdateName), e);
+                    if (!installed)
+                        database.ChangeStatus(updateToInstall, UpdateStatus.INSTALL_FAILED);
                     continue;
                 }
                 finally
@@ -896,8 +904,8 @@ namespace Tvsu.Engine.Process
         /// <param name="title">Title of Installed Critical</param>
         private static void UpdateXML(string title)
         {
-            if (System.Environment.OSVersion.Version.Major >= 6
-                && System.Environment.OSVersion.Version.Minor >= 2)
+            if (System.Environment.OSVersion.Version.Major > 6
+                || (System.Environment.OSVersion.Version.Major == 6 && System.Environment.OSVersion.Version.Minor >= 2))
             {
                 string xmlpath = EnvironmentManager.GetAppDataFolder() + @"sessionSE\criticalupdates.xml";
                 if (!File.Exists(xmlpath))

@@ -587,7 +587,7 @@ namespace Tvsu.Util
 
 		public static void RecordCriticalUpdateForMetro(Tvsu.Beans.Update[] upds)
 		{
-			if (System.Environment.OSVersion.Version.Major >= 6 && System.Environment.OSVersion.Version.Minor >= 2)
+			if (System.Environment.OSVersion.Version.Major > 6 || (System.Environment.OSVersion.Version.Major == 6 && System.Environment.OSVersion.Version.Minor >= 2))
 			{
 				int ret = 0;
 				List<Tvsu.Beans.Update> uList = new List<Tvsu.Beans.Update>();
@@ -629,7 +629,7 @@ namespace Tvsu.Util
 
 		public static void UpdateXMLFailure(int errCode)
 		{
-			if (System.Environment.OSVersion.Version.Major >= 6 && System.Environment.OSVersion.Version.Minor >= 2)
+			if (System.Environment.OSVersion.Version.Major > 6 || (System.Environment.OSVersion.Version.Major == 6 && System.Environment.OSVersion.Version.Minor >= 2))
 			{
 				string appDir = Tvsu.Environment.EnvironmentManager.GetAppDataFolder();
 				string filepath = appDir + "sessionSE\\criticalupdates.xml";
