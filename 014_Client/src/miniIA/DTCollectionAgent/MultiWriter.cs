@@ -40,6 +40,14 @@ namespace Tvsu.Util
             catch (IOException e)
             {
                 Console.WriteLine(e.ToString());
+                for (int i = 0 ; i < streams.Length ; i++)
+                {
+                    if (streams[i] != null)
+                    {
+                        streams[i].Close();
+                    }
+                }
+                throw;
             }
 		}
 		#endregion
