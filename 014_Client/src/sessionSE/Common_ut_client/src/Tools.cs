@@ -817,7 +817,7 @@ namespace Tvsu.Util
 				{
 					if (singleHwid != string.Empty)
 					{
-						hwids += @"(?=.*?" + singleHwid.ToLower() + @")";
+						hwids += @"(?=.*?" + Regex.Escape(singleHwid.ToLower()) + @")";
 					}
 				}
 
