@@ -142,12 +142,14 @@ namespace QualityStats.Services.Settings
             _settings = new QualityStatsSystemSettings();          // In event of failure, don't allow null access.
 
             StreamReader reader = null;
+            Boolean locked = false;
 
             try
             {
                 if (File.Exists(_qualityStatsSettingsFile))
                 {
                     _SettingsLock.WaitOne();
+                    locked = true;
                     var serializer = new XmlSerializer(typeof(QualityStatsSystemSettings));
                     reader = new StreamReader(_qualityStatsSettingsFile);
                     Stream cleanedStream = CleanedStream(reader.BaseStream);
@@ -157,6 +159,7 @@ namespace QualityStats.Services.Settings
                     }
                     success = true;
                     _SettingsLock.ReleaseMutex();
+                    locked = false;
                 }
 
                 if (_settings == null)
@@ -173,7 +176,7 @@ namespace QualityStats.Services.Settings
             finally
             {
                 reader?.Close();
-                if( _SettingsLock.WaitOne(0)) 
+                if (locked)
                     _SettingsLock.ReleaseMutex();
             }
 
@@ -184,12 +187,14 @@ namespace QualityStats.Services.Settings
         private Boolean SaveSettings()
         {
             Boolean success = false;
+            Boolean locked = false;
 
             try
             {
                 if (_settings != null)
                 {
                     _SettingsLock.WaitOne();
+                    locked = true;
                     var serializer = new XmlSerializer(typeof(QualityStatsSystemSettings));
                     // Open the stream and serialize the object into the file.
                     using (TextWriter writer = new StreamWriter(_qualityStatsSettingsFile))
@@ -197,6 +202,7 @@ namespace QualityStats.Services.Settings
                         serializer.Serialize(writer, _settings);
                     }
                     _SettingsLock.ReleaseMutex();
+                    locked = false;
                 }
                 else
                 {
@@ -210,7 +216,7 @@ namespace QualityStats.Services.Settings
             }
             finally
             {
-                if (_SettingsLock.WaitOne(0))
+                if (locked)
                     _SettingsLock.ReleaseMutex();
             }
 
