@@ -151,12 +151,13 @@ namespace QualityStats.Services.Settings
             _settings = new QualityStatsUserSettings();          // In event of failure, don't allow null access.
 
             StreamReader reader = null;
+            Boolean lockTaken = false;
 
             try
             {
                 if(File.Exists(_qualityStatsSettingsFile))
                 {
-                    _SettingsLock.WaitOne();
+                    lockTaken = _SettingsLock.WaitOne();
                     var serializer = new XmlSerializer(typeof(QualityStatsUserSettings));
                     reader = new StreamReader(_qualityStatsSettingsFile);
                     Stream cleanedStream = CleanedStream(reader.BaseStream);
@@ -166,6 +167,7 @@ namespace QualityStats.Services.Settings
                     }
                     success = true;
                     _SettingsLock.ReleaseMutex();
+                    lockTaken = false;
                 }
 
                 if (_settings == null)
@@ -181,7 +183,7 @@ namespace QualityStats.Services.Settings
            finally
             {
                 reader?.Close();
-                if (_SettingsLock.WaitOne(0))
+                if (lockTaken)
                     _SettingsLock.ReleaseMutex();
             }
 
@@ -192,12 +194,13 @@ namespace QualityStats.Services.Settings
         private Boolean SaveSettings()
         {
             Boolean success = false;
+            Boolean lockTaken = false;
 
             try
             {
                 if (_settings != null)
                 {                   
-                    _SettingsLock.WaitOne();
+                    lockTaken = _SettingsLock.WaitOne();
                     System.IO.Directory.CreateDirectory(_qualityStatsSettingsFolder);
                     var serializer = new XmlSerializer(typeof(QualityStatsUserSettings));
                     // Open the stream and serialize the object into the file.
@@ -206,6 +209,7 @@ namespace QualityStats.Services.Settings
                         serializer.Serialize(writer, _settings);
                     }
                     _SettingsLock.ReleaseMutex();
+                    lockTaken = false;
                 }
                 else
                 {
@@ -219,7 +223,7 @@ namespace QualityStats.Services.Settings
             }
             finally
             {
-                if (_SettingsLock.WaitOne(0))
+                if (lockTaken)
                     _SettingsLock.ReleaseMutex();
             }
 
