@@ -83,15 +83,17 @@ namespace QualityStats.Services.EventOfflineCache
 
         public void UpdateIndexFile(int index)
         {
+            bool indexLocked = false;
             try
             {
                 
-                IndexLock.WaitOne();
+                indexLocked = IndexLock.WaitOne();
                 using (StreamWriter sw = File.CreateText(_indexFile))
                 {
                     sw.WriteLine(index);
                 }
                 IndexLock.ReleaseMutex();
+                indexLocked = false;
                 return;
             }
             catch (Exception e)
@@ -101,16 +103,17 @@ namespace QualityStats.Services.EventOfflineCache
             }
             finally
             {
-                if (IndexLock.WaitOne(0))
+                if (indexLocked)
                     IndexLock.ReleaseMutex();
             }
         }
 
         private void UpdateCacheFile()
         {
+            bool updateLocked = false;
             try
             {
-                UpdateCacheLock.WaitOne();
+                updateLocked = UpdateCacheLock.WaitOne();
                 if (File.Exists(_indexFile))
                 {
                     var events = ReadEventsFromCache();
@@ -118,6 +121,7 @@ namespace QualityStats.Services.EventOfflineCache
                     AddEventsToCache(events);
                 }
                 UpdateCacheLock.ReleaseMutex();
+                updateLocked = false;
                 return;
             }
             catch (Exception e)
@@ -127,18 +131,19 @@ namespace QualityStats.Services.EventOfflineCache
             }
             finally
             {
-                if (UpdateCacheLock.WaitOne(0))
+                if (updateLocked)
                     UpdateCacheLock.ReleaseMutex();
             }
         }
         public bool AddEventToCache(string eventData)
         {
             bool result = false;
+            bool cacheLocked = false;
             try
             {
                 if (eventData != null)
                 {
-                    CacheLock.WaitOne();
+                    cacheLocked = CacheLock.WaitOne();
                     UpdateCacheFile();
                     if (CacheHasRoom())
                     {
@@ -157,6 +162,7 @@ namespace QualityStats.Services.EventOfflineCache
                         Logger.Log(Logger.LogSeverity.Information, "Cache is full");
                     }
                     CacheLock.ReleaseMutex();
+                    cacheLocked = false;
                 }
                 else
                 {
@@ -169,7 +175,7 @@ namespace QualityStats.Services.EventOfflineCache
             }
             finally
             {
-                if (CacheLock.WaitOne(0))
+                if (cacheLocked)
                     CacheLock.ReleaseMutex();
             }
 
@@ -179,11 +185,12 @@ namespace QualityStats.Services.EventOfflineCache
         public bool AddEventsToCache(List<string> eventList)
         {
             bool result = false;
+            bool cacheLocked = false;
             try
             {
                 if (eventList != null && eventList.Any())
                 {
-                    CacheLock.WaitOne();
+                    cacheLocked = CacheLock.WaitOne();
                     if (CacheHasRoom())
                     {
                         using (StreamWriter sw = File.AppendText(_cacheFile))
@@ -209,6 +216,7 @@ namespace QualityStats.Services.EventOfflineCache
                         Logger.Log(Logger.LogSeverity.Information, "Cache is full");
                     }
                     CacheLock.ReleaseMutex();
+                    cacheLocked = false;
                 }
                 else
                 {
@@ -221,7 +229,7 @@ namespace QualityStats.Services.EventOfflineCache
             }
             finally
             {
-                if (CacheLock.WaitOne(0))
+                if (cacheLocked)
                     CacheLock.ReleaseMutex();
             }
 
@@ -233,6 +241,8 @@ namespace QualityStats.Services.EventOfflineCache
             List<string> result = new List<string>();
             bool indexFile = false;
             int maxReadLimit = 0;
+            bool indexLocked = false;
+            bool cacheLocked = false;
             try
             {
                 if (File.Exists(_cacheFile))
@@ -240,7 +250,7 @@ namespace QualityStats.Services.EventOfflineCache
                     //make sure the file isn't corrupted 
                     if (!CacheTooBig())
                     {
-                        IndexLock.WaitOne();
+                        indexLocked = IndexLock.WaitOne();
                         if (File.Exists(_indexFile))
                         {
                             indexFile = true;
@@ -250,7 +260,8 @@ namespace QualityStats.Services.EventOfflineCache
                             }
                         }
                         IndexLock.ReleaseMutex();
-                        CacheLock.WaitOne();
+                        indexLocked = false;
+                        cacheLocked = CacheLock.WaitOne();
                         using (StreamReader sr = new StreamReader(_cacheFile))
                         {
                             string eventData;
@@ -270,6 +281,7 @@ namespace QualityStats.Services.EventOfflineCache
                             }
                         }
                         CacheLock.ReleaseMutex();
+                        cacheLocked = false;
                     }
                     else
                     {
@@ -290,11 +302,11 @@ namespace QualityStats.Services.EventOfflineCache
             }
             finally
             {
-                if (IndexLock.WaitOne(0))
+                if (indexLocked)
                     IndexLock.ReleaseMutex();
 
 
-                if (CacheLock.WaitOne(0))
+                if (cacheLocked)
                     CacheLock.ReleaseMutex();
             }
 
@@ -303,9 +315,10 @@ namespace QualityStats.Services.EventOfflineCache
 
         public void ClearCache()
         {
+            bool cacheLocked = false;
             try
             {
-                CacheLock.WaitOne();
+                cacheLocked = CacheLock.WaitOne();
                 if (File.Exists(_cacheFile))
                 {
                     File.Delete(_cacheFile);
@@ -316,6 +329,7 @@ namespace QualityStats.Services.EventOfflineCache
                 }
                 CacheHasData = false;
                 CacheLock.ReleaseMutex();
+                cacheLocked = false;
             }
             catch (Exception e)
             {
@@ -323,7 +337,7 @@ namespace QualityStats.Services.EventOfflineCache
             }
             finally
             {
-                if (CacheLock.WaitOne(0))
+                if (cacheLocked)
                     CacheLock.ReleaseMutex();
             }
         }
