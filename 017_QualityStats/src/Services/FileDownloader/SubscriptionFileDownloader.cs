@@ -134,6 +134,7 @@ namespace QualityStats.Services.FileDownloader
                         if (fileDownResp.HttpStatus.HasValue)
                         {
                             status = fileDownResp.HttpStatus.ToString();
+                            result = DownloadSubscriptionFileResult.Failed;
                         }
                         else
                         {
