@@ -77,7 +77,7 @@ namespace QualityStats.Services.Xml
             {
                 if (!string.IsNullOrEmpty(kvp.Key) && !string.IsNullOrEmpty(kvp.Value))
                 {
-                    writer.WriteElementString(kvp.Key, SecurityElement.Escape(kvp.Value));
+                    writer.WriteElementString(kvp.Key, kvp.Value);
                 }
             }
         }
