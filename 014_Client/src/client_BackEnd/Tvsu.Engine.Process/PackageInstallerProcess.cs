@@ -463,15 +463,21 @@ namespace Tvsu.Engine.Process
 
         private bool CoreqInstallFailed(Update[] up)
         {
+            return CoreqInstallFailed(up, new ArrayList());
+        }
+
+        private bool CoreqInstallFailed(Update[] up, ArrayList visited)
+        {
             bool result = false;
             if (up != null)
                 foreach (Update upd in up)
                 {
                     if (upd.Status == UpdateStatus.DOWNLOAD_FAILED || upd.Status == UpdateStatus.INSTALL_FAILED)
                         return true;
-                    else if (upd.Detector.CoreqUpdates != null)
+                    else if (upd.Detector.CoreqUpdates != null && !visited.Contains(upd))
                     {
-                        result = CoreqInstallFailed(upd.Detector.CoreqUpdates);
+                        visited.Add(upd);
+                        result = CoreqInstallFailed(upd.Detector.CoreqUpdates, visited);
                         if (result)
                             return true;
                     }
@@ -480,15 +486,21 @@ namespace Tvsu.Engine.Process
         }
         private bool CoreqHasRebootDelayed(Update[] up)
         {
+            return CoreqHasRebootDelayed(up, new ArrayList());
+        }
+
+        private bool CoreqHasRebootDelayed(Update[] up, ArrayList visited)
+        {
             bool result = false;
             if (up != null)
                 foreach (Update upd in up)
                 {
                     if ((object)upd.Package.Reboot != null && upd.Package.Reboot.Type == Telrevex.XmlPackageProcessor.RebootType.SESSION_LOGOFF)
                         return true;
-                    else if (upd.Detector.CoreqUpdates != null)
+                    else if (upd.Detector.CoreqUpdates != null && !visited.Contains(upd))
                     {
-                        result = CoreqHasRebootDelayed(upd.Detector.CoreqUpdates);
+                        visited.Add(upd);
+                        result = CoreqHasRebootDelayed(upd.Detector.CoreqUpdates, visited);
                         if (result)
                             return true;
                     }

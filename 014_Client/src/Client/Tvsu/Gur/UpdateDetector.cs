@@ -77,12 +77,14 @@ namespace Tvsu.Beans
 
 
         public Update[] CoreqUpdates { get { return coreqUpdates; } }
+        private bool checkingDependence = false;
         public bool DetectDependence 
         {
             get 
             {
-                if (CoreqUpdates != null && CoreqUpdates.Length != 0)
+                if (CoreqUpdates != null && CoreqUpdates.Length != 0 && !checkingDependence)
                 {
+                    checkingDependence = true;
                     for (int i = 0; i < CoreqUpdates.Length; i++)
                     {
                         detectDependence = detectDependence && (
@@ -91,6 +93,7 @@ namespace Tvsu.Beans
                             );
                         if (!detectDependence) break;
                     }
+                    checkingDependence = false;
                 }
                 return detectDependence;
             } 

@@ -41,6 +41,10 @@ namespace Tvsu.Coreq
 
 		// Returns the updates that have no coreqs
 		private Update[] GetUncoreqUpdates(Update[] ups){
+			return GetUncoreqUpdates(ups, new ArrayList());
+		}
+
+		private Update[] GetUncoreqUpdates(Update[] ups, ArrayList visited){
 			// for-each 
 			ArrayList updates = new ArrayList();
 
@@ -48,7 +52,11 @@ namespace Tvsu.Coreq
 			{
 				if( update.Detector != null && update.Detector.CoreqUpdates != null)
 				{
-					GetUncoreqUpdates(update.Detector.CoreqUpdates);
+					if (!visited.Contains(update))
+					{
+						visited.Add(update);
+						GetUncoreqUpdates(update.Detector.CoreqUpdates, visited);
+					}
 				}
 				else
 				{
@@ -118,6 +126,11 @@ namespace Tvsu.Coreq
 
 		private Update[] OrderUpdatesByCoreq(Update[] ups, 
 			Update[] updates){
+			return OrderUpdatesByCoreq(ups, updates, new ArrayList());
+		}
+
+		private Update[] OrderUpdatesByCoreq(Update[] ups, 
+			Update[] updates, ArrayList parents){
 			// for-each 
 			ArrayList list = new ArrayList();
 			foreach (Update update in ups) 
@@ -129,9 +142,11 @@ namespace Tvsu.Coreq
 						list.Add(update);
 					}
 				}
-				if(update.Detector != null && update.Detector.ChildUpdates != null)
+				if(update.Detector != null && update.Detector.ChildUpdates != null && !parents.Contains(update))
 				{
-					FilterUpdates(list, OrderUpdatesByCoreq(update.Detector.ChildUpdates, updates));
+					parents.Add(update);
+					FilterUpdates(list, OrderUpdatesByCoreq(update.Detector.ChildUpdates, updates, parents));
+					parents.Remove(update);
 				}
 			}
 			return (Update[])list.ToArray(typeof(Update));

@@ -1551,7 +1551,8 @@ namespace Tvsukernel.Logic
             {
                 foreach (Update childu in u.Detector.ChildUpdates)
                 {
-                    IgnoreChildUpdates(childu, ref ignoreDueToNoACPower);
+                    if (!ignoreDueToNoACPower.Contains(childu))
+                        IgnoreChildUpdates(childu, ref ignoreDueToNoACPower);
                 }
             }
         }

@@ -101,12 +101,12 @@ namespace Tvsukernel.CustomControls
             InitializeComponent();
             updatedetails = ud;
             UseDetails();
-            AdjustComponent();
             updateList = new ArrayList();
             updateList.Add(updatedetails.Update);
             if (updatedetails.Type.Equals(UpdateDetails.ReviewType.VISIBLE)
                 || updatedetails.Type.Equals(UpdateDetails.ReviewType.VISIBLESUBSCRIPTION))
                 AddCoreqPanel(ud.Update);
+            AdjustComponent();
             SetControlAccessibility(ud.Update);
         }
 
@@ -354,7 +354,13 @@ namespace Tvsukernel.CustomControls
         // recursively go thru the update to find the coreq updates
         private Update[] FindAllCoreqUpdates(Update up)
         {
+            return FindAllCoreqUpdates(up, new ArrayList());
+        }
+
+        private Update[] FindAllCoreqUpdates(Update up, ArrayList visited)
+        {
             ArrayList coreqs = new ArrayList();
+            visited.Add(up);
             if (up.Detector != null && up.Detector.CoreqUpdates != null)
                 foreach (Update u in up.Detector.CoreqUpdates)
                 {
@@ -362,9 +368,9 @@ namespace Tvsukernel.CustomControls
                     {
                         if (!coreqs.Contains(u))
                             coreqs.Add(u);
-                        if (u.Detector != null && u.Detector.CoreqUpdates != null)
+                        if (u.Detector != null && u.Detector.CoreqUpdates != null && !visited.Contains(u))
                         {
-                            Update[] updates = FindAllCoreqUpdates(u);
+                            Update[] updates = FindAllCoreqUpdates(u, visited);
                             if (updates != null)
                                 foreach (Update tu in updates)
                                     if (!coreqs.Contains(tu))

@@ -1371,7 +1371,13 @@ namespace Tvsukernel
         /// </summary>
         private bool FilterCoreqReboot(Tvsu.Beans.Update upd)
         {
+            return FilterCoreqReboot(upd, new ArrayList());
+        }
+
+        private bool FilterCoreqReboot(Tvsu.Beans.Update upd, ArrayList visited)
+        {
             bool reboot = false;
+            visited.Add(upd);
 
             if (upd.Detector == null)
                 upd.LoadUpdateDetector();
@@ -1384,8 +1390,8 @@ namespace Tvsukernel
                         update.Package.Reboot.Type == RebootType.RebootForced ||
                         update.Package.Reboot.Type == RebootType.Shutdown))
                         reboot = true;
-                    else
-                        reboot = FilterCoreqReboot(update);
+                    else if (!visited.Contains(update))
+                        reboot = FilterCoreqReboot(update, visited);
                 }
             }
             return reboot;
