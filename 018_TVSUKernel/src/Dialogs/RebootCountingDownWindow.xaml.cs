@@ -82,6 +82,12 @@ namespace Tvsukernel.Dialogs
                               remains = remains - interval;
                               instance.tb_countingdown.Text = string.Format("{0:D1}", remains.Minutes) + ":" + string.Format("{0:D2}", remains.Seconds);
                               System.Windows.Automation.AutomationProperties.SetName(instance.tb_countingdown, remains.Minutes.ToString() + "Minutes" + remains.Seconds.ToString() + "seconds before restart");
+                              if (remains <= TimeSpan.Zero)
+                              {
+                                  timer.Enabled = false;
+                                  instance.choice = MessageChoice.ACCEPT;
+                                  instance.Close();
+                              }
                           });
                       };
                 });
