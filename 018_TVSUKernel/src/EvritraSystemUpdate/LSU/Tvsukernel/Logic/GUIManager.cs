@@ -555,7 +555,7 @@ namespace Tvsukernel.Logic
                 });
 
                 if (MainFrame.Instance == null)
-                    new MainFrame();
+                    Application.Current.Dispatcher.Invoke(() => new MainFrame());
                 if (MainFrame.Instance != null)
                 {
                     MainFrame.Instance.Dispatcher.Invoke(() =>
