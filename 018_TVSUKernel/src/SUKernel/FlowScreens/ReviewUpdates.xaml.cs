@@ -362,7 +362,7 @@ namespace Tvsukernel.FlowScreens
         {
             ArrayList parents = new ArrayList();
 
-            if (up.Detector.CoreqUpdates != null)
+            if (up.Detector != null && up.Detector.CoreqUpdates != null)
             {
                 for (int i = 0; i < up.Detector.CoreqUpdates.Length; i++)
                 {
@@ -388,7 +388,7 @@ namespace Tvsukernel.FlowScreens
         {
             ArrayList children = new ArrayList();
 
-            if (up.Detector.ChildUpdates != null)
+            if (up.Detector != null && up.Detector.ChildUpdates != null)
             {
                 for (int i = 0; i < up.Detector.ChildUpdates.Length; i++)
                 {

@@ -452,7 +452,7 @@ namespace Tvsukernel.FlowScreens
         {
             ArrayList ups = new ArrayList();
 
-            if (up.Detector.CoreqUpdates != null)
+            if (up.Detector != null && up.Detector.CoreqUpdates != null)
             {
                 for (int i = 0; i < up.Detector.CoreqUpdates.Length; i++)
                 {
@@ -482,7 +482,7 @@ namespace Tvsukernel.FlowScreens
         {
             ArrayList ups = new ArrayList();
 
-            if (up.Detector.ChildUpdates != null)
+            if (up.Detector != null && up.Detector.ChildUpdates != null)
             {
                 for (int i = 0; i < up.Detector.ChildUpdates.Length; i++)
                 {
