@@ -124,7 +124,7 @@ namespace Tvsukernel.FlowScreens
                 }
             }
 
-            if (info.CanceledUpdates != null)
+            if (canceled.Length > 0)
             {
                 foreach (Update u in canceled.Distinct().ToArray())
                 {
@@ -234,7 +234,7 @@ namespace Tvsukernel.FlowScreens
             }
 
             int ignoredCount = info.IgnoredUpdatesDueToACNotPlugged == null ? 0 : info.IgnoredUpdatesDueToACNotPlugged.Length;
-            tb_canceled.Visibility = (info.CanceledUpdates != null && (info.CanceledUpdates.Length + ignoredCount > 0)) ? Visibility.Visible : Visibility.Hidden;
+            tb_canceled.Visibility = ((info.CanceledUpdates == null ? 0 : info.CanceledUpdates.Length) + ignoredCount > 0) ? Visibility.Visible : Visibility.Hidden;
 
 
             if (tb_canceled.Visibility == Visibility.Hidden)
