@@ -73,11 +73,11 @@ namespace Tvsukernel.FlowScreens
                 logger.Info("Error trying to load Welcome text as RTF, will use Plain stream type", e);
                 if (schedulerlock.Equals(SchedulerLockOption.NO_SCHEDULER) || schedulerlock.Equals(SchedulerLockOption.NO_ACCESS))
                 {
-                    LoadFile(Logic.ResourceManager.WelcomeTextNoScheduler, rtb_welcome, ref content);
+                    LoadPlainFile(Logic.ResourceManager.WelcomeTextNoScheduler, rtb_welcome, ref content);
                 }
                 else
                 {
-                    LoadFile(Logic.ResourceManager.WelcomeText, rtb_welcome, ref content);
+                    LoadPlainFile(Logic.ResourceManager.WelcomeText, rtb_welcome, ref content);
                 }
             }
 
@@ -107,6 +107,21 @@ namespace Tvsukernel.FlowScreens
                 else if (String.Compare(ext, ".rtf", true) == 0)
                     format = DataFormats.Rtf;
                 range.Load(fs, format);
+                richContent = range.Text;
+            }
+        }
+
+        private static void LoadPlainFile(string filename, RichTextBox richTextBox, ref string richContent)
+        {
+            if (String.IsNullOrEmpty(filename) || !File.Exists(filename))
+            {
+                return;
+            }
+
+            using (FileStream fs = File.OpenRead(filename))
+            {
+                TextRange range = new TextRange(richTextBox.Document.ContentStart, richTextBox.Document.ContentEnd);
+                range.Load(fs, DataFormats.Text);
                 richContent = range.Text;
             }
         }
