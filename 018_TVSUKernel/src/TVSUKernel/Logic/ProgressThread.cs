@@ -431,7 +431,7 @@ namespace Tvsukernel.Logic
                 // When sdk gives a value greater than max
                 if (myprogress > max) myprogress = max - 1;
 
-                if (progress.Event.DownloadEvent != null)
+                if (progress != null && progress.Event.DownloadEvent != null)
                 {
                     // Using the factor for local progress
                     // Sending progress in step 0 it is for changing the user interface
@@ -653,7 +653,7 @@ namespace Tvsukernel.Logic
                 difference = currentprogress - download_progress_step;
 
                 // New step for the process could exit
-                if (progress.Progress == max)
+                if (progress == null || progress.Progress == max)
                 {
                     processfinished = true;
                 } 
@@ -682,7 +682,7 @@ namespace Tvsukernel.Logic
                 if (download_progress_step > max) download_progress_step = max - 1;
 
                 overallProgress = (int) (initial + ((currentstep - 2) * factorprogress) + ((currentprogress / 2) * factor));
-                if (progress.Event.DownloadEvent != null) // Installing Patch Progress
+                if (progress != null && progress.Event.DownloadEvent != null) // Installing Patch Progress
                 {
                     // Using the factor for local progress
                     // Sending progress in step 0 it is for changing the user interface
@@ -690,7 +690,7 @@ namespace Tvsukernel.Logic
                         initial + (int)Math.Ceiling((download_progress_step * factor)), // Local Progress + Previous
                         progress.Event.DownloadEvent.BytesDownloaded);
                 }
-                else if (progress.Event.InstallEvent != null) // Installing Updates Progress
+                else if (progress != null && progress.Event.InstallEvent != null) // Installing Updates Progress
                 {
                     progressscreen.InstallingUpdate = progress.Event.InstallEvent.CurrentDescriptionInstalling;
                     progressscreen.SetInstallNumber(progress.Event.InstallEvent.CurrentUpdateInstalled,
@@ -860,7 +860,7 @@ namespace Tvsukernel.Logic
                 // When sdk gives a value greater than max
                 if (myprogress > max) myprogress = max - 1;
 
-                if (progress.Event.InstallEvent != null)
+                if (progress != null && progress.Event.InstallEvent != null)
                 {
                     progressscreen.InstallingUpdate = progress.Event.InstallEvent.CurrentDescriptionInstalling;
                     progressscreen.SetInstallNumber(progress.Event.InstallEvent.CurrentUpdateInstalled,
@@ -915,6 +915,14 @@ namespace Tvsukernel.Logic
                     }
                     break;
                 case ProgressType.INSTALLDEFERRED:
+                    if (installthread != null && installthread.IsAlive)
+                    {
+                        try
+                        {
+                            installthread.Abort();
+                        }
+                        catch (ThreadAbortException) { }
+                    }
                     break;
             }
         }
