@@ -376,9 +376,14 @@ namespace Tvsukernel.Logic
         TerminateCurrentThread();
         this.SetThreadStatus(ThreadStatus.ProcessFinishedAlready);
       }
-      catch (Exception)
+      catch (Exception exception)
       {
         TerminateCurrentThread();
+        if (!this.threadstatus.Equals(ThreadStatus.CancelSuccessful))
+        {
+          logger.Info("Exception while handling StartDownloadAndInstall." + "exception info:" + exception.ToString());
+          this.ExitWithException(exception);
+        }
       }
     }
 
