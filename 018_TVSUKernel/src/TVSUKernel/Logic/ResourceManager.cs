@@ -267,7 +267,7 @@ namespace Tvsukernel.Logic
         
         public static Size MeasureTextSize(string text, double fontSize)
         {
-            FontFamily font = new FontFamily("Segou UI");
+            FontFamily font = new FontFamily("Segoe UI");
             FormattedText formattedText = new FormattedText(GetText(text),CultureInfo.CurrentCulture,FlowDirection.LeftToRight,
                  new Typeface(font, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal),fontSize,Brushes.Black);
             return new Size(formattedText.Width, formattedText.Height);
