@@ -680,6 +680,11 @@ namespace Tvsukernel
 						ex.ToString();
 						Thread.Sleep(5000);
 					}
+					if (Directory.Exists(Startup.UTS_FILE_DIRECTORY))
+					{
+						TvsuLogger.Instance.Logger.Log(Telrevex.Util.Log.Level.EXCEPTION, "Unable to delete folder " + Startup.UTS_FILE_DIRECTORY);
+						break;
+					}
 				}while(Directory.Exists(Startup.UTS_FILE_DIRECTORY)) ;
 			}
 		}
