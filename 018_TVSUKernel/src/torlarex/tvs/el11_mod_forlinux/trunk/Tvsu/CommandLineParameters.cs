@@ -1391,7 +1391,7 @@ namespace Tvsukernel
                         update.Package.Reboot.Type == RebootType.Shutdown))
                         reboot = true;
                     else if (!visited.Contains(update))
-                        reboot = FilterCoreqReboot(update, visited);
+                        reboot = reboot || FilterCoreqReboot(update, visited);
                 }
             }
             return reboot;
@@ -1514,7 +1514,7 @@ namespace Tvsukernel
                 ArrayList finalUpdates = new ArrayList();
                 foreach (Tvsu.Beans.Update up in secondRoundUpdateArray)
                 {
-                    if (up != null && up.Package.Reboot.Type == RebootType.RebootDelayed)
+                    if (up != null && up.Package.Reboot != null && up.Package.Reboot.Type == RebootType.RebootDelayed)
                     {
                         ProcessACNotPluggedIgnoreUpdate(up, ignoreRebootDelayPackageList, secondRoundUpdateArray);
                     }
@@ -1546,7 +1546,7 @@ namespace Tvsukernel
                 ArrayList finalUpdates = new ArrayList();
                 foreach (Tvsu.Beans.Update up in secondRoundUpdateArray)
                 {
-                    if (up != null && up.Package.Reboot.Type == RebootType.RebootDelayed)
+                    if (up != null && up.Package.Reboot != null && up.Package.Reboot.Type == RebootType.RebootDelayed)
                     {
                         ProcessACNotPluggedIgnoreUpdate(up, ignoreRebootDelayPackageList, secondRoundUpdateArray);
                     }
@@ -2420,7 +2420,7 @@ namespace Tvsukernel
                             {
                                 dependency = dependency + up.Detector.CoreqUpdates[i].Id + ",";
                             }
-                            childnodeList.Add("Dependency", dependency.Substring(0, dependency.Length - 1));
+                            childnodeList.Add("Dependency", dependency.Length > 0 ? dependency.Substring(0, dependency.Length - 1) : "");
                         }
                         else
                         {
@@ -2430,7 +2430,7 @@ namespace Tvsukernel
                         childnodeList.Add("Version", up.Package.Version);
                         childnodeList.Add("InstalledVersion", up.Package.InstalledVersion);
                         childnodeList.Add("Severity", EnumName.Of(up.Package.Severity.Type));
-                        childnodeList.Add("RebootType", EnumName.Of(up.Package.Reboot.Type));
+                        childnodeList.Add("RebootType", up.Package.Reboot == null ? EnumName.Of(RebootType.Default) : EnumName.Of(up.Package.Reboot.Type));
                         childnodeList.Add("DownloadSize", up.DownloadSize.ToString());
                         childnodeList.Add("DiskSpaceNeeded", up.DiskSpaceNeeded.ToString());
 
