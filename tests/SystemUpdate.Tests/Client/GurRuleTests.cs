@@ -47,6 +47,12 @@ namespace SystemUpdate.Tests.Client
                 "<Or><_RegistryKey><Key>HKLM\\SOFTWARE\\GurTest014Missing</Key></_RegistryKey><_RegistryKey><Key>HKLM\\SOFTWARE\\GurTest014Gone</Key></_RegistryKey></Or>")));
             Assert.False(gur.EvaluateDetectInstall());
             Assert.False(gur.EvaluateDependencies(false));
+
+            // A level x.y.* holds for x.y and x.y.n only: 2.10.3 is level 2.10, not 2.1.
+            gur.SetXmlDescriptor(Load(Descriptor(installed.Replace("<Version>2.1^</Version>", "<Level>2.10.*</Level>"), applies)));
+            Assert.True(gur.EvaluateDetectInstall());
+            gur.SetXmlDescriptor(Load(Descriptor(installed.Replace("<Version>2.1^</Version>", "<Level>2.1.*</Level>"), applies)));
+            Assert.False(gur.EvaluateDetectInstall());
         }
     }
 }

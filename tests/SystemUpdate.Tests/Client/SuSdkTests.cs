@@ -63,13 +63,13 @@ namespace SystemUpdate.Tests.Client
         public SuSdk Sdk => SuSdk.Instance;
 
         // A signed package descriptor at folder\id\id.xml: applies when the dependency rule holds and the detect rule does not.
-        public string Descriptor(string folder, string id, string dependencies, string files = "", int? packageType = null, int severity = 2)
+        public string Descriptor(string folder, string id, string dependencies, string files = "", int? packageType = null, int severity = 2, string reboot = "<Reboot type=\"0\" />")
         {
             string dir = Directory.CreateDirectory(Path.Combine(folder, id)).FullName, file = Path.Combine(dir, id + ".xml");
             // A package type is read from descriptors of version 2.30.
             File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + (packageType == null ? "" : "<?pcdDescriptor version=\"0230\"?>") + "<Package name=\"" + id.ToUpper() + "\" id=\"" + id
                 + "\" version=\"1.0\" hide=\"False\"><Title default=\"EN\"><Desc id=\"EN\">Update " + id + "</Desc></Title><Severity type=\"" + severity + "\" />"
-                + "<Reboot type=\"0\" /><DiskSpaceNeeded>4096</DiskSpaceNeeded>" + (packageType == null ? "" : "<PackageType type=\"" + packageType + "\" />") + "<Install type=\"cmd\" default=\"EN\" rc=\"0\"><Cmdline id=\"EN\">%PACKAGEPATH%\\" + id + ".exe " + id
+                + reboot + "<DiskSpaceNeeded>4096</DiskSpaceNeeded>" + (packageType == null ? "" : "<PackageType type=\"" + packageType + "\" />") + "<Install type=\"cmd\" default=\"EN\" rc=\"0\"><Cmdline id=\"EN\">%PACKAGEPATH%\\" + id + ".exe " + id
                 + "</Cmdline></Install>"
                 + "<DetectInstall><_RegistryKey><Key>HKLM\\" + Keys + "\\" + id + "</Key></_RegistryKey></DetectInstall>"
                 + "<Dependencies>" + dependencies + "</Dependencies><Files>" + files + "</Files></Package>");
@@ -238,6 +238,27 @@ namespace SystemUpdate.Tests.Client
             Update update = engine.Search(repository).Single();
             Assert.Equal("Read me first", File.ReadAllText(engine.Sdk.GetReadme(update)));
             Assert.Equal("Licensed to the test", File.ReadAllText(engine.Sdk.GetLicense(update)));
+        }
+
+        [Fact]
+        public void SearchesAndInstallsUpdatesThatNameEachOtherAsCoreqs()
+        {
+            // cora needs corb and corc, corb needs cora: both are listed and installed after corc, which needs none.
+            string repository = Path.Combine(engine.Dir, "coreq");
+            foreach (string id in new[] { "cora", "corb", "corc" })
+            {
+                string dir = Directory.CreateDirectory(Path.Combine(repository, id)).FullName;
+                engine.Installer(Path.Combine(dir, id + ".exe"));
+                TestSigning.SignFile(Path.Combine(dir, id + ".exe"));
+                string coreqs = id == "cora" ? "<_Coreq name=\"CORB\"><Version>1.0</Version></_Coreq><_Coreq name=\"CORC\"><Version>1.0</Version></_Coreq>"
+                    : id == "corb" ? "<_Coreq name=\"CORA\"><Version>1.0</Version></_Coreq>" : "";
+                engine.Descriptor(repository, id, "<Or>" + EngineFixture.Holds + coreqs + "</Or>", "<Installer>" + EngineFixture.FileEntry(dir, id + ".exe") + "</Installer>");
+            }
+            Update[] updates = engine.Search(repository);
+            Assert.Equal(new[] { "cora", "corb", "corc" }, updates.Select(u => u.Id).OrderBy(id => id));
+            Assert.Equal("corc", updates[0].Id);
+            Update[] installed = engine.Sdk.InstallUpdates(updates, null, null);
+            Assert.All(installed, u => Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, u.Status));
         }
 
         [Fact]

@@ -44,6 +44,10 @@ namespace SystemUpdate.Tests.Common
             Assert.Equal(new[] { @"PCI\VEN_8086" }, again.Uninstall.PNPID);
             Assert.Contains("<Uninstall rc=\"0\" type=\"inf\">", File.ReadAllText(file));
 
+            // An empty disk space loads as unknown.
+            File.WriteAllText(file, Descriptor.Replace("<DiskSpaceNeeded>1024</DiskSpaceNeeded>", "<DiskSpaceNeeded></DiskSpaceNeeded>"));
+            Assert.Equal(-1, Load(file).Package.DiskSpaceNeeded.Space);
+
             // Refused: a descriptor that is not XML loads as no package.
             File.WriteAllText(file, Descriptor.Substring(0, 200));
             Assert.Null(Load(file).Package);

@@ -124,6 +124,10 @@ namespace SystemUpdate.Tests.Downloads
                 Assert.Equal(CONNECTION_TYPE.PROXY, bean.ConnectionType);
                 Assert.Equal(server.Port, bean.HostPort);
                 Assert.Equal("HEAD http://updates.test/a.bin HTTP/1.1", server.Requests.Last());
+
+                // The proxy written with its scheme, as the Internet settings allow.
+                SetProxy("http://127.0.0.1:" + server.Port);
+                Assert.Equal(server.Port, Settings().GetConnectionForURL("http://updates.test/b.bin").HostPort);
             }
         }
 

@@ -68,6 +68,9 @@ namespace SystemUpdate.Tests.Engine
             Assert.Equal(new[] { "ACME|2|350|175|100|250", "Zeta|2|550|275|50|500" },
                 Query("SELECT hardware.disks.vendor, count(*), sum(hardware.disks.size), avg(hardware.disks.size), min(hardware.disks.size), max(hardware.disks.size)"
                     + T + " GROUP BY hardware.disks.vendor HAVING count(*) > 1"));
+            // An expression over the groups that HAVING keeps.
+            Assert.Equal(new[] { "ACME|352", "Zeta|552" },
+                Query("SELECT hardware.disks.vendor, sum(hardware.disks.size + 1)" + T + " GROUP BY hardware.disks.vendor HAVING count(*) > 1"));
         }
 
         [Fact]

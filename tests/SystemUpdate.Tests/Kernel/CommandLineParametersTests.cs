@@ -63,6 +63,7 @@ namespace SystemUpdate.Tests.Kernel
             string repository = Path.Combine(engine.Dir, "cm-eservice"), session = EnvironmentManager.GetAppDataFolder() + "sessionSE\\";
             engine.Descriptor(repository, "cmsa", EngineFixture.Holds);
             engine.Descriptor(repository, "cmsb", EngineFixture.Fails);
+            engine.Descriptor(repository, "cmsc", EngineFixture.Holds, reboot: "");
             EnvironmentManager.Instance.AryStrLocalRepositories = new[] { repository };
             typeof(CommandLineParameters).GetField("strXmlFileForEService", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, XmlHelp.StrXmlFileForEService = session + "searchresult.xml");
             typeof(CommandLineParameters).GetField("strProgressFileForEService", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, XmlHelp.StrProgressFileForEService = session + "searchprogress.xml");
@@ -77,7 +78,7 @@ namespace SystemUpdate.Tests.Kernel
                 EnvironmentManager.BOOBEUpdate = EnvironmentManager.BEServiceMode = false;
             }
 
-            Assert.Equal(new[] { "cmsa" }, XDocument.Load(session + "searchresult.xml").Root.Elements("Package").Select(p => (string)p.Attribute("id")));
+            Assert.Equal(new[] { "cmsa", "cmsc" }, XDocument.Load(session + "searchresult.xml").Root.Elements("Package").Select(p => (string)p.Attribute("id")).OrderBy(id => id));
             // The search's progress thread is a foreground thread: the program ends once it has written its last step.
             XElement progress = null;
             for (int wait = 0; wait < 300 && (string)progress?.Element("Step") != "Finished"; wait++)

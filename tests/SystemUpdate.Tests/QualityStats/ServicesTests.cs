@@ -36,6 +36,11 @@ namespace SystemUpdate.Tests.QualityStats
             Assert.Equal("abc", new UserSettingsManager("qstest", dir).SessionID);
             new SystemSettingsManager("qstest", dir) { SubscriptionFileLastChecked = when };
             Assert.Equal(3u, new SystemSettingsManager("qstest", dir).NumberofDaysBetweenSubscriptionFileDownloads);
+
+            // A settings file cut short reads as the defaults, and leaves the settings free for the next reader on another thread.
+            File.WriteAllText(Path.Combine(dir, "UserSettings.xml"), "<QualityStatsUserSettings><UserOptedIn>");
+            Assert.True(new UserSettingsManager("qstest", dir).UserOptedIn);
+            Assert.True(System.Threading.Tasks.Task.Run(() => new UserSettingsManager("qstest", dir).UserOptedIn).Wait(5000));
         }
 
         [Fact]
