@@ -56,6 +56,7 @@ namespace Tvsu.Engine.Process
         private const bool FILE_DO_NOT_EXIST = false;
         private Tvsu.GenericPackageInstaller.GenericPackageInstaller currentInstaller = null;
         private Update[] tempUpds;
+        private int currentInstallIndex = 0;
         private Dictionary<string, string> progressList = new Dictionary<string, string>();
         private Dictionary<string, string> propertyList = new Dictionary<string, string>();
 
@@ -330,7 +331,7 @@ namespace Tvsu.Engine.Process
         {
             logger.Info("Saving status of the updates for the reboot");
             DataBase database = DataBase.Instance;
-            for (int i = totalInstall; i < InstallUpdates.Count; i++)
+            for (int i = currentInstallIndex + 1; i < InstallUpdates.Count; i++)
             {
                 Update updateToInstall = (Update)InstallUpdates[i];
                 if ((updateToInstall.Status != UpdateStatus.DOWNLOAD_FAILED)
@@ -462,15 +463,21 @@ namespace Tvsu.Engine.Process
 
         private bool CoreqInstallFailed(Update[] up)
         {
+            return CoreqInstallFailed(up, new ArrayList());
+        }
+
+        private bool CoreqInstallFailed(Update[] up, ArrayList visited)
+        {
             bool result = false;
             if (up != null)
                 foreach (Update upd in up)
                 {
                     if (upd.Status == UpdateStatus.DOWNLOAD_FAILED || upd.Status == UpdateStatus.INSTALL_FAILED)
                         return true;
-                    else if (upd.Detector.CoreqUpdates != null)
+                    else if (upd.Detector.CoreqUpdates != null && !visited.Contains(upd))
                     {
-                        result = CoreqInstallFailed(upd.Detector.CoreqUpdates);
+                        visited.Add(upd);
+                        result = CoreqInstallFailed(upd.Detector.CoreqUpdates, visited);
                         if (result)
                             return true;
                     }
@@ -479,15 +486,21 @@ namespace Tvsu.Engine.Process
         }
         private bool CoreqHasRebootDelayed(Update[] up)
         {
+            return CoreqHasRebootDelayed(up, new ArrayList());
+        }
+
+        private bool CoreqHasRebootDelayed(Update[] up, ArrayList visited)
+        {
             bool result = false;
             if (up != null)
                 foreach (Update upd in up)
                 {
                     if ((object)upd.Package.Reboot != null && upd.Package.Reboot.Type == Telrevex.XmlPackageProcessor.RebootType.SESSION_LOGOFF)
                         return true;
-                    else if (upd.Detector.CoreqUpdates != null)
+                    else if (upd.Detector.CoreqUpdates != null && !visited.Contains(upd))
                     {
-                        result = CoreqHasRebootDelayed(upd.Detector.CoreqUpdates);
+                        visited.Add(upd);
+                        result = CoreqHasRebootDelayed(upd.Detector.CoreqUpdates, visited);
                         if (result)
                             return true;
                     }
@@ -588,12 +601,14 @@ namespace Tvsu.Engine.Process
                         if (totalInstall < InstallUpdates.Count)
                         {
                             logger.Logger.Log(Level.INFO, string.Format("********The package has reboot type forced or shutdown********"));
+                            currentInstallIndex = i;
                             SaveStatus();
                             WriteInRegistry();
                         }
                     }
                 }
                 string temporalCurrent = System.Environment.CurrentDirectory;
+                bool installed = false;
 
                 try
                 {
@@ -676,6 +691,7 @@ namespace Tvsu.Engine.Process
                     }
                     if (givenInstaller.InstallUpdate(ref rc))
                     {
+                        installed = true;
                         if (SeverityType.ON_EXIT_WINDOW_SHUTDOWN != updateToInstall.Package.Severity.Type)
                         {
                             string oldVersion = updateToInstall.GetDetectVersion();
@@ -813,11 +829,15 @@ namespace Tvsu.Engine.Process
                 catch (FileNotFoundException fnfe)
                 {
                     logger.Logger.Log(Level.ERROR, string.Format("File not found"));
+                    if (!installed)
+                        database.ChangeStatus(updateToInstall, UpdateStatus.INSTALL_FAILED);
                     continue;
                 }
                 catch (System.Exception e)
                 {
                     logger.Logger.Log(Level.ERROR, string.Format("Unknown error ocurred while installing {0}", currentUpdateName), e);
+                    if (!installed)
+                        database.ChangeStatus(updateToInstall, UpdateStatus.INSTALL_FAILED);
                     continue;
                 }
                 finally
@@ -896,8 +916,8 @@ namespace Tvsu.Engine.Process
         /// <param name="title">Title of Installed Critical</param>
         private static void UpdateXML(string title)
         {
-            if (System.Environment.OSVersion.Version.Major >= 6
-                && System.Environment.OSVersion.Version.Minor >= 2)
+            if (System.Environment.OSVersion.Version.Major > 6
+                || (System.Environment.OSVersion.Version.Major == 6 && System.Environment.OSVersion.Version.Minor >= 2))
             {
                 string xmlpath = EnvironmentManager.GetAppDataFolder() + @"sessionSE\criticalupdates.xml";
                 if (!File.Exists(xmlpath))
