@@ -56,9 +56,9 @@ namespace Telrevex.Util
         {
             string OurDir = dir.TrimEnd('\\');
             CleanFolderSymlink(OurDir);
-            var rmdir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "cmd.exe");
-            var paramRmdir = "/C del \"" + OurDir + "\" /S /Q /A:L";
-            return ExecuteCommand(rmdir, paramRmdir, ref retCode);
+            var cmdPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "cmd.exe");
+            var cmdArguments = "/C del \"" + OurDir + "\" /S /Q /A:L";
+            return ExecuteCommand(cmdPath, cmdArguments, ref retCode);
         }
 
         public static void CleanFolderSymlink(string dir)

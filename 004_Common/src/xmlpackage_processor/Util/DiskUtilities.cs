@@ -154,18 +154,18 @@ namespace Telrevex.Util
             }
         }
 
-        public static int DeleteDirectory(string filePath)
+        public static int DeleteDirectory(string directoryPath)
 		{
             int iReturnCode = 1;
 
-            if (Directory.Exists(filePath))
+            if (Directory.Exists(directoryPath))
             {
                 try
                 {
                     SHFILEOPSTRUCT shFile = new SHFILEOPSTRUCT();
                     shFile.hwnd = IntPtr.Zero;
                     shFile.wFunc = FileFuncFlags.FO_DELETE;
-                    shFile.pFrom = filePath + "\0\0";
+                    shFile.pFrom = directoryPath + "\0\0";
                     shFile.pTo = null;
                     shFile.fFlags = FILEOP_FLAGS.FOF_SILENT | FILEOP_FLAGS.FOF_NOCONFIRMATION | FILEOP_FLAGS.FOF_NOCONFIRMMKDIR | FILEOP_FLAGS.FOF_NOERRORUI;
 
@@ -179,11 +179,11 @@ namespace Telrevex.Util
 
                 if (iReturnCode != 0)
                 {
-                    if (Directory.Exists(filePath))
+                    if (Directory.Exists(directoryPath))
                     {
                         try
                         {
-                            Directory.Delete(filePath, true);
+                            Directory.Delete(directoryPath, true);
                             iReturnCode = 0;
                         }
                         catch (Exception e)

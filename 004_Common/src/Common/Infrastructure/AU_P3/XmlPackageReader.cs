@@ -1155,26 +1155,26 @@ namespace Telrevex.XmlPackageProcessor
 
 		private static _WindowsBuildVersionElement loadWindowsBuildVersion(XmlNode node)
 		{
-			_WindowsBuildVersionElement trVersion = null;
+			_WindowsBuildVersionElement windowsBuildVersion = null;
 
 			if (node != null)
 			{
-				trVersion = new _WindowsBuildVersionElement();
+				windowsBuildVersion = new _WindowsBuildVersionElement();
 				string[] level = getTextFromElements(node.ChildNodes, "Level");
 				if ((level != null) && (level.Length > 0))
 				{
-					trVersion.Level = level;
+					windowsBuildVersion.Level = level;
 				}
 
 				string[] ver = getTextFromElements(node.ChildNodes, "Version");
 				if ((ver != null) && (ver.Length > 0))
 				{
-					trVersion.Version = ver;
+					windowsBuildVersion.Version = ver;
 				}
-				trVersion.Comment = getNodeCommentList(node);
+				windowsBuildVersion.Comment = getNodeCommentList(node);
 			}
 
-			return trVersion;
+			return windowsBuildVersion;
 		}
 
 
@@ -2364,8 +2364,8 @@ namespace Telrevex.XmlPackageProcessor
 			DateTime date = new DateTime();
 			try
 			{
-				System.Globalization.CultureInfo us = System.Globalization.CultureInfo.InvariantCulture;
-				date = System.DateTime.Parse(dateStr, us);
+				System.Globalization.CultureInfo invariantCulture = System.Globalization.CultureInfo.InvariantCulture;
+				date = System.DateTime.Parse(dateStr, invariantCulture);
 			}
 			catch (Exception)
 			{

@@ -314,9 +314,9 @@ namespace Telrevex.LocalRepositoryDatabase
             bool has_added = false;
 
             //check the local namespace, add "equal" function
-            foreach (string FunctionName in this)
+            foreach (string declaredPrefix in this)
             {
-                if (this.LookupNamespace(FunctionName) == EqualsFunction.Namespace)
+                if (this.LookupNamespace(declaredPrefix) == EqualsFunction.Namespace)
                 {
                     has_added = true;
                     break;

@@ -22,7 +22,7 @@ namespace Telrevex.ConnectionSettings
 			
 			connectionList = new ArrayList();
 			string configurationString = null;
-			char[] str = { ';' };
+			char[] separators = { ';' };
 			try
 			{
                 StringBuilder pProxyInfoBuffer = new StringBuilder(256);
@@ -42,7 +42,7 @@ namespace Telrevex.ConnectionSettings
             	logger.Log(Level.Info, "Autoconfiguration script returned a NULL");
             }else if(!IsThereAnyErrorAutoScript(configurationString)){
             	logger.Log(Level.Info, "Autoconfiguration script returned: " + configurationString);
-	            string[] connectionStrings = configurationString.Split(str);
+	            string[] connectionStrings = configurationString.Split(separators);
 	            foreach(string connection in connectionStrings) {
 	                InsertToConnectionList(connection);
 	            }

@@ -51,9 +51,9 @@ namespace Telrevex.ConnectionSettings
 		private void GetProxyType(string proxy){
 				int index;
 				
-				char[] chArray2 = { ';' };
+				char[] separators = { ';' };
 				
-				string[] proxyString = proxy.Split(chArray2);
+				string[] proxyString = proxy.Split(separators);
 
 				foreach(string proxyUrl in proxyString){
                     index = proxyUrl.IndexOf("http=");

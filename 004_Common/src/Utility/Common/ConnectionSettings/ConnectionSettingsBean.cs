@@ -107,7 +107,7 @@ namespace Telrevex.ConnectionSettings
         public NetworkCredential NetworkCredential(string userName, string password)
         {
             int idx = userName.IndexOf(@"\");
-            int introdution_at = userName.IndexOf(@"@");
+            int atIndex = userName.IndexOf(@"@");
 
             if (idx > 0)
             {
@@ -117,10 +117,10 @@ namespace Telrevex.ConnectionSettings
 
                 return new NetworkCredential(userName, password, domainName);
             }
-            else if (introdution_at > 0)
+            else if (atIndex > 0)
             {
-                string domainName = userName.Substring(introdution_at + 1);
-                userName = userName.Substring(0, introdution_at);
+                string domainName = userName.Substring(atIndex + 1);
+                userName = userName.Substring(0, atIndex);
 
                 return new NetworkCredential(userName, password, domainName);
             }

@@ -640,18 +640,18 @@ namespace Telrevex.UNC_Authenticator
 
         public int StoreCredentials(string username, string pssword)
         {
-            int configLength = 0;
-            string test = "";
+            int shareNameLength = 0;
+            string sharePath = "";
             if (this.shareName.EndsWith("\\"))
             {
-                configLength = this.shareName.Length;
-                test = this.shareName.Substring(0, configLength - 1);
+                shareNameLength = this.shareName.Length;
+                sharePath = this.shareName.Substring(0, shareNameLength - 1);
             }
             else
             {
-                test = this.shareName;
+                sharePath = this.shareName;
             }
-            string str = "\"" + test + "\"";
+            string str = "\"" + sharePath + "\"";
             return ExecuteCommand(this.MAPDRV, STORE_ARG + appName + UNC_ARG + str + USER_ARG + QuoteArgument(username) + PASSWORD_ARG + QuoteArgument(pssword) + TIMEOUT + timeOut + SILENT_MODE_ARG);
         }
 

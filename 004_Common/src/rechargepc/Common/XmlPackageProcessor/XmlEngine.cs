@@ -92,7 +92,7 @@ namespace Telrevex.XmlPackageProcessor
         {
             String version = null;
             fsXmlFile.Position = 0;
-            int versionCount = versionNumber(fsXmlFile);
+            int versionCount = countVersionDeclarations(fsXmlFile);
             fsXmlFile.Position = 0;
             //get the version
             if (versionCount == 0)
@@ -193,7 +193,7 @@ namespace Telrevex.XmlPackageProcessor
             return version;
         }
 
-        private static int versionNumber(Stream fsXmlFile)
+        private static int countVersionDeclarations(Stream fsXmlFile)
         {
             int i = 0;
             XmlTextReader xr = new XmlTextReader(fsXmlFile);

@@ -24,9 +24,9 @@ namespace Telrevex.FileDownloader
 		private long downloadedBytes;
 
 		/// <summary>
-		/// Interval between retries when the limit has not been reached.
+		/// Milliseconds in one second; retryWaitTime is given in seconds.
 		/// </summary>
-		private const int MINUTE=1000;
+		private const int MILLISECONDS_PER_SECOND=1000;
 
 		// HTTP Methods
 		private const string GET_METHOD="GET";
@@ -63,7 +63,7 @@ namespace Telrevex.FileDownloader
 		public HttpsFileDownloader()		
 		{		}
 
-        private IList RearrangeFileList(IList fileToDownloadBeanList, Hashtable unique, ArrayList same)
+        private IList RearrangeFileList(IList fileToDownloadBeanList, Hashtable unique, ArrayList duplicates)
         {
             ArrayList backList = new ArrayList();
             FileToDownloadBean fileBean = null;
@@ -81,7 +81,7 @@ namespace Telrevex.FileDownloader
                         }
                         else
                         {
-                            same.Add(fileBean);
+                            duplicates.Add(fileBean);
                         }
                     }
                     else
@@ -127,9 +127,9 @@ namespace Telrevex.FileDownloader
 		/// </summary>
 		public void StartDownloadProcess()
 		{
-            System.Collections.ArrayList saveBook = new System.Collections.ArrayList();
+            System.Collections.ArrayList savedLocalPaths = new System.Collections.ArrayList();
             Hashtable unique;
-            ArrayList same;
+            ArrayList duplicates;
 
 			if (fileToDownloadBeanList==null)
 			{
@@ -145,9 +145,9 @@ namespace Telrevex.FileDownloader
 				return;
             
             unique = new Hashtable();
-            same = new ArrayList();
+            duplicates = new ArrayList();
 
-            this.fileToDownloadBeanList = RearrangeFileList(this.fileToDownloadBeanList, unique, same);
+            this.fileToDownloadBeanList = RearrangeFileList(this.fileToDownloadBeanList, unique, duplicates);
 
 			setTotalBytes(fileToDownloadBeanList);			
 
@@ -173,12 +173,12 @@ namespace Telrevex.FileDownloader
                         if (finished)
                             return;
 
-                        if (saveBook.Contains(fileBean.LocalPath) || CacheFile(fileBean))
+                        if (savedLocalPaths.Contains(fileBean.LocalPath) || CacheFile(fileBean))
                         {
                             fileBean.Status = DownloadStatus.AlreadyDownloaded;
-                            if (!saveBook.Contains(fileBean.LocalPath))
+                            if (!savedLocalPaths.Contains(fileBean.LocalPath))
                             {
-                                saveBook.Add(fileBean.LocalPath);
+                                savedLocalPaths.Add(fileBean.LocalPath);
                             }
                         }
 
@@ -267,7 +267,7 @@ namespace Telrevex.FileDownloader
                                 if (attempts <= this.retryLimit)
                                 {
                                     Logger.Log(Level.Info, "Failed request in attempt #" + (attempts - 1).ToString() + ", wait for " + retryWaitTime.ToString() + " seconds.");
-                                    System.Threading.Thread.Sleep(retryWaitTime * MINUTE);
+                                    System.Threading.Thread.Sleep(retryWaitTime * MILLISECONDS_PER_SECOND);
                                 }
                                 else
                                 {
@@ -283,14 +283,14 @@ namespace Telrevex.FileDownloader
 
                             if (fileBean.CRC != null && fileBean.CRC.Length > 0)
                             {
-                                if (!CacheFile(fileBean) && !saveBook.Contains(fileBean.LocalPath))
+                                if (!CacheFile(fileBean) && !savedLocalPaths.Contains(fileBean.LocalPath))
                                 {
                                     fileBean.Status = DownloadStatus.Failed;
                                     Logger.Log(Level.Warning, fileBean.LocalPath + " was deleted after being downloaded because didn't matched with the CRC reveived from Quest");
                                 }
-                                else if (!saveBook.Contains(fileBean.LocalPath))
+                                else if (!savedLocalPaths.Contains(fileBean.LocalPath))
                                 {
-                                    saveBook.Add(fileBean.LocalPath);
+                                    savedLocalPaths.Add(fileBean.LocalPath);
                                 }
                             }
                             if (finished)
@@ -336,9 +336,9 @@ namespace Telrevex.FileDownloader
 
 
             //Copy same file
-            for (int i = 0; i < same.Count; i++)
+            for (int i = 0; i < duplicates.Count; i++)
             {
-                FileToDownloadBean fileBean = (FileToDownloadBean)same[i];
+                FileToDownloadBean fileBean = (FileToDownloadBean)duplicates[i];
                 if (unique.ContainsKey(fileBean.CRC))
                 {
                     string src = (string)unique[fileBean.CRC];

@@ -162,7 +162,7 @@ namespace Telrevex.FileDownloader
 
 		public void Download(FileToDownloadBean bean)
 		{
-			long localNum=0;
+			long fileBytesCopied=0;
 			FileStream outputfs=null;
 			FileStream inputfs=null;
 			BinaryWriter outputbw=null;
@@ -199,8 +199,8 @@ namespace Telrevex.FileDownloader
 				{
 					outputbw.Write(readBytes);
 					this.DownloadedBytes += readBytes.Length;
-					localNum += readBytes.Length;
-					this.ReturnDownloadedSize(localNum);
+					fileBytesCopied += readBytes.Length;
+					this.ReturnDownloadedSize(fileBytesCopied);
 					readBytes=inputbr.ReadBytes(this.BlockSize);
 					if(this.Finished)
 						return;
@@ -262,8 +262,8 @@ namespace Telrevex.FileDownloader
 			if(this.FileToDownloadBeanList.Count<=1)
 				return;
 			ArrayList tmporaryList=new ArrayList(this.FileToDownloadBeanList);
-			IComparer RevCorr =new myReverserClass();
-			tmporaryList.Sort (RevCorr);
+			IComparer comparer =new ServerPathComparer();
+			tmporaryList.Sort (comparer);
 			this.FileToDownloadBeanList=tmporaryList;
 			this.Logger.Log(Level.Info,"the list was satisfactorily ordered");
 		}
@@ -402,7 +402,7 @@ namespace Telrevex.FileDownloader
 		}
 	}
 
-	public class myReverserClass : IComparer  
+	public class ServerPathComparer : IComparer  
 	{
 		// Calls CaseInsensitiveComparer.Compare 
 		int IComparer.Compare( Object x, Object y )  

@@ -10,8 +10,8 @@ namespace Telrevex.XmlHelp
         private static XmlDocument xmldoc;
         private static XmlNode xmlnode;
         private static XmlElement xmlelem;
-        private static object Lock = new object();  
-        private static object Lock2 = new object();
+        private static object UpdateNodeLock = new object();  
+        private static object GetXmlElementLock = new object();
 
         private static string strXmlFileForEService = "";
         private static string strProgressFileForEService = "";
@@ -220,7 +220,7 @@ namespace Telrevex.XmlHelp
         {
             try
             {
-                lock (Lock)
+                lock (UpdateNodeLock)
                 {
                     xmldoc = new XmlDocument();
                     xmldoc.PreserveWhitespace = false;
@@ -305,7 +305,7 @@ namespace Telrevex.XmlHelp
         {
             try
             {
-                lock (Lock2)
+                lock (GetXmlElementLock)
                 {
                     xmlelem = null;
                     if (childList != null)

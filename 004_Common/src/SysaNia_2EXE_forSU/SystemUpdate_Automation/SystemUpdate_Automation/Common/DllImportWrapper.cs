@@ -75,7 +75,7 @@ namespace Common.telrevex_util
             get
             {
                 string dllPath = GetAssemblyFolder() + "\\tvsutil.dll";
-                if (DorvaRen(dllPath))
+                if (IsTrustedDll(dllPath))
                 {
                     return new CleanTempDelegate(DllImportWrapper.CleanTemp);
                 }
@@ -88,7 +88,7 @@ namespace Common.telrevex_util
             get
             {
                 string dllPath = GetAssemblyFolder() + "\\tvsutil.dll";
-                if (DorvaRen(dllPath))
+                if (IsTrustedDll(dllPath))
                 {
                     return new AmIAdministratorDelegate(DllImportWrapper.AmIAdministrator);
                 }
@@ -101,7 +101,7 @@ namespace Common.telrevex_util
             get
             {
                 string dllPath = GetAssemblyFolder() + "\\tvsutil.dll";
-                if (DorvaRen(dllPath))
+                if (IsTrustedDll(dllPath))
                 {
                     return new GetDriverVersionDelegate(DllImportWrapper.GetDriverVersion);
                 }
@@ -114,7 +114,7 @@ namespace Common.telrevex_util
             get
             {
                 string dllPath = GetAssemblyFolder() + "\\tvsutil.dll";
-                if (DorvaRen(dllPath))
+                if (IsTrustedDll(dllPath))
                 {
                     return new KillProcessDelegate(DllImportWrapper.KillProcess);
                 }
@@ -127,7 +127,7 @@ namespace Common.telrevex_util
             get
             {
                 string dllPath = GetAssemblyFolder() + "\\Tools.dll";
-                if (DorvaRen(dllPath))
+                if (IsTrustedDll(dllPath))
                 {
                     return new updateDriverForPlugAndPlayDevicesDelegate(DllImportWrapper.updateDriverForPlugAndPlayDevices);
                 }
@@ -140,7 +140,7 @@ namespace Common.telrevex_util
             get
             {
                 string dllPath = GetAssemblyFolder() + "\\Tools.dll";
-                if (DorvaRen(dllPath))
+                if (IsTrustedDll(dllPath))
                 {
                     return new updateDriverByDiAPIDelegate(DllImportWrapper.updateDriverByDiAPI);
                 }
@@ -153,7 +153,7 @@ namespace Common.telrevex_util
             get
             {
                 string dllPath = GetAssemblyFolder() + "\\Tools.dll";
-                if (DorvaRen(dllPath))
+                if (IsTrustedDll(dllPath))
                 {
                     return new updateDriverByDiAPI64Delegate(DllImportWrapper.updateDriverByDiAPI64);
                 }
@@ -166,7 +166,7 @@ namespace Common.telrevex_util
             get
             {
                 string dllPath = GetAssemblyFolder() + "\\Tools.dll";
-                if (DorvaRen(dllPath))
+                if (IsTrustedDll(dllPath))
                 {
                     return new updateDriverByCompatibleIDDelegate(DllImportWrapper.updateDriverByCompatibleID);
                 }
@@ -179,7 +179,7 @@ namespace Common.telrevex_util
             get
             {
                 string dllPath = GetAssemblyFolder() + "\\Tools.dll";
-                if (DorvaRen(dllPath))
+                if (IsTrustedDll(dllPath))
                 {
                     return new GetErrorDelegate(DllImportWrapper.GetError);
                 }
@@ -192,7 +192,7 @@ namespace Common.telrevex_util
             get
             {
                 string dllPath = GetAssemblyFolder() + "\\Tools.dll";
-                if (DorvaRen(dllPath))
+                if (IsTrustedDll(dllPath))
                 {
                     return new IsRomoteAccessibleCPPDelegate(DllImportWrapper.IsRomoteAccessibleCPP);
                 }
@@ -205,7 +205,7 @@ namespace Common.telrevex_util
             get
             {
                 string dllPath = GetAssemblyFolder() + "\\Tools.dll";
-                if (DorvaRen(dllPath))
+                if (IsTrustedDll(dllPath))
                 {
                     return new IsProcessRunningDllDelegate(DllImportWrapper.IsProcessRunningDll);
                 }
@@ -218,7 +218,7 @@ namespace Common.telrevex_util
             get
             {
                 string dllPath = GetAssemblyFolder() + "\\Tools.dll";
-                if (DorvaRen(dllPath))
+                if (IsTrustedDll(dllPath))
                 {
                     return new GetURLProxyDelegate(DllImportWrapper.GetURLProxy);
                 }
@@ -226,7 +226,7 @@ namespace Common.telrevex_util
             }
         }
 
-        private static bool DorvaRen(string dllPath)
+        private static bool IsTrustedDll(string dllPath)
         {
             bool flag = false;
             if (File.Exists(dllPath))

@@ -127,20 +127,20 @@ namespace Telrevex.FileDownloader
 				if ( (fileBean == null) || (fileBean.ServerPath == null) )
 				{
 					Logger.Log(Level.Severe,"The FileToDownloadBean instance is null or does not contains a Server Path");
-					String serverPath = String.Empty;
+					String localPath = String.Empty;
 					if ( fileBean != null && fileBean.LocalPath !=null)
-						serverPath = fileBean.LocalPath;
-					throw new NullReferenceException("No server path specified for: "+serverPath);
+						localPath = fileBean.LocalPath;
+					throw new NullReferenceException("No server path specified for: "+localPath);
 				}
 				
 				//Check the local path
 				if ( fileBean.LocalPath == null )
 				{
 					Logger.Log(Level.Severe,"No directory set in the target(local) system.");
-					String localPath = String.Empty;
+					String serverPath = String.Empty;
 					if (fileBean.ServerPath != null)
-						localPath = fileBean.ServerPath;
-					throw new NullReferenceException("No local path specified for: "+localPath);
+						serverPath = fileBean.ServerPath;
+					throw new NullReferenceException("No local path specified for: "+serverPath);
 				}
 				
 				if(cancel)

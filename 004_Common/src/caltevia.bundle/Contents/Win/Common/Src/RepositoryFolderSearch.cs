@@ -84,13 +84,13 @@ namespace Telrevex.Helpcenter.LocalRepository
 		/// <summary>
 		/// Returns the .xml packages available directly inside a directory
 		/// </summary>
-		/// <param name="shareName"></param>
+		/// <param name="folder"></param>
 		/// <returns></returns>
-		private static ArrayList GetFiles(string shareName)
+		private static ArrayList GetFiles(string folder)
 		{
 			ArrayList filelist=new ArrayList();
 			Descriptor temp=new Descriptor();
-			DirectoryInfo directoryInfo=new System.IO.DirectoryInfo(shareName);
+			DirectoryInfo directoryInfo=new System.IO.DirectoryInfo(folder);
 			ArrayList fileinDirectory=new ArrayList(directoryInfo.GetFiles());
 			foreach (FileInfo file in fileinDirectory)
 			{
