@@ -174,13 +174,12 @@ namespace Telrevex.ConnectionSettings
                     this.canceled = true;
 
                     logger.Log(Level.Fine, "The user pressed cancel");
-                    ProxyAuthenticationException exc = new ProxyAuthenticationException("User Cancel authentication");
-                    throw exc;
+                    throw new ProxyAuthenticationException("User Cancel authentication");
                 }		
 
                 // add authentication to the connection
                 WebProxy proxy = new WebProxy(host, port);
-                proxy.Credentials = (ICredentials) connection.NetworkCredential(loginDialog.UserName, loginDialog.Password);//construct a new credentials	
+                proxy.Credentials = connection.NetworkCredential(loginDialog.UserName, loginDialog.Password);//construct a new credentials	
                 request.Proxy = proxy;
 
                 connection.User = loginDialog.UserName;

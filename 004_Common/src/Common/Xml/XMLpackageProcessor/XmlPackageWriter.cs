@@ -2033,7 +2033,7 @@ namespace Telrevex.XmlPackageProcessor
 					writer.WriteStartElement(rule.ElementName);
 					foreach (IRule i in ((ILogicalEnclosure)rule).Rules)
 					{
-						writeRule((IRule)i, writer);
+						writeRule(i, writer);
 					}
 					writer.WriteEndElement();
 					return;
@@ -2108,7 +2108,7 @@ namespace Telrevex.XmlPackageProcessor
 					{
 						if (rule.ElementName == "_FileExists")
 						{
-							_FileExistsElement e = (_FileExistsElement)rule as _FileExistsElement;
+							_FileExistsElement e = (_FileExistsElement)rule;
 							if (e.OrComment != null)
 							{
 								foreach (string m in e.OrComment)
@@ -2120,7 +2120,7 @@ namespace Telrevex.XmlPackageProcessor
 						}
 						else
 						{
-							_PnPIDElement e = (_PnPIDElement)rule as _PnPIDElement;
+							_PnPIDElement e = (_PnPIDElement)rule;
 							if (e.OrComment != null)
 							{
 								foreach (string m in e.OrComment)

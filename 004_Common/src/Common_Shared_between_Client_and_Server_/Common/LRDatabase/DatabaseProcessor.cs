@@ -24,7 +24,6 @@ namespace Telrevex.LocalRepositoryDatabase
         private const string SYSTEM = "System";
         private const string FILE_NAME = "FileName";
         private const string DISPLAY_LICENSE = "DisplayLicense";
-        private const string SystemCompatibility = "SystemCompatibility";
         private const string DESCRIPTION = "description";
         private const string NAME = "name";
         private const string MTM = "mtm";
@@ -187,7 +186,7 @@ namespace Telrevex.LocalRepositoryDatabase
                         desc.DisplayLicense = iterator.Current.Value;
                         break;
 
-                    case SystemCompatibility:
+                    case SYSTEM_COMPATIBILITY:
                         XPathNodeIterator iter_systems = iterator.Current.CreateNavigator().SelectChildren(SYSTEM, "");
                         while (iter_systems.MoveNext())
                         {

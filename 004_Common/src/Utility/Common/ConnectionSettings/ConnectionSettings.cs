@@ -264,13 +264,13 @@ namespace Telrevex.ConnectionSettings
               		logger.Log(Level.Severe, "InterException is null, uri:" + uri.AbsoluteUri);
               	}
               	//if conn error or error is not caused by authentication required, throw exception
-              	if(hStatus != 407  && exc.Response == null){
+              	if(hStatus != (int)HttpStatusCode.ProxyAuthenticationRequired  && exc.Response == null){
               		logger.Log(Level.Severe, "starts to throw exception code:" + hStatus);
               		throw new ProxyConnectionException("Cannot connect to the proxy server");
               	}
                   	
                 HttpStatusCode userError;
-                if(hStatus == 407)
+                if(hStatus == (int)HttpStatusCode.ProxyAuthenticationRequired)
                 {
                 	userError = HttpStatusCode.ProxyAuthenticationRequired;
                 }

@@ -66,20 +66,18 @@ namespace Telrevex.UNC_Authenticator
                 throw new ArgumentNullException("sc");
             }
             IntPtr buffer = IntPtr.Zero;
-            int serviceProcessId;
             try
             {
                 uint bytesNeeded;
-                UNCAuthenticator.QueryServiceStatusEx(sc.ServiceHandle, 0, buffer, 0u, out bytesNeeded);
-                if (Marshal.GetLastWin32Error() == 122)
+                UNCAuthenticator.QueryServiceStatusEx(sc.ServiceHandle, SC_STATUS_PROCESS_INFO, buffer, 0u, out bytesNeeded);
+                if (Marshal.GetLastWin32Error() == ERROR_INSUFFICIENT_BUFFER)
                 {
                     buffer = Marshal.AllocHGlobal((int)bytesNeeded);
-                    if (UNCAuthenticator.QueryServiceStatusEx(sc.ServiceHandle, 0, buffer, bytesNeeded, out bytesNeeded))
+                    if (UNCAuthenticator.QueryServiceStatusEx(sc.ServiceHandle, SC_STATUS_PROCESS_INFO, buffer, bytesNeeded, out bytesNeeded))
                     {
                         UNCAuthenticator.SERVICE_STATUS_PROCESS status = new UNCAuthenticator.SERVICE_STATUS_PROCESS();
                         Marshal.PtrToStructure(buffer, status);
-                        serviceProcessId = (int)status.dwProcessId;
-                        return serviceProcessId;
+                        return (int)status.dwProcessId;
                     }
                 }
             }
@@ -90,8 +88,7 @@ namespace Telrevex.UNC_Authenticator
                     Marshal.FreeHGlobal(buffer);
                 }
             }
-            serviceProcessId = -1;
-            return serviceProcessId;
+            return -1;
         }
 
         public static void RestartWMIService()
@@ -634,8 +631,7 @@ namespace Telrevex.UNC_Authenticator
                     return 0;
                 }
             }
-            int res = ExecuteCommand(this.MAPDRV, DISCONNECT_ARG + appName);
-            return res;
+            return ExecuteCommand(this.MAPDRV, DISCONNECT_ARG + appName);
         }
 
         public int StoreCredentials(string username, string pssword)

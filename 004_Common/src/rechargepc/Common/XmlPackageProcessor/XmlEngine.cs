@@ -111,13 +111,11 @@ namespace Telrevex.XmlPackageProcessor
                 {
                     if (xr.NodeType == XmlNodeType.ProcessingInstruction || xr.GetAttribute("pcdDescriptor") != null)
                     {
-                        String name = xr.Name;
                         if (xr.GetAttribute("pcdDescriptor") != null)
                             version = xr.GetAttribute("pcdDescriptor");
                         else
                         {
                             version = xr.Value;
-                            version = version;
                         }
                         version = rearrangeVersion(version);
                         if (version != null)

@@ -621,7 +621,7 @@ namespace Telrevex.FileDownloader
 						if (totalBytes==0)
 							return 0;
 						else
-							return (int)((double)((double)(downloadedBytes)/totalBytes)*100);
+							return (int)(((double)(downloadedBytes)/totalBytes)*100);
                     }
 			
 					// If there are no downloaded bytes so far and the current client is null then return 0
