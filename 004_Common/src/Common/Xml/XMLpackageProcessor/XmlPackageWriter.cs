@@ -2103,7 +2103,7 @@ namespace Telrevex.XmlPackageProcessor
 			{
 				foreach (IRule rule in or.Rules)
 				{
-					//write _SystemVendor-Or-_SupportedSystems as well as _PnPID-Or-_PnPID comment. Bug1944.
+					//write _SystemVendor-Or-_SupportedSystems as well as _PnPID-Or-_PnPID comment.
 					if (hasGroup(rule))
 					{
 						if (rule.ElementName == "_FileExists")
