@@ -123,7 +123,7 @@ namespace Tvsu.GenericPackageInstaller
 
         static private bool ExistsInEnvironment(string command)
         {
-            bool pathString = false;
+            bool found = false;
             foreach (string pathstr in collection)
             {
                 string[] paths = System.Environment.ExpandEnvironmentVariables(pathstr).Split(new char[] { ';' });// This is the "standard" delimiter in the PATH variable
@@ -137,8 +137,8 @@ namespace Tvsu.GenericPackageInstaller
                         if (File.Exists(searchPath) || File.Exists(searchPath + ".exe") || File.Exists(searchPath + ".com"))
                         {
                             Console.WriteLine("Command found at: " + searchPath);
-                            pathString = true;
-                            return pathString;
+                            found = true;
+                            return found;
                         }
                     }
                     catch (Exception e)
@@ -147,7 +147,7 @@ namespace Tvsu.GenericPackageInstaller
                     }
                 }
             }
-            return pathString;
+            return found;
         }
 
         private static System.Collections.ICollection collection = System.Environment.GetEnvironmentVariables().Values;

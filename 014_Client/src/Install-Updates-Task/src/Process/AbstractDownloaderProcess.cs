@@ -52,47 +52,47 @@ namespace Tvsu.Engine.Process
             ArrayList list = new ArrayList(25);
             if (session.UpdateRequest != null)
             {
-                ArrayList list2 = new ArrayList(session.UpdateRequest);
+                ArrayList updates = new ArrayList(session.UpdateRequest);
                 if (session.DeferredUpdates != null)
                 {
-                    list2.AddRange(session.DeferredUpdates);
+                    updates.AddRange(session.DeferredUpdates);
                 }
                 logger.Logger.Log(Level.INFO, "The current session state is-> " + session.SessionState);
                 switch (session.SessionState)
                 {
                     case Session.State.APPLICABILITY:
-                        foreach (Update update in list2)
+                        foreach (Update update in updates)
                         {
                             list.AddRange(update.GetExternalFiles());
                         }
                         break;
 
                     case Session.State.CANDIDATE:
-                        foreach (Update update2 in list2)
+                        foreach (Update update in updates)
                         {
-                            list.AddRange(update2.GetXmlDescriptorFile());
+                            list.AddRange(update.GetXmlDescriptorFile());
                         }
                         break;
 
                     case Session.State.DOWNLOADING:
                     case Session.State.INSTALLATION:
-                        foreach (Update update3 in list2)
+                        foreach (Update update in updates)
                         {
-                            list.AddRange(update3.GetInstallerFiles());
+                            list.AddRange(update.GetInstallerFiles());
                         }
                         break;
 
                     case Session.State.VIEW_LICENSE:
-                        foreach (Update update4 in list2)
+                        foreach (Update update in updates)
                         {
-                            list.AddRange(update4.GetLicenseFiles());
+                            list.AddRange(update.GetLicenseFiles());
                         }
                         break;
 
                     case Session.State.VIEW_README:
-                        foreach (Update update5 in list2)
+                        foreach (Update update in updates)
                         {
-                            list.AddRange(update5.GetReadmeFiles());
+                            list.AddRange(update.GetReadmeFiles());
                         }
                         break;
 

@@ -279,7 +279,7 @@ namespace Tvsu.FileDownloader
                         if (tryCount <= this.retryLimit)
                         {
                             Logger.Info("Failed request in attempt #" + (tryCount - 1) + ", wait for " + this.retryWaitTime + " seconds.");
-                            System.Threading.Thread.Sleep(this.retryWaitTime * MINUTE);
+                            System.Threading.Thread.Sleep(this.retryWaitTime * MILLISECONDS_PER_SECOND);
                         }
                         else
                         {

@@ -23,14 +23,14 @@ namespace Tvsu.FileDownloader
         public const string USER_AGENT = "User-Agent";
 
         // Retry wait times are given in seconds.
-        protected const int MINUTE = 1000;
+        protected const int MILLISECONDS_PER_SECOND = 1000;
 
         protected static EnvironmentManager em = EnvironmentManager.Instance;
 
         protected TvsuLogger logger = TvsuLogger.Instance;
         protected ConnectionSettingsBean connectionBean;
         protected Hashtable requestHeaders;
-        protected Hashtable l;
+        protected Hashtable responseHeaders;
         protected string[] certificates = new string[0];
         protected string userAgent = em.HTTPCustomHeader;
         protected string method = GET_METHOD;

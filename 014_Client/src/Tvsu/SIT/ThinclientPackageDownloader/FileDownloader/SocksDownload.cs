@@ -155,7 +155,7 @@ namespace Tvsu.FileDownloader
                         if (tryCount <= this.retryLimit)
                         {
                             Logger.Info("Failed request in attempt #" + (tryCount - 1) + ", wait for " + this.retryWaitTime + " seconds.");
-                            System.Threading.Thread.Sleep(this.retryWaitTime * MINUTE);
+                            System.Threading.Thread.Sleep(this.retryWaitTime * MILLISECONDS_PER_SECOND);
                         }
                         else
                         {
@@ -317,20 +317,20 @@ namespace Tvsu.FileDownloader
 
         /// <summary>
         /// Extract the headers sent by the server in the response. 
-        /// Sets to the hashtable l property.
+        /// Sets to the hashtable responseHeaders property.
         /// Exists for retrocompatibility (old HttpDownload helps).
         /// </summary>
         private void getResponseHeaders()
         {
             try
             {
-                if (this.l == null)
+                if (this.responseHeaders == null)
                 {
-                    this.l = new Hashtable();
+                    this.responseHeaders = new Hashtable();
                 }
 
                 string allHeaders = socksConnector.responseHeaders;
-                l.Add(NetWorkDownloadBase.CONTENT_LENGTH, socksConnector.ContentLength);
+                responseHeaders.Add(NetWorkDownloadBase.CONTENT_LENGTH, socksConnector.ContentLength);
 
                 string[] splitedHeader = allHeaders.Split('\n');
                 foreach (string header in splitedHeader)
@@ -339,7 +339,7 @@ namespace Tvsu.FileDownloader
 
                     if (index > 0)
                     {
-                        l.Add(header.Substring(0, index).Trim(), header.Substring(index + 1).Trim());
+                        responseHeaders.Add(header.Substring(0, index).Trim(), header.Substring(index + 1).Trim());
                     }
                 }
             }

@@ -57,11 +57,11 @@ namespace Tvsu.Util
         {
             bool downloadSucess = false;
             File.Delete(destinationSubscription);
-            string tsetSubscriptionPath = EnvironmentManager.InstallDirectory + "systemupdatesubscription.xml";
-            if (File.Exists(tsetSubscriptionPath))
+            string testSubscriptionPath = EnvironmentManager.InstallDirectory + "systemupdatesubscription.xml";
+            if (File.Exists(testSubscriptionPath))
             {
                 tvsuLogger.Info("Found test subscription file" );
-                System.IO.File.Copy(tsetSubscriptionPath, destinationSubscription, true);
+                System.IO.File.Copy(testSubscriptionPath, destinationSubscription, true);
                 if (File.Exists(destinationSubscription))
                 {
                     downloadSucess = true;
