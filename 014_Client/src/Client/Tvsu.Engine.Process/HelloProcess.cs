@@ -818,7 +818,7 @@ namespace Tvsu.Engine.Process
 			if (System.Environment.OSVersion.Version.Major < 6)
 			{
 				//XP: using API get default UI Language
-				lcid_hexString = (((int)GetSystemDefaultUILanguage()) & 0xFFFF).ToString();
+				lcid_hexString = (GetSystemDefaultUILanguage() & 0xFFFF).ToString();
 				LCID = Int32.Parse(lcid_hexString);
 				Tvsu.Util.Log.TvsuLogger.Instance.Logger.Log(Level.DEBUG, "Get Native Language ID successfully, the LCID is:" + lcid_hexString);
 			}

@@ -1219,8 +1219,7 @@ namespace Tvsu.Environment
                 pwByteArr[i] = Convert.ToByte(pwCharArr[i]);
             }
 
-            String passBase64Str = Convert.ToBase64String(pwByteArr);
-            return passBase64Str;
+            return Convert.ToBase64String(pwByteArr);
         }
         public string Password
         {

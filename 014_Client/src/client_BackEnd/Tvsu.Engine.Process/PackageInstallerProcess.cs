@@ -495,7 +495,7 @@ namespace Tvsu.Engine.Process
             if (up != null)
                 foreach (Update upd in up)
                 {
-                    if ((object)upd.Package.Reboot != null && upd.Package.Reboot.Type == Telrevex.XmlPackageProcessor.RebootType.SESSION_LOGOFF)
+                    if (upd.Package.Reboot != null && upd.Package.Reboot.Type == Telrevex.XmlPackageProcessor.RebootType.SESSION_LOGOFF)
                         return true;
                     else if (upd.Detector.CoreqUpdates != null && !visited.Contains(upd))
                     {
@@ -593,7 +593,7 @@ namespace Tvsu.Engine.Process
                 currentInstaller = givenInstaller;
 
                 //preparetoruncontinue accord.
-                if ((object)updateToInstall.Package.Reboot != null)
+                if (updateToInstall.Package.Reboot != null)
                 {
                     if (updateToInstall.Package.Reboot.Type == Telrevex.XmlPackageProcessor.RebootType.FORCE ||
                         updateToInstall.Package.Reboot.Type == Telrevex.XmlPackageProcessor.RebootType.SHUTDOWN)
@@ -679,7 +679,7 @@ namespace Tvsu.Engine.Process
                         EnvironmentManager.Instance.InstallerName = updateToInstall.GetInstallCommands.InstallCommand;
                     }
                     
-                    if ((object)updateToInstall.Package.Reboot != null)
+                    if (updateToInstall.Package.Reboot != null)
                     {
                         if (updateToInstall.Package.Reboot.Type == Telrevex.XmlPackageProcessor.RebootType.FORCE ||
                                 updateToInstall.Package.Reboot.Type == Telrevex.XmlPackageProcessor.RebootType.SHUTDOWN)
@@ -716,7 +716,7 @@ namespace Tvsu.Engine.Process
                         updatetasklistdatabase.ChangeUpdateTaskStatus(updateToInstall.Package.Id, UpdateTaskStatus.installed);
 						updateManager.SaveUpdateHistory(updateToInstall, "InstallSuccess", "");
 
-                        if ((object)updateToInstall.Package.Reboot != null)
+                        if (updateToInstall.Package.Reboot != null)
                         {
                             if (updateToInstall.Package.Reboot.Type == Telrevex.XmlPackageProcessor.RebootType.FORCE
                                 || updateToInstall.Package.Reboot.Type == Telrevex.XmlPackageProcessor.RebootType.SHUTDOWN)
@@ -869,7 +869,7 @@ namespace Tvsu.Engine.Process
 
             if (BiosCancelCondition.Contains(iRet.ToString()))
             {
-                if (upd.Package.Name.ToLower().StartsWith("bios_") || (object)upd.Package.PackageType != null && upd.Package.PackageType.Type == Telrevex.XmlPackageProcessor.PackageType.BIOS)
+                if (upd.Package.Name.ToLower().StartsWith("bios_") || upd.Package.PackageType != null && upd.Package.PackageType.Type == Telrevex.XmlPackageProcessor.PackageType.BIOS)
                 {
                     bResult = true;
                 }
@@ -877,20 +877,20 @@ namespace Tvsu.Engine.Process
 
             if (FirmwareCancelCondition.Contains(iRet.ToString()))
             {
-                if (upd.Package.Name.ToLower().StartsWith("fw_")|| (object)upd.Package.PackageType !=null && upd.Package.PackageType.Type == Telrevex.XmlPackageProcessor.PackageType.FW)
+                if (upd.Package.Name.ToLower().StartsWith("fw_")|| upd.Package.PackageType !=null && upd.Package.PackageType.Type == Telrevex.XmlPackageProcessor.PackageType.FW)
                 {
                     bResult = true;
                 }
             }
 
-            if ((object)upd.Package.Brand != null)
+            if (upd.Package.Brand != null)
             {
                 switch (upd.Package.Brand.Type)
                 {
                     case Telrevex.XmlPackageProcessor.Brand.HP:
                         if (HPCancelCondition.Contains(iRet.ToString()))
                          {
-                             if (upd.Package.Name.ToLower().StartsWith("bios_")|| (object)upd.Package.PackageType !=null && upd.Package.PackageType.Type == Telrevex.XmlPackageProcessor.PackageType.BIOS) 
+                             if (upd.Package.Name.ToLower().StartsWith("bios_")|| upd.Package.PackageType !=null && upd.Package.PackageType.Type == Telrevex.XmlPackageProcessor.PackageType.BIOS) 
                              {
                                 bResult = true;
                              }

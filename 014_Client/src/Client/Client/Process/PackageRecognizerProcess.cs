@@ -36,7 +36,7 @@ namespace Tvsu.Engine.Process
             {
                 CommonProcessEvent processEvent = null;
                 if (coreqs != null)
-                    processEvent = (CommonProcessEvent)coreqs.Progress;
+                    processEvent = coreqs.Progress;
                 else
                 {
                     processEvent = new CommonProcessEvent();
@@ -44,7 +44,7 @@ namespace Tvsu.Engine.Process
                 }
                 processEvent.ProcessName = processName;
                 processEvent.GroupProcessName = GroupProcessName;
-                return (IEvent)processEvent;
+                return processEvent;
             }
         }
 

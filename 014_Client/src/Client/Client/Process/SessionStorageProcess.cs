@@ -31,7 +31,7 @@ namespace Tvsu.Engine.Process
 					processEvent.ProcessName = processName;
 					processEvent.GroupProcessName = GROUPPROCESSNAME;
 
-					return (IEvent)processEvent;
+					return processEvent;
 			}
 		}
                 

@@ -192,8 +192,7 @@ namespace Tvsu.Egather
             {
                 try
                 {
-                    string s = this.GetAsc("SYSTEM SUMMARY", "System Summary", "", "System Model");
-                    return s;
+                    return this.GetAsc("SYSTEM SUMMARY", "System Summary", "", "System Model");
                 }
                 catch (Exception e)
                 {

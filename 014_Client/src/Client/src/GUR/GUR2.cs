@@ -370,7 +370,7 @@ namespace Tvsu.Gur
             {
                 ArrayList list = new ArrayList();
 
-                var loader = new CoreqLoader((update as Update).LocalPath + (update as Update).FileName);
+                var loader = new CoreqLoader(update.LocalPath + update.FileName);
                 string[] coreqs = loader.CoreqNames;
 
                 if (coreqs != null)

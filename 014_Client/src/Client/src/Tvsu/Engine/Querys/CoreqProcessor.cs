@@ -101,7 +101,7 @@ namespace Tvsu.Coreq
 				for(int i=0; i<updates.Length; i++)
 				{
 					updates[i].LoadUpdateDetector();
-                    currentStep += (float) (95f/updates.Length);
+                    currentStep += 95f/updates.Length;
 				}
                 currentStep = (float) 95.00;
 				
