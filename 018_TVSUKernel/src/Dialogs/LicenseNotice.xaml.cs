@@ -241,7 +241,7 @@ namespace Tvsukernel.Dialogs
             if (!System.IO.File.Exists(filename))
                 return;
 
-            Encoding encoding = GetType(filename);
+            Encoding encoding = GetEncoding(filename);
 
             Stream fileStream = null;
             using (StreamReader sr = new StreamReader(filename, encoding))
@@ -308,15 +308,15 @@ namespace Tvsukernel.Dialogs
                 p.Start();
             }
         }
-        private static Encoding GetType(string name)
+        private static Encoding GetEncoding(string name)
         {
             FileStream fs = new FileStream(name, FileMode.Open, FileAccess.Read);
-            Encoding r = GetType(fs);
+            Encoding r = GetEncoding(fs);
             fs.Close();
             return r;
         }
 
-        private static Encoding GetType(FileStream fs)
+        private static Encoding GetEncoding(FileStream fs)
         {
             BinaryReader r = new BinaryReader(fs, Encoding.Default);
             byte[] ss = r.ReadBytes(3);

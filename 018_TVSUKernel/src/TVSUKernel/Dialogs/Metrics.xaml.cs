@@ -79,28 +79,28 @@ namespace Tvsukernel.Dialogs
         {          
             if (EnvironmentManager.IsMetricsEnabledByPolicy() == null)
             {
-                string UpdateStatus = "";
-                bool HasIpfxCommandException = false;
+                string status = "";
+                bool needUpdate = false;
 
                 if (cb_accept.IsChecked == true)
                 {
                     if ("YES" != EnvironmentManager.Instance.MetricsEnabled)
                     {
-                        HasIpfxCommandException = true;
-                        UpdateStatus = "on";
+                        needUpdate = true;
+                        status = "on";
                         EnvironmentManager.Instance.MetricsEnabled = "YES";
                     }
                 }
                 else if ("NO" != EnvironmentManager.Instance.MetricsEnabled)
                 {
-                    HasIpfxCommandException = true;
-                    UpdateStatus = "off";
+                    needUpdate = true;
+                    status = "off";
                     EnvironmentManager.Instance.MetricsEnabled = "NO";
                 }
 
-                if (HasIpfxCommandException)
+                if (needUpdate)
                 {
-                    MetricCollection.UpdateMetricsStatus(UpdateStatus);
+                    MetricCollection.UpdateMetricsStatus(status);
                 }
             }
             Close();

@@ -247,7 +247,7 @@ namespace Tvsukernel.Logic
                     {
                         // Metrics, Showing Up to Date, list view and results view
                         if ((updatedetails == null || updatedetails.Length == 0) || 
-                            !GUIController.IsAllDeferOrHiddenUpdates(updatedetails))
+                            !GUIController.HasUpdatesToInstall(updatedetails))
                         {
                             String metricmessage = CheckResult.CHECKSUCCESSED.ToString() +
                                 "(rc=" + ProgressThreadEService.ResultStatus.UP_TO_DATE.ToString().ToLower() + ")";
@@ -457,17 +457,17 @@ namespace Tvsukernel.Logic
             TaskEvent progress = controller.Sdk.getCurrentTaskProgress();
             if (progress != null)
             {
-                SearchProgress searchProgressForull = progressscreen as SearchProgress;
+                SearchProgress searchProgress = progressscreen as SearchProgress;
 
-                if (searchProgressForull != null)
+                if (searchProgress != null)
                 {
                     if (folderName != null && folderName.Trim().IndexOf("Evritra Help Center") == 0)
                     {
-                        searchProgressForull.OnSearchingRepFolder(folderName.Trim(), "Evritra Help Center");
+                        searchProgress.OnSearchingRepFolder(folderName.Trim(), "Evritra Help Center");
                     }
                     else
                     {
-                        searchProgressForull.OnSearchingRepFolder(progress.Event.SearchingEvent == null ? null : progress.Event.SearchingEvent.DisplayText, folderName);
+                        searchProgress.OnSearchingRepFolder(progress.Event.SearchingEvent == null ? null : progress.Event.SearchingEvent.DisplayText, folderName);
                     }
                 }
             }
@@ -503,10 +503,10 @@ namespace Tvsukernel.Logic
             progressscreen.SetBoldStep(currentstep, true);
             progressscreen.SetStepImage(currentstep, StepImage.PROCESSING);
 
-            for (int tester = 0; tester < 100; tester += 2)
+            for (int percent = 0; percent < 100; percent += 2)
             {
-                progressscreen.Percentaje = tester;
-                progressscreen.OverallProgress = tester / 10;
+                progressscreen.Percentaje = percent;
+                progressscreen.OverallProgress = percent / 10;
             }
 
             ThreadStart threadStartList = new ThreadStart(this.ReportInstallProgress);

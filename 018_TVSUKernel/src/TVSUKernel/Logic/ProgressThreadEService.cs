@@ -10,7 +10,7 @@ namespace Tvsukernel.Logic
   using System.Timers;
   using System.Windows.Forms;
   using System.Xml;
-  using LocalRepository = Telrevex.Helpcenter;
+  using Helpcenter = Telrevex.Helpcenter;
   using Resource = Tvsu.Nls;
   using MetricCollection = Tvsu.Util.MetricCollection;
   using CheckResult = Tvsu.Util.MetricCollectionSub.CheckResult;
@@ -183,9 +183,9 @@ namespace Tvsukernel.Logic
     private void ReportProgress(int initial, float factor)
     {
       int current = 0;
-      int num2 = 0;
+      int sdkProgress = 0;
       int max = taskmax;
-      int progress = 0;
+      int difference = 0;
       this.processfinished = false;
 
       // Basic XML file content  : 
@@ -216,52 +216,52 @@ namespace Tvsukernel.Logic
         this.childnodeList.Clear();
         if (Sdk.IsTaskRunning())
         {
-          num2 = Sdk.getCurrentTaskProgress().Progress;
+          sdkProgress = Sdk.getCurrentTaskProgress().Progress;
         }
         else
         {
-          num2 = max;
+          sdkProgress = max;
         }
-        progress = num2 - current;
+        difference = sdkProgress - current;
 
 
-        if (num2 == max)
+        if (sdkProgress == max)
         {
           this.processfinished = true;
           logger.Info("GUI reporting progress: processfinished = true; "
-                + "*****progress=" + current + "*****current=" + num2 + "*****Totalprogress=" + Totalprogress);
+                + "*****progress=" + current + "*****current=" + sdkProgress + "*****Totalprogress=" + Totalprogress);
 
-          XmlHelp.UpdateNode(CommandLineParameters.StrProgressFileForEService, "Progress", "Percentage", num2.ToString());
+          XmlHelp.UpdateNode(CommandLineParameters.StrProgressFileForEService, "Progress", "Percentage", sdkProgress.ToString());
           XmlHelp.UpdateNode(CommandLineParameters.StrProgressFileForEService, "Progress", "Step", "Finished");
         }
         else
-        if (progress > 20)
+        if (difference > 20)
         {
           current += 5;
           Thread.Sleep(10);
         }
-        else if (progress > 12)
+        else if (difference > 12)
         {
           current += 3;
           Thread.Sleep(50);
         }
-        else if (progress > 6)
+        else if (difference > 6)
         {
           current += 2;
           Thread.Sleep(200);
         }
-        else if (progress >= 0)
+        else if (difference >= 0)
         {
           current++;
           Thread.Sleep(600);
         }
-        else if (progress < 0)
+        else if (difference < 0)
         {
-          if (Math.Abs(progress) < 10)
+          if (Math.Abs(difference) < 10)
           {
             current++;
           }
-          Thread.Sleep(1500 * Math.Abs(progress));
+          Thread.Sleep(1500 * Math.Abs(difference));
         }
 
         if (current > max)
@@ -274,7 +274,7 @@ namespace Tvsukernel.Logic
         int iTotalProgress = initial + (int)Math.Ceiling(current * factor);
         Totalprogress = iTotalProgress >= max - 1 ? max - 2 : iTotalProgress;
         logger.Info("GUI reporting progress: "
-              + "*****progress=" + current + "*****current=" + num2 + "*****Totalprogress=" + Totalprogress);
+              + "*****progress=" + current + "*****current=" + sdkProgress + "*****Totalprogress=" + Totalprogress);
         XmlHelp.UpdateNode(CommandLineParameters.StrProgressFileForEService, "Progress", "Percentage", current.ToString());
 
         if (_currentSearchStep != EnvironmentManager.Instance.SearchStepReportToEService)
@@ -709,13 +709,13 @@ namespace Tvsukernel.Logic
       {
         return ResourceManager.GetString("QUEST_NO_HTTPS_MESSAGE");
       }
-      else if ((e is LocalRepository.Quest.CatalogNotFoundException)
-          || (e is LocalRepository.Quest.CatalogDescNotFoundException)
-          || (e is LocalRepository.Quest.CatalogDescEmptyException))
+      else if ((e is Helpcenter.Quest.CatalogNotFoundException)
+          || (e is Helpcenter.Quest.CatalogDescNotFoundException)
+          || (e is Helpcenter.Quest.CatalogDescEmptyException))
       {
         return ResourceManager.GetString("CATALOG_NOT_FOUND_MESSAGE");
       }
-      else if (e is LocalRepository.Quest.CatalogErrorException)
+      else if (e is Helpcenter.Quest.CatalogErrorException)
       {
         if (e.Message == "CRC Match Failed")
         {
@@ -822,7 +822,7 @@ namespace Tvsukernel.Logic
         result = ResultStatus.NETWORK_INTERRUPTED_EXCEPTION;
         logger.Info("Network is interrupted.", e);
       }
-      else if (e is LocalRepository.Quest.NoResultsFoundException)
+      else if (e is Helpcenter.Quest.NoResultsFoundException)
       {
         result = ResultStatus.UP_TO_DATE;
         logger.Info("No results found on Quest for the current system.", e);
@@ -832,12 +832,12 @@ namespace Tvsukernel.Logic
         result = ResultStatus.HELPCENTER_INVALID_SERVER_EXCEPTION;
         logger.Info("Error trying to connect to an invalid Server.", e);
       }
-      else if (e is LocalRepository.Quest.CatalogNotFoundException)
+      else if (e is Helpcenter.Quest.CatalogNotFoundException)
       {
         result = ResultStatus.CATALOG_NOT_FOUND_EXCEPTION;
         logger.Info("Error trying to connect to an invalid Server.", e);
       }
-      else if (e is LocalRepository.Quest.CatalogErrorException)
+      else if (e is Helpcenter.Quest.CatalogErrorException)
       {
         if (e.Message == "CRC Match Failed")
         {
@@ -849,12 +849,12 @@ namespace Tvsukernel.Logic
         }
         logger.Info("Error trying to connect to an invalid Server.", e);
       }
-      else if (e is LocalRepository.Quest.CatalogDescNotFoundException)
+      else if (e is Helpcenter.Quest.CatalogDescNotFoundException)
       {
         result = ResultStatus.CATALOG_DESC_NOT_FOUND_EXCEPTION;
         logger.Info("Failed to get Catalog descriptor.", e);
       }
-      else if (e is LocalRepository.Quest.CatalogDescEmptyException)
+      else if (e is Helpcenter.Quest.CatalogDescEmptyException)
       {
         result = ResultStatus.CATALOG_DESC_EMPTY_EXCEPTION;
         logger.Info("Catalog descriptor exists but is empty", e);

@@ -341,9 +341,9 @@ namespace Tvsukernel.Dialogs
                     btn_OK.Click += btn_OK_Click;
                     btn_Cancel.Content = ResourceManager.GetString("CANCEL_TEXT");
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    logger.Severe("No Nls object was found, using hardcoded 'OK'", exception2);
+                    logger.Severe("No Nls object was found, using hardcoded 'OK'", exception);
                     btn_OK.Content = "OK";
                     btn_Cancel.Content = "Cancel";
                 }

@@ -993,7 +993,7 @@ namespace Tvsukernel.Logic
         /**
          * Checks out if there are Undeferred Updates to install.
          */
-        public static bool IsAllDeferOrHiddenUpdates(Update[] ups)
+        public static bool HasUpdatesToInstall(Update[] ups)
         {
             bool ret = false;
 
@@ -1430,7 +1430,7 @@ namespace Tvsukernel.Logic
                 model.UpdatesToDefer = license.DeferDetails;
 
                 bool bRestart = false;
-                bool bForce = false;
+                bool bRebootDelayed = false;
                 bool bOK = false;
 
 				foreach (Update udetails in license.InstallDetails)
@@ -1439,7 +1439,7 @@ namespace Tvsukernel.Logic
 					{
 						if (udetails.Package.Reboot.Type == XmlPackageProcessor.RebootType.REBOOTDELAYED)
 						{
-							bForce = true;
+							bRebootDelayed = true;
 						}
 						else if (udetails.Package.Reboot.Type == XmlPackageProcessor.RebootType.FORCE ||
 						         udetails.Package.Reboot.Type == XmlPackageProcessor.RebootType.IMMEDIATE)
@@ -1449,7 +1449,7 @@ namespace Tvsukernel.Logic
 					}
 				}
 
-                if (bForce || bRestart)
+                if (bRebootDelayed || bRestart)
 				{
 					char delim = '\u2022';   // Bullet key
 					string bullet = delim.ToString() + "  ";
@@ -1469,7 +1469,7 @@ namespace Tvsukernel.Logic
 					}
 					logger.Info("Updates selected to install require a system reboot...");
 
-					if (bForce)
+					if (bRebootDelayed)
 					{
 						if (RebootSystemMessage("REBOOTDELAYED_BEFORE_INSTALL_MESSAGE", need_restart_titles))
 						{
@@ -1496,7 +1496,7 @@ namespace Tvsukernel.Logic
                 {
                     EnvironmentManager.UpdatesToIgnoreDueToNoACPower = null;
                     // move user to applying updates
-                    if (bForce && System.Windows.Forms.PowerLineStatus.Online != System.Windows.Forms.SystemInformation.PowerStatus.PowerLineStatus)
+                    if (bRebootDelayed && System.Windows.Forms.PowerLineStatus.Online != System.Windows.Forms.SystemInformation.PowerStatus.PowerLineStatus)
                     {
                         EnvironmentManager.UpdatesToIgnoreDueToNoACPower = null;
 

@@ -499,12 +499,12 @@ namespace Tvsukernel
 			}
 
 		}
-        private static void ShowSingletonMessage(string[] mode)
+        private static void ShowSingletonMessage(string[] args)
 		{
 			string launchArg = string.Empty;
-			if (mode != null && mode.Length > 0)
+			if (args != null && args.Length > 0)
 			{
-				launchArg = mode[0].Replace("/", "");
+				launchArg = args[0].Replace("/", "");
 				launchArg = launchArg.Replace("-", ""); //ignore "-" dash
 			}
 			if (Startup.TELREVEX == launchArg)
@@ -600,10 +600,10 @@ namespace Tvsukernel
 		/// </summary>
 		private static void LaunchUTS()
 		{
-			RegistryKey razzleKey	= Registry.LocalMachine.OpenSubKey(Startup.REGISTRY_TVSU_ROOT_ENTRY);
+			RegistryKey tvsuRootKey	= Registry.LocalMachine.OpenSubKey(Startup.REGISTRY_TVSU_ROOT_ENTRY);
 			RegistryKey utsaccepted	= Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\General");
 
-			string tvsuInstallLocation = razzleKey.GetValue(Startup.REGISTRY_INSTALL_DIRECTORY_ENTRY) as string;
+			string tvsuInstallLocation = tvsuRootKey.GetValue(Startup.REGISTRY_INSTALL_DIRECTORY_ENTRY) as string;
 
 			//Check for installation state of UpdateAssist and perform cleanup if needed
 			if (tvsuInstallLocation !=null && Directory.Exists(Path.Combine(tvsuInstallLocation, "NEWCLIENT")))
@@ -652,7 +652,7 @@ namespace Tvsukernel
 
 				try
 				{
-					razzleKey.GetValue(Startup.REGISTRY_INSTALL_DIRECTORY_ENTRY);
+					tvsuRootKey.GetValue(Startup.REGISTRY_INSTALL_DIRECTORY_ENTRY);
 					string extractDir = Path.Combine(UTS_FILE_DIRECTORY, "temp");	//Need to extract here, outside the product dir, in order to be able to delete product dir for fresh install
 
 					new Executor(" /execute uts.exe" + " /arguments /directory " + extractDir + " /type COMMAND").Execute();
@@ -787,7 +787,7 @@ namespace Tvsukernel
 			{
 				CreateUserDefaultSchedulerReg();
 			}
-			Boolean locationServiceMode = false;
+			Boolean beginSearchMode = false;
 			if (args == null || args.Length < 1)
 			{
 				//No Params Necessary
@@ -799,10 +799,10 @@ namespace Tvsukernel
 				{
 					if (a.ToLower().Contains(Startup.BEGIN_SEARCH.ToLower()))
 					{
-						locationServiceMode = true;
+						beginSearchMode = true;
 					}
 				}
-				if (locationServiceMode)
+				if (beginSearchMode)
 				{
 					Telrevex.ConnectionSettings.ConnectionSettings.ShowDialog = true;
 				}
@@ -811,7 +811,7 @@ namespace Tvsukernel
 					Telrevex.ConnectionSettings.ConnectionSettings.ShowDialog = false;
 				}
 			}
-			if (!locationServiceMode)
+			if (!beginSearchMode)
 			{
 				ProcessScheduleSettingsInSubsriptionFile();
 			}

@@ -201,7 +201,7 @@ namespace Tvsukernel.CustomControls
         }
 
         // returns the width of the Remove button for the active language
-        private double SetButtonSize()
+        private double GetRemoveButtonWidth()
         {
             if ((NlsResources.Instance.ActiveLanguage.ToLower() == "fi") || (NlsResources.Instance.ActiveLanguage.ToLower() == "it"))
             {
@@ -392,14 +392,14 @@ namespace Tvsukernel.CustomControls
                     UpdateDetails[] uds = ReviewUpdates.SelectedAllUpdateDetails;
                     if (uds != null)
                     {
-                        bool b = false;
+                        bool alreadySelected = false;
                         foreach (UpdateDetails ud in uds)
                             if (u.Equals(ud.Update))
                             {
-                                b = true;
+                                alreadySelected = true;
                                 break;
                             }
-                        if (b)
+                        if (alreadySelected)
                             continue;
                     }
 

@@ -870,9 +870,9 @@ namespace Tvsukernel
                         if (rv == Messages.MessageChoice.OK)
                         {
                             ConnectionSettings.ShowDialog = true;
-                            ArrayList alist1 = new ArrayList();
-                            alist1.AddRange(updates);
-                            updates = ArrayListToUpdate(FilterRebootDelayedPackageIfNoACadapter(alist1));
+                            ArrayList list = new ArrayList();
+                            list.AddRange(updates);
+                            updates = ArrayListToUpdate(FilterRebootDelayedPackageIfNoACadapter(list));
                             StartGUI();
                         }
                         else
@@ -1205,9 +1205,9 @@ namespace Tvsukernel
                 sdk.ShutDownApplication();
                 tvsuLogger.Close();
 
-                string message2 = ResourceManager.GetString("MSG_UTS");
-                string title2 = ResourceManager.GetString("TXT_UTS_TITLE");
-                Messages.MessageChoice rv = Messages.ShowStaticMessage(message2, title2,
+                string message = ResourceManager.GetString("MSG_UTS");
+                string title = ResourceManager.GetString("TXT_UTS_TITLE");
+                Messages.MessageChoice rv = Messages.ShowStaticMessage(message, title,
                     Messages.MessageType.INFORMATION);
                 if (rv == Messages.MessageChoice.OK)
                 {
@@ -1451,7 +1451,7 @@ namespace Tvsukernel
         private bool IsNeedForceRebootAfterRebootDelayedInstallation(Tvsu.Beans.Update[] updates)
         {
             bool isNeedReboot = false;
-            bool allInstalledSuccESSfullyBeforeReboot = false;
+            bool allInstalledSuccessfullyBeforeReboot = false;
             foreach (Tvsu.Beans.Update up in updates)
             {
                 if (up.Package.Reboot != null)
@@ -1471,7 +1471,7 @@ namespace Tvsukernel
                     }
                 }
             }
-            return isNeedReboot && (!allInstalledSuccESSfullyBeforeReboot);
+            return isNeedReboot && (!allInstalledSuccessfullyBeforeReboot);
         }
 
         /// <summary>
@@ -1645,11 +1645,11 @@ namespace Tvsukernel
                     ArrayList tempPendingListArray = new ArrayList(tempPendingList);
                     ArrayList ArrayNewPendingUpdateList = new ArrayList();
                     SuSdk.Instance.GetSystemProperties();
-                    Tvsu.Beans.Update[] updateFromAdaptastars = SuSdk.Instance.GetApplicableUpdates(null, null); //get updates from latest catalog
+                    Tvsu.Beans.Update[] latestUpdates = SuSdk.Instance.GetApplicableUpdates(null, null); //get updates from latest catalog
                     Dictionary<string, Tvsu.Beans.Update> updateHash = new Dictionary<string, Update>();
                     Dictionary<Update, string> updateIDHash = new Dictionary<Update, string>();
                     Tvsu.Engine.SecondaryDataBase.Instance.GetDataBase(ref updateHash, ref updateIDHash);//get local DB
-                    foreach (Tvsu.Beans.Update item in updateFromAdaptastars) //combine local DB and latest updates to sec DB
+                    foreach (Tvsu.Beans.Update item in latestUpdates) //combine local DB and latest updates to sec DB
                     {
                         if (!updateHash.ContainsKey(item.Id))
                         {
@@ -1662,7 +1662,7 @@ namespace Tvsukernel
                     foreach (string tempItemid in tempPendingListArray) //check every item in tempPendingListArray to see if it is in latest catalog
                     {
                         bool needRemoveFromTaskList = true;
-                        foreach (Update item in updateFromAdaptastars)
+                        foreach (Update item in latestUpdates)
                         {
                             if (tempItemid == item.Id)
                             {
@@ -2260,9 +2260,9 @@ namespace Tvsukernel
                             tvsuLogger.Info("Install pending task:" + updates[0].Id);
                             ConnectionSettings.ShowDialog = true;
                             EnvironmentManager.BDefaultUpdate = true;
-                            ArrayList alist1 = new ArrayList();
-                            alist1.AddRange(updates);
-                            updates = ArrayListToUpdate(FilterRebootDelayedPackageIfNoACadapter(alist1));
+                            ArrayList list = new ArrayList();
+                            list.AddRange(updates);
+                            updates = ArrayListToUpdate(FilterRebootDelayedPackageIfNoACadapter(list));
                             StartGUI();
                         }
                         else
@@ -2523,12 +2523,12 @@ namespace Tvsukernel
             {
                 strXmlFileForEService = EnvironmentManager.GetAppDataFolder() + "sessionSE\\installresult.xml";
                 XmlHelp.StrXmlFileForEService = strXmlFileForEService;
-                string message = Path.Combine(EnvironmentManager.GetAppDataFolder(), "confirmation.xml");
+                string confirmationFile = Path.Combine(EnvironmentManager.GetAppDataFolder(), "confirmation.xml");
                 try
                 {
-                    if (File.Exists(message))
+                    if (File.Exists(confirmationFile))
                     {
-                        File.Delete(message);
+                        File.Delete(confirmationFile);
                     }
                     if (File.Exists(strXmlFileForEService))
                     {
