@@ -747,8 +747,7 @@ namespace Tvsukernel.FlowScreens
                         {
                             if ( EvritraOffer.Mode.Equals( PickList.PickListMode.DEFER ) )
                             {
-                                string msg = "Loading Defer screen on Action pane.";
-                                logger.Info( msg );
+                                logger.Info( "Loading Defer screen on Action pane." );
 
                                 if ( EvritraOffer.AllUpdateDetailsFromReviewUpdate == null )
                                 {
@@ -762,8 +761,7 @@ namespace Tvsukernel.FlowScreens
                             }
                             else
                             {
-                                string msg = "Loading Pick List screen on Action pane.";
-                                logger.Info( msg );
+                                logger.Info( "Loading Pick List screen on Action pane." );
 
                                 if ( EvritraOffer.AllUpdateDetailsFromReviewUpdate == null )
                                 {
@@ -780,16 +778,14 @@ namespace Tvsukernel.FlowScreens
                         {
                             if ( reviewupdates.Mode.Equals( PickList.PickListMode.DEFER ) )
                             {
-                                string msg = "Loading Defer screen on Action pane.";
-                                logger.Info( msg );
+                                logger.Info( "Loading Defer screen on Action pane." );
 
                                 picklist = new PickList( reviewupdates.AllUpdateDetails , controller.UpdateEvents , PickList.PickListMode.DEFER );
                                 controller.Model.CurrentScreen = ScreenNames.DEFERRED;
                             }
                             else
                             {
-                                string msg = "Loading Pick List screen on Action pane.";
-                                logger.Info( msg );
+                                logger.Info( "Loading Pick List screen on Action pane." );
 
                                 picklist = new PickList( reviewupdates.AllUpdateDetails , controller.UpdateEvents , PickList.PickListMode.NORMAL );
                             }
@@ -798,8 +794,7 @@ namespace Tvsukernel.FlowScreens
                     }
                     else
                     {
-                        string msg = "Loading Pick List screen on Action pane.";
-                        logger.Info( msg );
+                        logger.Info( "Loading Pick List screen on Action pane." );
                         if ( reviewupdates != null )
                         {
                             reviewupdates.Mode = PickList.PickListMode.NORMAL;
@@ -810,8 +805,7 @@ namespace Tvsukernel.FlowScreens
                 }
                 else if ( screen.Equals( ScreenNames.REVIEW_UPDATES ) )
                 {
-                    string msg = "Loading Review screen on Action pane.";
-                    logger.Info( msg );
+                    logger.Info( "Loading Review screen on Action pane." );
                     reviewupdates = new ReviewUpdates( picklist.CriticalDetails , picklist.RecommendedDetails , picklist.OptionalDetails , picklist.Mode );
                     SetActionPanel( reviewupdates , eh );
                 }
@@ -834,8 +828,7 @@ namespace Tvsukernel.FlowScreens
                         EvritraOffer.OptionalDetails = null;
                         EvritraOffer.Mode = ( (ReviewUpdates)CurrentControl ).Mode;
                     }
-                    string msg = "Loading EvritraOffer screen on Action pane.";
-                    logger.Info( msg );
+                    logger.Info( "Loading EvritraOffer screen on Action pane." );
                     evritraOffer = new EvritraOffer();
                     SetActionPanel( evritraOffer , eh );
                 }
@@ -862,8 +855,7 @@ namespace Tvsukernel.FlowScreens
                     {
                     }
 
-                    string msg = "Loading Install screen on Action pane.";
-                    logger.Info( msg );
+                    logger.Info( "Loading Install screen on Action pane." );
                     if ( pauseAndResumeMode )
                     {
                         pauseAndResumeMode = false;
@@ -885,8 +877,7 @@ namespace Tvsukernel.FlowScreens
                 }
                 else if ( screen.Equals( ScreenNames.UP_TO_DATE ) )
                 {
-                    string msg = "Loading Up2Date screen on Action pane.";
-                    logger.Info( msg );
+                    logger.Info( "Loading Up2Date screen on Action pane." );
                     SetActionPanel( new UpToDate() , eh );
                     navigationpanel.DisableItems = CustomControls.NavigationPanel.DisableOptions.Summary;
                 }
@@ -895,21 +886,18 @@ namespace Tvsukernel.FlowScreens
                     SetActionPanel( new Results( controller.Model.InstallationSummary ) , eh );
                     if ( showMode == PickList.PickListMode.NORMAL )
                     {
-                        string msg = "Loading Results screen on Action pane.";
-                        logger.Info( msg );
+                        logger.Info( "Loading Results screen on Action pane." );
                         navigationpanel.DisableItems = CustomControls.NavigationPanel.DisableOptions.Summary;
                     }
                     else
                     {
-                        string msg = "Loading Defer Results screen on Action pane.";
-                        logger.Info( msg );
+                        logger.Info( "Loading Defer Results screen on Action pane." );
                         navigationpanel.DisableItems = CustomControls.NavigationPanel.DisableOptions.DeferredSummary;
                     }
                 }
                 else if ( screen.Equals( ScreenNames.SCHEDULE_UPDATES ) )
                 {
-                    string msg = "Loading Scheduler screen on Action pane.";
-                    logger.Info( msg );
+                    logger.Info( "Loading Scheduler screen on Action pane." );
 
                     SetActionPanel( new ScheduleUpdates( controller.Model.SchedulerInfo ) , eh );
                     navigationpanel.DisableItems = CustomControls.NavigationPanel.DisableOptions.Scheduler;
@@ -920,14 +908,12 @@ namespace Tvsukernel.FlowScreens
                 {
                     if ( controller.Model.HistoryUpdates.Length == 0 )
                     {
-                        string msg = "Loading History (none) screen on Action pane.";
-                        logger.Info( msg );
+                        logger.Info( "Loading History (none) screen on Action pane." );
                         SetActionPanel( new EmptyPanel( ResourceManager.GetString( "HISTORY_NO_PACKAGES_TEXT" ) ) , eh );
                     }
                     else
                     {
-                        string msg = "Loading History screen on Action pane.";
-                        logger.Info( msg );
+                        logger.Info( "Loading History screen on Action pane." );
                         SetActionPanel( new History( controller.Model.HistoryUpdates ) , eh );
                     }
                     navigationpanel.DisableItems = CustomControls.NavigationPanel.DisableOptions.History;
@@ -938,16 +924,14 @@ namespace Tvsukernel.FlowScreens
                     showMode = PickList.PickListMode.DEFER;
                     if ( controller.Model.DeferredUpdates.Length == 0 )
                     {
-                        string msg = "Loading Defer (none) screen on Action pane.";
-                        logger.Info( msg );
+                        logger.Info( "Loading Defer (none) screen on Action pane." );
                         SetActionPanel( new EmptyPanel( ResourceManager.GetString( "INSTALL_DEFERRED_NO_PACKAGES_TEXT" ) ) , eh );
                         navigationpanel.DisableItems = CustomControls.NavigationPanel.DisableOptions.NoneDeferred;
                         BtnHelp.Focus();
                     }
                     else
                     {
-                        string msg = "Loading Defer screen on Action pane.";
-                        logger.Info( msg );
+                        logger.Info( "Loading Defer screen on Action pane." );
                         if ( !( currentcontrol is ReviewUpdates ) )
                         {
                             picklist = new PickList( controller.Model.DeferredUpdates , controller.UpdateEvents , PickList.PickListMode.DEFER );
@@ -964,16 +948,14 @@ namespace Tvsukernel.FlowScreens
                 {
                     if ( controller.Model.HiddenUpdates.Length == 0 )
                     {
-                        string msg = "Loading Hidden (none) screen on Action pane.";
-                        logger.Info( msg );
+                        logger.Info( "Loading Hidden (none) screen on Action pane." );
                         SetActionPanel( new EmptyPanel( ResourceManager.GetString( "RESTORE_HIDDEN_NO_PACKAGES_TEXT" ) ) , eh );
                         navigationpanel.DisableItems = CustomControls.NavigationPanel.DisableOptions.Hidden;
                         BtnHelp.Focus();
                     }
                     else
                     {
-                        string msg = "Loading Hidden screen on Action pane.";
-                        logger.Info( msg );
+                        logger.Info( "Loading Hidden screen on Action pane." );
 
                         SetActionPanel( new HiddenUpdates( controller.Model.HiddenUpdates , controller.UpdateEvents ) , eh );
                         navigationpanel.DisableItems = CustomControls.NavigationPanel.DisableOptions.Hidden;

@@ -60,7 +60,7 @@ namespace Tvsukernel.FlowScreens
                 {
                     UpdateDetails ud = new UpdateDetails(aux);
                     ud.Type = UpdateDetails.ReviewType.HIDDEN;
-                    switch ((Telrevex.XmlPackageProcessor.SeverityType)aux.Package.Severity.Type)
+                    switch (aux.Package.Severity.Type)
                     {
                         case Telrevex.XmlPackageProcessor.SeverityType.CRITICAL:
                             AddUpdate(sp_critical_updates, ud);

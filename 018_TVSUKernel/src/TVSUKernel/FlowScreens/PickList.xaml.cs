@@ -852,8 +852,8 @@ namespace Tvsukernel.FlowScreens
             summary = summary.Trim();
             //collapse whitespace runs into a single blank
             summary = System.Text.RegularExpressions.Regex.Replace(summary, @"\s+", " ");
-            if (summary != null && !((string)summary).Equals("")
-                && ((string)summary).Length > _maxLength)
+            if (summary != null && !summary.Equals("")
+                && summary.Length > _maxLength)
             {
                 summary = StringUtil.GetSubString(summary, _maxLength);
             }
@@ -867,8 +867,8 @@ namespace Tvsukernel.FlowScreens
             title = title.Trim();
             //collapse whitespace runs into a single blank
             title = System.Text.RegularExpressions.Regex.Replace(title, @"\s+", " ");
-            if (title != null && !((string)title).Equals("")
-                && ((string)title).Length > _maxLength)
+            if (title != null && !title.Equals("")
+                && title.Length > _maxLength)
             {
                 title = StringUtil.GetSubString(title, _maxLength);
             }

@@ -225,8 +225,7 @@ namespace Tvsukernel.Logic
 
                         if (!this.threadstatus.Equals(ThreadStatus.CancelSuccessful))
                         {
-                            string metricmessage = string.Empty;
-                            metricmessage = CheckResult.CHECKFAILED.ToString() +
+                            string metricmessage = CheckResult.CHECKFAILED.ToString() +
                                              string.Format("(rc={0},reason={1})", ProgressThreadEService.HandleResultStatus(ex), ex.Message);
 
                             MetricCollection.CheckForUpdates(MetricCollection.LaunchMode,

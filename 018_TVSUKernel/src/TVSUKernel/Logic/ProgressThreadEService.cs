@@ -119,8 +119,7 @@ namespace Tvsukernel.Logic
 
         if (!(exception is RestartNeededException))
         {
-          string econtexdata = String.Empty;
-          econtexdata = (CheckResult.SystemPropertiesSearchFailed).ToString() + String.Format("(rc={0},reason={1})", HandleResultStatus(exception), exception.Message);
+          string econtexdata = (CheckResult.SystemPropertiesSearchFailed).ToString() + String.Format("(rc={0},reason={1})", HandleResultStatus(exception), exception.Message);
           MetricCollection.CheckForUpdates(MetricCollection.LaunchMode, MetricCollection.RepoType, econtexdata, "0");
           this.ExitWithException(exception);
           return null;
@@ -337,8 +336,7 @@ namespace Tvsukernel.Logic
             }
           }
 
-          int progress = taskEvent.Progress;
-          current = progress;
+          current = taskEvent.Progress;
         }
         else
         {

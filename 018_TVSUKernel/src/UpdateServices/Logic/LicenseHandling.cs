@@ -75,8 +75,7 @@ namespace Tvsukernel.Logic {
 				}
 				return correqs;
 			} else {
-				var empty = new Coreq[0];
-				return empty;
+				return new Coreq[0];
 			}
 		}
 
@@ -151,7 +150,6 @@ namespace Tvsukernel.Logic {
 			/* Avoid null pointer exception */
 			Coreq current;
 			while (i < deferupdateslist.Count) {
-				current = null;
 				current = (Coreq)deferupdateslist[i];
 				if (ConditionSatisfied(current)) {
 					i++;
@@ -214,7 +212,6 @@ namespace Tvsukernel.Logic {
 			/* Avoid the null pointer exception */
 			Coreq current;
 			while (i < installupdateslist.Count) {
-				current = null;
 				current = (Coreq)installupdateslist[i];
 				if (ConditionSatisfied(current)) {
 					i++;
@@ -228,7 +225,6 @@ namespace Tvsukernel.Logic {
 		private void AddCorequiredUpdates() {
 			Coreq current;
 			for (int i = 0; i < installupdateslist.Count; i++) {
-				current = null;
 				current = (Coreq)installupdateslist[i];
 				AddCorequiredUpdates(current);
 			}

@@ -1054,7 +1054,7 @@ namespace Tvsukernel.Logic
 
             sdk.ReloadUpdateData();
 
-            Update[] deferred = ((AbstractUpdateProcessor)new LoadCoreqsProcessor()).ProcessUpdates(sdk.GetUpdatesByStatus(UpdateStatus.DEFERRED));
+            Update[] deferred = new LoadCoreqsProcessor().ProcessUpdates(sdk.GetUpdatesByStatus(UpdateStatus.DEFERRED));
             model.DeferredUpdates = deferred;
 
             SetScreen(ScreenNames.DEFERRED, picklistevents);

@@ -129,7 +129,6 @@ namespace Tvsukernel.CustomControls
                 {
                     ep_detail.IsExpanded = value;
                     updatedetails.Expanded = value;
-                    ep_detail.IsExpanded = value;
                 }));
             }
         }

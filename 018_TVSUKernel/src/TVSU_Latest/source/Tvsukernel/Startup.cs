@@ -161,7 +161,6 @@ namespace Tvsukernel
 		{
 			try
 			{
-				string programFilesDir = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
 			}
 			catch
 			{
@@ -988,7 +987,7 @@ namespace Tvsukernel
 							}
 						}
 
-						int argument = (int)6; //default : M,C and R
+						int argument = 6; //default : M,C and R
 						if (webSearchMode == "CRITICAL")
 						{
 							if (webNotify == "NOTIFY")
@@ -1019,7 +1018,7 @@ namespace Tvsukernel
 								argument = 6; //M,C, and R
 							}
 						}
-						int frequency = (int)((webFrequency == "WEEKLY") ? 0 : 1);
+						int frequency = ((webFrequency == "WEEKLY") ? 0 : 1);
 						string runDay = string.Empty;
 						if (webFrequency == "WEEKLY")
 						{
@@ -1058,13 +1057,13 @@ namespace Tvsukernel
 						EnvironmentManager.Instance.SchedulerRunOn = lastStoredDay;
 
 						Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings", true).CreateSubKey("Scheduler");
-						Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("Frequency", (object)webFrequency);
-						Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("NotifyOptions", (object)webNotify);
-						Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("RunAt", (object)lastStoredTime);
-						Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("RunOn", (object)lastStoredDay);
-						Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("SchedulerAbility", (object)"YES");
-						Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("SchedulerLock", (object)"SHOW");
-						Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("SearchMode", (object)webSearchMode);
+						Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("Frequency", webFrequency);
+						Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("NotifyOptions", webNotify);
+						Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("RunAt", lastStoredTime);
+						Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("RunOn", lastStoredDay);
+						Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("SchedulerAbility", "YES");
+						Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("SchedulerLock", "SHOW");
+						Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("SearchMode", webSearchMode);
 					}
 					else
 					{
@@ -1162,13 +1161,13 @@ namespace Tvsukernel
 					+ " /directory " + installDir + " /type COMMAND";
 				new Executor(strParameters).Execute();
 				Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings", true).CreateSubKey("Scheduler");
-				Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("Frequency", (object)"WEEKLY");
-				Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("NotifyOptions", (object)"DOWNLOADANDINSTALL -INCLUDEREBOOT");
-				Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("RunAt", (object)strNewTime);
-				Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("RunOn", (object)Enum.GetName(typeof(DayOfWeek), day).ToUpper());
-				Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("SchedulerAbility", (object)"YES");
-				Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("SchedulerLock", (object)"SHOW");
-				Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("SearchMode", (object)"RECOMMENDED");
+				Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("Frequency", "WEEKLY");
+				Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("NotifyOptions", "DOWNLOADANDINSTALL -INCLUDEREBOOT");
+				Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("RunAt", strNewTime);
+				Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("RunOn", Enum.GetName(typeof(DayOfWeek), day).ToUpper());
+				Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("SchedulerAbility", "YES");
+				Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("SchedulerLock", "SHOW");
+				Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\System Update\Preferences\UserSettings\Scheduler", true).SetValue("SearchMode", "RECOMMENDED");
 			}
 			catch (Exception)
 			{

@@ -570,7 +570,7 @@ namespace Tvsukernel.Logic
                         }
                         else
                         {
-                            Task.Delay(300000).Wait();
+                            Task.Delay(timeout * 60 * 1000).Wait();
                         }
                     });
                 }

@@ -58,27 +58,22 @@ namespace Tvsukernel.CustomControls
             {
                 RowDefinition_2.Height = new System.Windows.GridLength(55);
             }
-            _ = ResourceManager.MeasureTextSize(navi_GetNewUpdate.Text, 13).Width;
             if(ResourceManager.MeasureTextSize(navi_GetNewUpdate.Text, 13).Width > 145)
             {
                 RowDefinition_3.Height = new System.Windows.GridLength(55);
             }
-            _ = ResourceManager.MeasureTextSize(navi_InstallDeferredUpdate.Text, 13).Width;
             if(ResourceManager.MeasureTextSize(navi_InstallDeferredUpdate.Text, 13).Width > 145)
             {
                 RowDefinition_4.Height = new System.Windows.GridLength(55);
             }
-            _ = ResourceManager.MeasureTextSize(navi_ScheduleUpdate.Text, 13).Width;
             if(ResourceManager.MeasureTextSize(navi_ScheduleUpdate.Text, 13).Width > 145)
             {
                 RowDefinition_5.Height = new System.Windows.GridLength(55);
             }
-            _ = ResourceManager.MeasureTextSize(navi_ViewHistory.Text, 13).Width;
             if (ResourceManager.MeasureTextSize(navi_ViewHistory.Text, 13).Width > 145)
             {
                 RowDefinition_6.Height = new System.Windows.GridLength(55);
             }
-            _ = ResourceManager.MeasureTextSize(navi_RestoreHiddenUpdate.Text, 13).Width;
             if (ResourceManager.MeasureTextSize(navi_RestoreHiddenUpdate.Text, 13).Width > 145)
             {
                 RowDefinition_7.Height = new System.Windows.GridLength(55);

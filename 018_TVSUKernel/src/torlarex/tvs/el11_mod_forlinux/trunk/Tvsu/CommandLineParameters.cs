@@ -1774,8 +1774,7 @@ namespace Tvsukernel
                         }
                         else
                         {
-                            string res = string.Empty;
-                            res = Tvsu.Util.MetricCollectionSub.CheckResult.SearchUpdateFailed.ToString()
+                            string res = Tvsu.Util.MetricCollectionSub.CheckResult.SearchUpdateFailed.ToString()
                                 + string.Format("(rc={0},reason={1})", ProgressThreadEService.HandleResultStatus(ex), ex.Message);
                             MetricCollection.CheckForUpdates(MetricCollection.LaunchMode, MetricCollection.RepoType, res, sw.Elapsed.TotalSeconds.ToString());
                         }
