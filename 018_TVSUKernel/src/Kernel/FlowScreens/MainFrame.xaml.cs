@@ -133,7 +133,7 @@ namespace Tvsukernel.FlowScreens
             InitializeComponent();
             SetNLSTexts();
             AppendMetricsMenu();
-            CheckGUILocation();  // TVSU-265164
+            CheckGUILocation();
             SystemEvents.SessionEnding += SessionEndingEvent;
             instance = this;
 
@@ -142,7 +142,7 @@ namespace Tvsukernel.FlowScreens
             Instance.btn_2.Content = ResourceManager.GetString( "NEXT_TEXT" );
             Instance.btn_3.Content = ResourceManager.GetString( "NEXT_TEXT" );
 
-            SetStartupLocation();//TVSU-264935
+            SetStartupLocation();
         }
 
         private void SessionEndingEvent( Object sender , SessionEndingEventArgs e )
@@ -253,14 +253,14 @@ namespace Tvsukernel.FlowScreens
             this.menu_OSC.Header = ResourceManager.GetString( "OtherSoftwareLicense" );
             if ( ( Tvsu.Nls.NlsResources.Instance.ActiveLanguage.ToLower() == "jp" ) )
             {
-                //TVSU-264495 adjust the width of mainfram menu to be fit for Japanese 
+                //adjust the width of mainfram menu to be fit for Japanese 
                 this.Column_4.Width = new GridLength( 107 );
                 this.Column_5.Width = new GridLength( 107 );
                 this.Column_6.Width = new GridLength( 107 );
             }
             if ( ( Tvsu.Nls.NlsResources.Instance.ActiveLanguage.ToLower() == "es" ) )
             {
-                //TVSU-264495 adjust the column width to be fit for Spanish 
+                //adjust the column width to be fit for Spanish 
                 this.Column_4.Width = new GridLength( 97 );
                 this.Column_5.Width = new GridLength( 97 );
                 this.Column_6.Width = new GridLength( 97 );
@@ -1026,7 +1026,7 @@ namespace Tvsukernel.FlowScreens
                     Telrevex.Util.RegistryUtilities.WriteRegistryValue( Telrevex.Util.RegistryUtilities.REGUTIL_KEYS.HKEY_LOCAL_MACHINE , "SOFTWARE\\Evritra\\System Update\\Preferences\\UserSettings\\General" , "WindowState" , "Normal" );
                 logger.Info( "User wanted to close System Update, or the package force a reboot." );
 
-                //TVSU-264599, use ShutDownApplication() to send cancel msg when SU is closing.
+                //use ShutDownApplication() to send cancel msg when SU is closing.
                 controller.Sdk.ShutDownApplication();
                 base.OnClosing( e );
 

@@ -329,7 +329,7 @@ namespace Tvsukernel.Logic
             {
               this.plugincurrentstep = CURRENT_STEP_TYPE.DownloadPackageInfo;
             }
-            // BZ:56015 - If the rule is ran, changed the UI message here.
+            // If the rule is ran, changed the UI message here.
             else if (prevGroupName.Equals("RecognizerGroup"))
             {
               this.plugincurrentstep = CURRENT_STEP_TYPE.ProcessPackageInfo;

@@ -344,7 +344,7 @@ namespace Tvsukernel
 			{
 				Evritra.CertificateValidation.TrustStatus ts = Evritra.CertificateValidation.FileValidator.GetTrustStatus(dllPath);
 				if (ts == Evritra.CertificateValidation.TrustStatus.Success ||
-					Evritra.CertificateValidation.TrustStatus.Untrusted == ts)	// TVP-724: untrusted certificates are allowed under policy mode.
+					Evritra.CertificateValidation.TrustStatus.Untrusted == ts)	// untrusted certificates are allowed under policy mode.
 				{
 					retCode = true;
 				}

@@ -1958,7 +1958,7 @@ namespace Tvsukernel
                                 Tvsu.Beans.Update[] secondRoundUpdates = ArrayListToUpdate(secondRoundUpdateList);
                                 this.DownloadAndInstallSpecificUpdates(ref secondRoundUpdates);
                                 hasTryInstallRebootDelayed = true;
-                                #region 7 regsiter
+                                #region regsiter
                                 if (IsNeedForceRebootAfterRebootDelayedInstallation(updates))
                                 {                                    
                                     ShowRebootCountingDownWindow();
@@ -2625,7 +2625,7 @@ namespace Tvsukernel
                     updates = ArrayListToUpdate(FilterRebootDelayedPackageIfNoACadapterForEService(lst, ref ignoredUpdates));
                     DownloadAndInstallUpdatesForEService(ArrayListToUpdate(ignoredUpdates));
                                       
-                    #region 7 report for eservice launch
+                    #region report for eservice launch
                     if (IsNeedForceRebootAfterRebootDelayedInstallation(updates))
                     {
                         ShowRebootCountingDownWindow();
