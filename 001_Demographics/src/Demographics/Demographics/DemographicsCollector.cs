@@ -51,7 +51,7 @@ namespace Demographics {
             ReadRegAndAddRow(asset, "custom8");
             ReadRegAndAddRow(asset, "custom9");
             helper.CreateRow();
-            int floor = (int)asset.GetValue("floor", (int)0);
+            int floor = (int)asset.GetValue("floor", 0);
             helper.InsertSTR("Name", "floor");
             helper.InsertSTR("Value", floor.ToString());
             helper.CloseRow();
@@ -87,7 +87,7 @@ namespace Demographics {
             ReadRegAndAddRow(user, "email");
             ReadRegAndAddRow(user, "employeeid");
             helper.CreateRow();
-            int floor = (int)user.GetValue("floor", (int)0);
+            int floor = (int)user.GetValue("floor", 0);
             helper.InsertSTR("Name", "floor");
             helper.InsertSTR("Value", floor.ToString());
             helper.CloseRow();
