@@ -17,13 +17,13 @@ namespace Evritra.TELREVEX.IA.XML
 	/// </summary>
 	public class XMLCompare
 	{
-		ArrayList al1;
-		ArrayList al2;
+		ArrayList chkList1;
+		ArrayList chkList2;
 
 		public XMLCompare()
 		{
-			al1=new ArrayList();
-			al2=new ArrayList();
+			chkList1=new ArrayList();
+			chkList2=new ArrayList();
 		}
 
 		/// <summary>
@@ -33,8 +33,8 @@ namespace Evritra.TELREVEX.IA.XML
 		/// <param name="intVersion2">第二个文件BIOS Table版本号</param>
 		public void SetCHKList(int intVersion1,int intVersion2)
 		{
-				al1=GetCHKList(intVersion1);
-				al2=GetCHKList(intVersion2);
+				chkList1=GetCHKList(intVersion1);
+				chkList2=GetCHKList(intVersion2);
 		}
 		/// <summary>
 		/// 获取所有版本的SectionName、TableName、CHK
@@ -49,8 +49,8 @@ namespace Evritra.TELREVEX.IA.XML
 			//		<CHK
 			XmlTextReader tr=null;
 			ArrayList returnArrayList=new ArrayList();
-			int intSectionRowNum=0,intTableRowNum=0;
-			string strKey="",strEndKey="",strTableName="",strSectionName="",strAttrSectionName="",strTextCHK="";
+			int intSectionDepth=0,intTableDepth=0;
+			string strKey="",strEndKey="",strTableName="",strSectionName="",strAttrID="",strTextCHK="";
 			int intDepth=0;
 			XmlNodeType nType = XmlNodeType.None;
 			ResourceManager resManager=GetResource();
@@ -73,7 +73,7 @@ namespace Evritra.TELREVEX.IA.XML
 							strKey=tr.Name.Trim();
 							if(tr.MoveToFirstAttribute())
 							{
-								strAttrSectionName=tr.GetAttribute(0).Trim();
+								strAttrID=tr.GetAttribute(0).Trim();
 							}
 						}
 						else if(nType == XmlNodeType.Text)
@@ -84,32 +84,32 @@ namespace Evritra.TELREVEX.IA.XML
 							strEndKey=tr.Name;
 
 						intDepth=tr.Depth;
-						//end of loop Section,根层级定义为intSectionRowNum
+						//end of loop Section,根层级定义为intSectionDepth
 						if(strEndKey=="SECTION" && nType == XmlNodeType.EndElement)
 						{
-							intSectionRowNum=0;
+							intSectionDepth=0;
 						}
 						else if(strEndKey=="TABLE" && nType == XmlNodeType.EndElement)
 						{
-							intTableRowNum=0;
+							intTableDepth=0;
 						}
-						else if(intSectionRowNum==0)
+						else if(intSectionDepth==0)
 						{
 							//find Element,Here can fixed attribute Element section
-							if(strKey=="SECTION" && strAttrSectionName!="")
+							if(strKey=="SECTION" && strAttrID!="")
 							{
-								strSectionName=strAttrSectionName;
-								intSectionRowNum=intDepth;
+								strSectionName=strAttrID;
+								intSectionDepth=intDepth;
 							}
 						}
-						else if(intTableRowNum==0 && intSectionRowNum>0)
+						else if(intTableDepth==0 && intSectionDepth>0)
 						{
-							if(strKey=="TABLE" && strAttrSectionName!="" && intDepth==intSectionRowNum+1)
+							if(strKey=="TABLE" && strAttrID!="" && intDepth==intSectionDepth+1)
 							{
-								strTableName=strAttrSectionName;
-								intTableRowNum=intDepth;
+								strTableName=strAttrID;
+								intTableDepth=intDepth;
 							}
-							else if(strKey=="CHK" && intDepth==intSectionRowNum+1 && strTextCHK!="")
+							else if(strKey=="CHK" && intDepth==intSectionDepth+1 && strTextCHK!="")
 							{
 								XMLCHK xmlChk=new XMLCHK();
 								xmlChk.SectionName=strSectionName;
@@ -118,7 +118,7 @@ namespace Evritra.TELREVEX.IA.XML
 								returnArrayList.Add(xmlChk);
 							}
 						}
-						else if(intTableRowNum>0 && intSectionRowNum>0 && strKey=="CHK" && intDepth==intTableRowNum+1 && strTextCHK!="")
+						else if(intTableDepth>0 && intSectionDepth>0 && strKey=="CHK" && intDepth==intTableDepth+1 && strTextCHK!="")
 						{
 							XMLCHK xmlChk=new XMLCHK();
 							xmlChk.SectionName=strSectionName;
@@ -156,17 +156,17 @@ namespace Evritra.TELREVEX.IA.XML
 		/// <returns>两个文件中指定段指定表的属性CHK值是否相同</returns>
 		public int CompareVersionsForTreeViewDisplay(string strSectionName,string strTableName)
 		{
-			for(int i=0;i<al1.Count;i++)
+			for(int i=0;i<chkList1.Count;i++)
 			{
-				XMLCHK xmlChk1=(XMLCHK)al1[i];
+				XMLCHK xmlChk1=(XMLCHK)chkList1[i];
 				//比较段名称与表名称
 				if(strTableName.Trim()=="")
 				{
 					if(xmlChk1.SectionName.ToLower()==strSectionName.Trim().ToLower() && xmlChk1.TableName.Trim()=="")
 					{
-						for(int j=0;j<al2.Count;j++)
+						for(int j=0;j<chkList2.Count;j++)
 						{
-							XMLCHK xmlChk2=(XMLCHK)al2[j];
+							XMLCHK xmlChk2=(XMLCHK)chkList2[j];
 							if(xmlChk2.SectionName.ToLower()==strSectionName.Trim().ToLower() && xmlChk2.TableName.Trim()=="")
 							{
 								//比较CHK
@@ -179,9 +179,9 @@ namespace Evritra.TELREVEX.IA.XML
 				{
 					if(xmlChk1.SectionName.ToLower()==strSectionName.Trim().ToLower() && xmlChk1.TableName.ToLower()==strTableName.Trim().ToLower())
 					{
-						for(int j=0;j<al2.Count;j++)
+						for(int j=0;j<chkList2.Count;j++)
 						{
-							XMLCHK xmlChk2=(XMLCHK)al2[j];
+							XMLCHK xmlChk2=(XMLCHK)chkList2[j];
 							if(xmlChk2.SectionName.ToLower()==strSectionName.Trim().ToLower() && xmlChk2.TableName.ToLower()==strTableName.Trim().ToLower())
 							{
 								return CompareCHKs(xmlChk1,xmlChk2);			
@@ -219,18 +219,18 @@ namespace Evritra.TELREVEX.IA.XML
 		public bool CompareVersions(string strSectionName,string strTableName)
 		{
 			bool returnFlag=false;
-			for(int i=0;i<al1.Count;i++)
+			for(int i=0;i<chkList1.Count;i++)
 			{
-				XMLCHK xmlChk1=(XMLCHK)al1[i];
+				XMLCHK xmlChk1=(XMLCHK)chkList1[i];
 				bool boolFound=false;
 				if(strTableName.Trim()=="")
 				{
 					if(xmlChk1.SectionName.ToLower()==strSectionName.Trim().ToLower())
 					{
 						
-						for(int j=0;j<al2.Count;j++)
+						for(int j=0;j<chkList2.Count;j++)
 						{
-							XMLCHK xmlChk2=(XMLCHK)al2[j];
+							XMLCHK xmlChk2=(XMLCHK)chkList2[j];
 							if(xmlChk2.SectionName.ToLower()==strSectionName.Trim().ToLower() && xmlChk2.TableName.ToLower()==xmlChk1.TableName.ToLower())
 							{
 								if(xmlChk1.CHK.ToLower()==xmlChk2.CHK.ToLower())
@@ -252,9 +252,9 @@ namespace Evritra.TELREVEX.IA.XML
 				{
 					if(xmlChk1.SectionName.ToLower()==strSectionName.Trim().ToLower() && xmlChk1.TableName.ToLower()==strTableName.Trim().ToLower())
 					{
-						for(int j=0;j<al2.Count;j++)
+						for(int j=0;j<chkList2.Count;j++)
 						{
-							XMLCHK xmlChk2=(XMLCHK)al2[j];
+							XMLCHK xmlChk2=(XMLCHK)chkList2[j];
 							if(xmlChk2.SectionName.ToLower()==strSectionName.Trim().ToLower() && xmlChk2.TableName.ToLower()==strTableName.Trim().ToLower())
 							{
 								if(xmlChk1.CHK.ToLower()==xmlChk2.CHK.ToLower())
@@ -286,8 +286,8 @@ namespace Evritra.TELREVEX.IA.XML
 			#region commonParameters
 			XmlTextReader tr=null;
 			bool returnFlag=false;
-			string strAttrHead="",strEndHead="",strAttrSectionName="",strCurrentTableName="",strTextCHK="";
-			int intSectionFindRowNum=0,intTableRowNum=0;
+			string strAttrHead="",strEndHead="",strAttrID="",strCurrentTableName="",strTextCHK="";
+			int intSectionDepth=0,intTableDepth=0;
 			int intDepth=0;
 			XmlNodeType nType = XmlNodeType.None;
 			ResourceManager resManager=GetResource();
@@ -312,7 +312,7 @@ namespace Evritra.TELREVEX.IA.XML
 							strAttrHead=tr.Name.Trim();
 							if(tr.MoveToFirstAttribute())
 							{
-								strAttrSectionName=tr.GetAttribute(0).Trim();
+								strAttrID=tr.GetAttribute(0).Trim();
 							}
 						}
 						else if(nType == XmlNodeType.Text)
@@ -324,12 +324,12 @@ namespace Evritra.TELREVEX.IA.XML
 
 						intDepth=tr.Depth;
 
-						if(intSectionFindRowNum==0)
+						if(intSectionDepth==0)
 						{
 							//find Element,here fixed attribute Element section
-							if(strAttrHead.ToUpper()=="SECTION" && strAttrSectionName.ToLower()==strSectionName.ToLower())
+							if(strAttrHead.ToUpper()=="SECTION" && strAttrID.ToLower()==strSectionName.ToLower())
 							{
-								intSectionFindRowNum=intDepth;
+								intSectionDepth=intDepth;
 							}
 							else if(strAttrHead.ToUpper()=="SECTION" && nType == XmlNodeType.Element)
 							{
@@ -337,7 +337,7 @@ namespace Evritra.TELREVEX.IA.XML
 								tr.ReadSubtree().Close();
 							}
 						}
-						else if(intTableRowNum==0 && intSectionFindRowNum>0)
+						else if(intTableDepth==0 && intSectionDepth>0)
 						{
 							if(strEndHead.ToUpper()=="SECTION" && nType == XmlNodeType.EndElement)
 							{
@@ -346,26 +346,26 @@ namespace Evritra.TELREVEX.IA.XML
 							}
 							else if(strTableName.Trim()!="")
 							{
-								if(strAttrHead.ToUpper()=="TABLE" && strAttrSectionName.ToLower()==strTableName.Trim().ToLower() && intDepth==intSectionFindRowNum+1)
+								if(strAttrHead.ToUpper()=="TABLE" && strAttrID.ToLower()==strTableName.Trim().ToLower() && intDepth==intSectionDepth+1)
 								{
-									intTableRowNum=intDepth;
+									intTableDepth=intDepth;
 								}
 							}
 							else
 							{
 								if(strEndHead.ToUpper()=="TABLE" && nType == XmlNodeType.EndElement)
 								{
-									intTableRowNum=0;//clean node
+									intTableDepth=0;//clean node
 								}
-								if(strAttrHead.ToUpper()=="TABLE" && strAttrSectionName!="" && intDepth==intSectionFindRowNum+1)
+								if(strAttrHead.ToUpper()=="TABLE" && strAttrID!="" && intDepth==intSectionDepth+1)
 								{
-									strCurrentTableName=strAttrSectionName;
-									intTableRowNum=intDepth;
+									strCurrentTableName=strAttrID;
+									intTableDepth=intDepth;
 								}
 							}
 		
 						}
-						else if(intSectionFindRowNum>0 && intTableRowNum>0)
+						else if(intSectionDepth>0 && intTableDepth>0)
 						{
 							if(strEndHead.ToUpper()=="SECTION" && nType == XmlNodeType.EndElement)
 							{
@@ -374,11 +374,11 @@ namespace Evritra.TELREVEX.IA.XML
 							}
 							else if(strEndHead.ToUpper()=="TABLE" && nType == XmlNodeType.EndElement)
 							{
-								intTableRowNum=0;//clean node
+								intTableDepth=0;//clean node
 							}
 							else if(strTableName.Trim()!="")
 							{
-								if(strAttrHead.ToUpper()=="CHK" && intDepth==intTableRowNum+1 && strTextCHK!="")
+								if(strAttrHead.ToUpper()=="CHK" && intDepth==intTableDepth+1 && strTextCHK!="")
 								{
 									string CHK=GetCHK(strSectionName,strTableName,intVersion2);
 									if(strTextCHK.Trim()==CHK)
@@ -389,7 +389,7 @@ namespace Evritra.TELREVEX.IA.XML
 							}
 							else
 							{
-								if(strAttrHead.ToUpper()=="CHK" && intDepth==intTableRowNum+1 && strTextCHK!="")
+								if(strAttrHead.ToUpper()=="CHK" && intDepth==intTableDepth+1 && strTextCHK!="")
 								{
 									string CHK=GetCHK(strSectionName,strCurrentTableName,intVersion2);
 									if(strTextCHK.Trim()==CHK)
@@ -430,8 +430,8 @@ namespace Evritra.TELREVEX.IA.XML
 		{
 			XmlTextReader tr=null;
 			ArrayList returnArrayList=new ArrayList();
-			string strAttrHead="",strEndHead="",strAttrSectionName="",strTextCHK="";
-			int intPointRowNum=0,intTableRowNum=0;
+			string strAttrHead="",strEndHead="",strAttrID="",strTextCHK="";
+			int intSectionDepth=0,intTableDepth=0;
 			int intDepth=0;
 			XmlNodeType nType = XmlNodeType.None;
 			ResourceManager resManager=GetResource();
@@ -454,7 +454,7 @@ namespace Evritra.TELREVEX.IA.XML
 							strAttrHead=tr.Name.Trim();
 							if(tr.MoveToFirstAttribute())
 							{
-								strAttrSectionName=tr.GetAttribute(0).Trim();
+								strAttrID=tr.GetAttribute(0).Trim();
 							}
 						}
 						else if(nType == XmlNodeType.Text)
@@ -466,12 +466,12 @@ namespace Evritra.TELREVEX.IA.XML
 
 						intDepth=tr.Depth;
 
-						if(intPointRowNum==0)
+						if(intSectionDepth==0)
 						{
 							//find Element,Here can fixed attribute Element section
-							if(strAttrHead.ToUpper()=="SECTION" && strAttrSectionName.ToLower()==strSectionName.ToLower())
+							if(strAttrHead.ToUpper()=="SECTION" && strAttrID.ToLower()==strSectionName.ToLower())
 							{
-								intPointRowNum=intDepth;
+								intSectionDepth=intDepth;
 							}
 							else if(strAttrHead.ToUpper()=="SECTION" && nType == XmlNodeType.Element)
 							{
@@ -479,16 +479,16 @@ namespace Evritra.TELREVEX.IA.XML
 								tr.ReadSubtree().Close();
 							}
 						}
-						else if(intTableRowNum==0 && intPointRowNum>0)
+						else if(intTableDepth==0 && intSectionDepth>0)
 						{
 							if(strEndHead.ToUpper()=="SECTION" && nType == XmlNodeType.EndElement)
 							{
 								tr.Close();
 								break;
 							}
-							else if(strAttrHead.ToUpper()=="TABLE" && strAttrSectionName.ToLower()==strTableName.Trim().ToLower() && intDepth==intPointRowNum+1)
+							else if(strAttrHead.ToUpper()=="TABLE" && strAttrID.ToLower()==strTableName.Trim().ToLower() && intDepth==intSectionDepth+1)
 							{
-								intTableRowNum=intDepth;
+								intTableDepth=intDepth;
 							}
 							else if(strAttrHead.ToUpper()=="TABLE" && nType == XmlNodeType.Element)
 							{
@@ -497,14 +497,14 @@ namespace Evritra.TELREVEX.IA.XML
 							}
 		
 						}
-						else if(intPointRowNum>0 && intTableRowNum>0)
+						else if(intSectionDepth>0 && intTableDepth>0)
 						{
 							if(strEndHead.ToUpper()=="SECTION" && nType == XmlNodeType.EndElement)
 							{
 								tr.Close();
 								break;
 							}
-							else if(strAttrHead.ToUpper()=="CHK" && intDepth==intTableRowNum+1 && strTextCHK!="")
+							else if(strAttrHead.ToUpper()=="CHK" && intDepth==intTableDepth+1 && strTextCHK!="")
 							{
 								return strTextCHK.Trim();
 							}
@@ -543,10 +543,10 @@ namespace Evritra.TELREVEX.IA.XML
 			try
 			{
 				#region get sectionSum
-				for(int i=0;i<al1.Count;i++)
+				for(int i=0;i<chkList1.Count;i++)
 				{
 					Flag=true;
-					XMLCHK xmlSumChk1=(XMLCHK)al1[i];
+					XMLCHK xmlSumChk1=(XMLCHK)chkList1[i];
 					for(int j=0;j<SectionSumLeft.Count;j++)
 					{
 						if(xmlSumChk1.SectionName.ToLower()==SectionSumLeft[j].ToString())
@@ -560,10 +560,10 @@ namespace Evritra.TELREVEX.IA.XML
 						SectionSumLeft.Add(xmlSumChk1.SectionName.ToLower());
 					}
 				}
-				for(int i=0;i<al2.Count;i++)
+				for(int i=0;i<chkList2.Count;i++)
 				{
 					Flag=true;
-					XMLCHK xmlSumChk2=(XMLCHK)al2[i];
+					XMLCHK xmlSumChk2=(XMLCHK)chkList2[i];
 					for(int j=0;j<SectionSumRight.Count;j++)
 					{
 						if(xmlSumChk2.SectionName.ToLower()==SectionSumRight[j].ToString())
@@ -601,9 +601,9 @@ namespace Evritra.TELREVEX.IA.XML
 				#endregion html head end
 
 				#region matching parameters
-				for(int i=0;i<al1.Count;i++)
+				for(int i=0;i<chkList1.Count;i++)
 				{
-					XMLCHK xmlSum1=(XMLCHK)al1[i];
+					XMLCHK xmlSum1=(XMLCHK)chkList1[i];
 					bool boolMatchSec=CompareVersions(xmlSum1.SectionName,"");
 					if(boolMatchSec)
 					{
@@ -629,9 +629,9 @@ namespace Evritra.TELREVEX.IA.XML
 				for(int i=0;i<SectionSumAll.Count;i++)
 				{
 					SectionOutPutFlag=true;
-					for(int j=0;j<al1.Count;j++)
+					for(int j=0;j<chkList1.Count;j++)
 					{
-						XMLCHK xmlSum1=(XMLCHK)al1[j];
+						XMLCHK xmlSum1=(XMLCHK)chkList1[j];
 						if(xmlSum1.SectionName.ToLower()==SectionSumAll[i].ToString())
 						{
 							if(SectionOutPutFlag)
@@ -652,9 +652,9 @@ namespace Evritra.TELREVEX.IA.XML
 				for(int i=0;i<SectionSumLeft.Count;i++)
 				{
 					SectionOutPutFlag=true;
-					for(int j=0;j<al1.Count;j++)
+					for(int j=0;j<chkList1.Count;j++)
 					{
-						XMLCHK xmlSum1=(XMLCHK)al1[j];
+						XMLCHK xmlSum1=(XMLCHK)chkList1[j];
 						if(xmlSum1.SectionName.ToLower()==SectionSumLeft[i].ToString())
 						{
 							if(SectionOutPutFlag)
@@ -673,9 +673,9 @@ namespace Evritra.TELREVEX.IA.XML
 				for(int i=0;i<SectionSumRight.Count;i++)
 				{
 					SectionOutPutFlag=true;
-					for(int j=0;j<al2.Count;j++)
+					for(int j=0;j<chkList2.Count;j++)
 					{
-						XMLCHK xmlSum2=(XMLCHK)al2[j];
+						XMLCHK xmlSum2=(XMLCHK)chkList2[j];
 						if(xmlSum2.SectionName.ToLower()==SectionSumRight[i].ToString())
 						{
 							if(SectionOutPutFlag)
