@@ -429,7 +429,6 @@ namespace Evritra.TELREVEX.IA.XML
 		private static string GetCHK(string strSectionName,string strTableName,int intVersion)
 		{
 			XmlTextReader tr=null;
-			ArrayList returnArrayList=new ArrayList();
 			string strAttrHead="",strEndHead="",strAttrID="",strTextCHK="";
 			int intSectionDepth=0,intTableDepth=0;
 			int intDepth=0;
@@ -725,8 +724,7 @@ namespace Evritra.TELREVEX.IA.XML
 			Thread.CurrentThread.CurrentUICulture = new CultureInfo(strCI);
 			Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(strCI);
 			Assembly asmbly = Assembly.LoadFrom("Resource.dll");
-			ResourceManager rm = new ResourceManager("Resource.Strings", asmbly);
-			return rm;
+			return new ResourceManager("Resource.Strings", asmbly);
 		}
 
 	}

@@ -29,7 +29,6 @@ namespace Evritra.TELREVEX.IA.XML
 				bool returnFlag=false;
 				if(strSectionName.Trim()!="")
 				{
-					String MDFile=ConfigurationSettings.AppSettings["MetaDataFileName"];
                     XmlTextReader tr1 = new XmlTextReader("d:\\IBM_2668H2U_99C4089_12350415.XML");
 					tr1.Read();
 					while(tr1.Read())
@@ -105,7 +104,6 @@ namespace Evritra.TELREVEX.IA.XML
 
 				if(strSectionName.Trim()!="")
 				{
-					String MDFile=ConfigurationSettings.AppSettings["MetaDataFileName"];
                     XmlTextReader tr = new XmlTextReader("d:\\IBM_2668H2U_99C4089_12350415_1.XML");
 					tr.Read();
 					while(tr.Read())
