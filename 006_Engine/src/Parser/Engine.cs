@@ -98,20 +98,20 @@ namespace Parser
             }
         }
 
-        private static Relation orderWalker(Relation ro, Relation rs, AST tree)
+        private static Relation orderWalker(Relation original, Relation selected, AST tree)
         {
             AST order = TreeTailor.getSubTree(tree, Walker.SqlTokenTypes_Fields.TT_ORDER);
             if (order != null)
                 switch (getOrderType(tree))
                 {
                     case ORDER_INT:
-                        return rs.orderby(order);
+                        return selected.orderby(order);
                     case ORDER_EXPR:
-                        return rs.orderby(order, ro);
+                        return selected.orderby(order, original);
                     default:
                         throw new SQLException("Unknow order by type");
                 }
-            return rs;
+            return selected;
         }
 
         private static Relation execute(DataSource source, string sql)
@@ -123,13 +123,13 @@ namespace Parser
                 SqlParser parser = new SqlParser(lexer);
                 parser.start_rule();
                 AST tree = parser.getAST();
-                Relation ro, rs = fromWalker(source, tree);
-                rs = whereWalker(rs, tree);
-                rs = groupWalker(rs, tree);
-                rs = havingWalker(rs, tree);
-                ro = selectWalker(rs, tree);
-                rs = orderWalker(rs, ro, tree);
-                return rs;
+                Relation selected, relation = fromWalker(source, tree);
+                relation = whereWalker(relation, tree);
+                relation = groupWalker(relation, tree);
+                relation = havingWalker(relation, tree);
+                selected = selectWalker(relation, tree);
+                relation = orderWalker(relation, selected, tree);
+                return relation;
             }
             catch (SQLException)
             {

@@ -89,7 +89,7 @@ namespace Parser.Item
             return true;
         }
 
-        public virtual bool like(MatheOperator item, MatheOperator literal, bool neg)
+        public virtual bool like(MatheOperator pattern, MatheOperator escape, bool wantMatch)
         {
             return false;
         }

@@ -40,9 +40,9 @@ namespace Parser.Item
             return vecID;
         }
 
-        public void setName(String names)
+        public void setName(String name)
         {
-            name = names;
+            this.name = name;
         }
 
         public String getName()
@@ -237,7 +237,7 @@ namespace Parser.Item
             return toDataItem().ge(convert(item).toDataItem());
         }
 
-        public bool like(MatheOperator item, MatheOperator literal, bool neg)
+        public bool like(MatheOperator pattern, MatheOperator escape, bool wantMatch)
         {
             throw new SQLException("like operator not implement");
         }

@@ -25,7 +25,7 @@ namespace Parser.Item
 
         bool ge(MatheOperator item);
 
-        bool like(MatheOperator item, MatheOperator literal, bool neg);
+        bool like(MatheOperator pattern, MatheOperator escape, bool wantMatch);
 
         bool isNull();
 

@@ -41,8 +41,7 @@ namespace Parser.Item
         }
         
         // SQL LIKE: % any run of characters, _ any one, the escape character makes the next one plain.
-        // The walker passes neg true for LIKE and false for NOT LIKE.
-        public override bool like(MatheOperator item, MatheOperator literal, bool neg)
+        public override bool like(MatheOperator item, MatheOperator literal, bool wantMatch)
         {
             if (item is NullItem)
                 return false;
@@ -60,7 +59,7 @@ namespace Parser.Item
                 else
                     regex.Append(Regex.Escape(pattern[i].ToString()));
             }
-            return Regex.IsMatch(this.value, regex.Append('$').ToString(), RegexOptions.Singleline) == neg;
+            return Regex.IsMatch(this.value, regex.Append('$').ToString(), RegexOptions.Singleline) == wantMatch;
         }
 
         public override MatheOperator plus(MatheOperator item)

@@ -113,7 +113,7 @@ namespace Parser.Item
             throw new SQLException("Invalidate compare operator");
         }
 
-        public bool like(MatheOperator item, MatheOperator literal, bool neg)
+        public bool like(MatheOperator pattern, MatheOperator escape, bool wantMatch)
         {
             throw new SQLException("Invalidate compare operator");
         }

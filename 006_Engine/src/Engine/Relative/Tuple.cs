@@ -51,10 +51,10 @@ namespace Parser.Relative
         public override string ToString()
         {
             StringBuilder buf = new StringBuilder();
-            Iterator Itr = this.values.iterator();
-            while (Itr.hasNext())
+            Iterator itr = this.values.iterator();
+            while (itr.hasNext())
             {
-                DataItem item = (DataItem)Itr.next();
+                DataItem item = (DataItem)itr.next();
                 buf.Append(item).Append(' ');
                 for (int index = 0; index < 10 - item.ToString().Length; index++)
                     buf.Append(' ');

@@ -65,16 +65,16 @@ namespace Parser.Relative
             private Iterator[] cursor;
 
             // cursor over a tuple list
-            private Iterator tupit;
+            private Iterator tupleCursor;
             // Am I end ?
-            private bool endThis = false;
+            private bool factorsLeft = false;
 
             private TupleList parent;
 
             public TupleItr(TupleList p)
 			{
                 this.parent = p;
-			    tupit = parent.tuples.iterator();
+			    tupleCursor = parent.tuples.iterator();
                 this.initCorsor();
 			}
 
@@ -86,14 +86,14 @@ namespace Parser.Relative
                 Iterator itr = parent.factors.iterator();
                 while(itr.hasNext())
                 {
-                    this.endThis = true;
+                    this.factorsLeft = true;
                     TupleList s = (TupleList)itr.next();
                     cursor[index] = s.values();
                     if (cursor[index].hasNext())
                         current[index] = (Tuple)cursor[index].next();
                     else
                     {
-                        endThis = false;
+                        factorsLeft = false;
                         return;
                     }
                     index ++;
@@ -102,12 +102,12 @@ namespace Parser.Relative
 
             private bool hasTuple()
             {
-                return tupit.hasNext();
+                return tupleCursor.hasNext();
             }
 
             public bool hasNext()
             {
-                return endThis || hasTuple();
+                return factorsLeft || hasTuple();
             }
 
             private Tuple createTuple()
@@ -150,12 +150,12 @@ namespace Parser.Relative
                             }
                             else
                             {
-                                endThis = false;
+                                factorsLeft = false;
                             }
                         }
                         else
                         {
-                            endThis = false;
+                            factorsLeft = false;
                         }
                     }
                 }
@@ -170,14 +170,14 @@ namespace Parser.Relative
 
             private Object tupleNext()
             {
-                return tupit.next();
+                return tupleCursor.next();
             }
 
             public Object next()
             {
                 try
                 {
-                    if (endThis)
+                    if (factorsLeft)
                         return factorNext();
                     if (hasTuple())
                         return tupleNext();

@@ -34,7 +34,7 @@ namespace Parser.Walker
             }
         }
 
-        private static MetaData xmMetaData(List relations)
+        private static MetaData crossMetaData(List relations)
         {
             Hashtable map = new Hashtable(StringComparer.CurrentCultureIgnoreCase);
             Iterator it = relations.iterator();
@@ -46,9 +46,9 @@ namespace Parser.Walker
             return new MetaData(map);
         }
 
-        private Relation xmRelation(List relations)
+        private Relation crossRelation(List relations)
         {
-            MetaData meta = xmMetaData(relations);
+            MetaData meta = crossMetaData(relations);
             List list = new Parser.Util.ArrayList();
             Iterator it = relations.iterator();
             while (it.hasNext())
@@ -61,18 +61,18 @@ namespace Parser.Walker
             return new Relation(tlist);
         }
 
-        private Relation mutil(List tables)
+        private Relation crossJoin(List tables)
         {
-            List relnlist = new LinkedList();
+            List relations = new LinkedList();
             Iterator it = source.GetProviders(tables).iterator();
             while (it.hasNext())
             {
                 Parser.Source.IProvider p = (Parser.Source.IProvider)it.next();
                 Relation r = p.GetRelation();
                 if (r != null)
-                    relnlist.add(r);
+                    relations.add(r);
             }
-            return xmRelation(relnlist);
+            return crossRelation(relations);
         }
 
         public Relation from(AST tree)
@@ -85,7 +85,7 @@ namespace Parser.Walker
                 tree = tree.getNextSibling();
             }
 
-            return mutil(ls);
+            return crossJoin(ls);
         }
     }
 }

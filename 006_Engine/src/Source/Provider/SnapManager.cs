@@ -34,12 +34,12 @@ namespace Source.Provider
 
 		private class CollectorInfo
 		{
-			public string name;
+			public string path;
 			public int type;			//0 for regular, 1 for native, 2 for plugins
 			
-			public CollectorInfo(string name, int type)
+			public CollectorInfo(string path, int type)
 			{
-				this.name = name;
+				this.path = path;
 				this.type = type;
 			}
 
@@ -47,7 +47,7 @@ namespace Source.Provider
 			{
 				CollectorInfo input = obj as CollectorInfo;
 				if (input != null &&
-					name.ToUpper().Equals(input.name.ToUpper()) &&
+					path.ToUpper().Equals(input.path.ToUpper()) &&
 					type == input.type)
 				{
 					return true;
@@ -57,12 +57,12 @@ namespace Source.Provider
 
 			public override int GetHashCode()
 			{
-				return name.GetHashCode() ^ type.GetHashCode();
+				return path.GetHashCode() ^ type.GetHashCode();
 			}
 
 			public override string ToString()
 			{
-				StringBuilder builder = new StringBuilder(name);
+				StringBuilder builder = new StringBuilder(path);
 				builder.Append(" ").Append(type);
 				return builder.ToString();
 			}
@@ -264,7 +264,7 @@ namespace Source.Provider
 		private int AddSnapshot(Snapshot shot)
 		{
 			ErraseConfig();
-			HappyNewYear();
+			AgeSnapshots();
 			int loc = GetReplaceLoc();
 			if (snaps[loc] != null)
 			{
@@ -293,7 +293,7 @@ namespace Source.Provider
 			return max;
 		}
 
-		private void HappyNewYear()
+		private void AgeSnapshots()
 		{
 			foreach (Snapshot shot in snaps)
 			{
@@ -396,7 +396,7 @@ namespace Source.Provider
 			}
 		}
 
-		private void DescLockCount()
+		private void DecLockCount()
 		{
 			int count = GetLockCount();
 			RegistryKey root = Registry.LocalMachine.CreateSubKey(keyName);
@@ -440,7 +440,7 @@ namespace Source.Provider
 			{
 				return;
 			}
-			DescLockCount();
+			DecLockCount();
 
 			shot.locked = false;
 			bool exceed = false;
@@ -666,7 +666,7 @@ namespace Source.Provider
 		internal int CollectSections(List sections, string path, string temp)
 		{
 			int ret = 0;
-			List structure = new LinkedList();
+			List collected = new LinkedList();
 			XmlWriter writer = StartWrite(path);
 			Iterator iter = sections.iterator();
 			int total = sections.size();
@@ -683,11 +683,11 @@ namespace Source.Provider
 				}
 				percent++;
 				CollectorInfo collector = GetCollector(name);
-				if (!structure.contains(collector))
+				if (!collected.contains(collector))
 				{
 					DeleteFile(temp);
-					int stub = ExecuteCollect(collector, temp);
-					if (stub == 0)
+					int collectResult = ExecuteCollect(collector, temp);
+					if (collectResult == 0)
 					{
 						int result = AppendXmlFile(writer, temp);
 						if (!NotifyProgress(name, result, 100 * percent / total))
@@ -720,7 +720,7 @@ namespace Source.Provider
 						}
 						ret = -1;
 					}
-					structure.add(collector);
+					collected.add(collector);
 				}
 				else
 				{
@@ -905,15 +905,15 @@ namespace Source.Provider
 			{
 				case 0:
 					{
-						return RegularStub.StubExecute(info.name, path);
+						return RegularStub.StubExecute(info.path, path);
 					}
 				case 1:
 					{
-						return NativeStub.StubExecute(info.name, path);
+						return NativeStub.StubExecute(info.path, path);
 					}
 				case 2:
 					{
-						return NativeStub.StubExecute(info.name, path);
+						return NativeStub.StubExecute(info.path, path);
 					}
 				default:
 					return -1;

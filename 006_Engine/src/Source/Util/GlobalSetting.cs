@@ -25,7 +25,7 @@ namespace Source.Util
 	/// </summary>
 	public class GlobalSetting
 	{
-		private static GlobalSetting envir;
+		private static GlobalSetting instance;
 		private string path;
 		private ConfigInfo config;
 		private Vpd vpd;
@@ -41,11 +41,11 @@ namespace Source.Util
 
 		public static GlobalSetting Instance()
 		{
-			if (envir == null)
+			if (instance == null)
 			{
-				envir = new GlobalSetting();
+				instance = new GlobalSetting();
 			}
-			return envir;
+			return instance;
 		}
 
 		public string GetFullPath(string name)
@@ -91,12 +91,12 @@ namespace Source.Util
 			return parameters;
 		}
 
-		public void SetParameter(string[] psm)
+		public void SetParameter(string[] args)
 		{
-			string[] temp = new string[psm.Length];
+			string[] temp = new string[args.Length];
 			for (int i = 0; i < temp.Length; i++)
 			{
-				temp[i] = psm[i];
+				temp[i] = args[i];
 			}
 			parameters = temp;
 		}
@@ -161,7 +161,7 @@ namespace Source.Util
 			return info;
 		}
 
-		private string ReplaceIlc(string input)
+		private string ReplaceIllegalChars(string input)
 		{
 			if (input == null)
 			{
@@ -189,7 +189,7 @@ namespace Source.Util
 					{
 						vpd.vendor = "Unknown";
 					}
-					vpd.vendor = ReplaceIlc(vpd.vendor);
+					vpd.vendor = ReplaceIllegalChars(vpd.vendor);
 				}
 				catch (Exception)
 				{
@@ -203,7 +203,7 @@ namespace Source.Util
 					{
 						vpd.model = "Unknown";
 					}
-					vpd.model = ReplaceIlc(vpd.model);
+					vpd.model = ReplaceIllegalChars(vpd.model);
 				}
 				catch (Exception)
 				{
@@ -228,7 +228,7 @@ namespace Source.Util
 						temp = "Unknown";
 					}
 					vpd.serial = temp;
-					vpd.serial = ReplaceIlc(vpd.serial);
+					vpd.serial = ReplaceIllegalChars(vpd.serial);
 				}
 				catch (Exception)
 				{

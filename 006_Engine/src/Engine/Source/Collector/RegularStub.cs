@@ -5,9 +5,9 @@ namespace Source.Collector
 {
     class RegularStub
     {
-        private static Int32 RtlExecute(string name, string path)
+        private static Int32 RtlExecute(string assemblyPath, string path)
         {
-            Assembly asm = Assembly.LoadFile(name);
+            Assembly asm = Assembly.LoadFile(assemblyPath);
             Type[] types = asm.GetTypes();
             foreach (Type t in types)
             {
@@ -25,12 +25,12 @@ namespace Source.Collector
             return 0;
         }
 
-        public static Int32 StubExecute(string name, string path)
+        public static Int32 StubExecute(string assemblyPath, string path)
         {
             
             try
             {
-                return RtlExecute(name, path);
+                return RtlExecute(assemblyPath, path);
             }
             catch (NotImplementedException)
             {

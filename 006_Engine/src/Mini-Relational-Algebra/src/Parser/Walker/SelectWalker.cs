@@ -288,10 +288,10 @@ namespace Parser.Walker
                 } else
                 {
                     preprocessor(child);
-                    DataVector avg = (DataVector) arith_expr(child.getFirstChild());
-                    avg.setName(child.getText());
-                    avg.setID(child);
-                    sliceList.addSlice(avg);
+                    DataVector slice = (DataVector) arith_expr(child.getFirstChild());
+                    slice.setName(child.getText());
+                    slice.setID(child);
+                    sliceList.addSlice(slice);
                 }
 
             }
