@@ -24,7 +24,7 @@ namespace Parser.Util
 					}
 				}
 				DataItem[] so = new DataItem[dl.size()];
-				System.Array.Copy((Array) dl.toArray(), 0, (Array) so, 0, so.Length);
+				System.Array.Copy(dl.toArray(), 0, so, 0, so.Length);
 				return so;
 			}
 			return items;
@@ -90,7 +90,7 @@ namespace Parser.Util
 		
 		public static System.String ReplaceName(System.String name)
 		{
-			return name.Replace((System.Char) ' ', '_').Replace('-', '_').Replace('/', '_').Replace('(', '_').Replace(')', '_');
+			return name.Replace(' ', '_').Replace('-', '_').Replace('/', '_').Replace('(', '_').Replace(')', '_');
 		}
 	}
 }

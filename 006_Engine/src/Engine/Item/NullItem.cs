@@ -97,7 +97,7 @@ namespace Parser.Item
 
         public override Int32 GetHashCode()
         {
-            return 0-1;
+            return -1;
         }
     }
 }

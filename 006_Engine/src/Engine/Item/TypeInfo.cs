@@ -5,13 +5,13 @@ namespace Parser.Item
 {
     class TypeInfo : MatheOperator
     {
-        public static TypeInfo INTEGER = new TypeInfo(1);
+        public static TypeInfo INTEGER = new TypeInfo(IItem_Fields.INT);
 
-        public static TypeInfo REAL = new TypeInfo(2);
+        public static TypeInfo REAL = new TypeInfo(IItem_Fields.FLOAT);
 
-        public static TypeInfo STRING = new TypeInfo(3);
+        public static TypeInfo STRING = new TypeInfo(IItem_Fields.STRING);
 
-        public static TypeInfo NULL = new TypeInfo(0);
+        public static TypeInfo NULL = new TypeInfo(IItem_Fields.NULL);
 
         public static TypeInfo UNDEF = new TypeInfo(-1);
 

@@ -96,14 +96,14 @@ namespace Parser.Walker
         protected override MatheOperator evaluate(string column)
         {
             DataItem[] items = new DataItem[source.size()];
-            int type = -1;
+            int type = DataType.UNDEF;
             Iterator it = source.tuples();
             int i = 0;
             while (it.hasNext())
             {
                 Tuple t = (Tuple)it.next();
-                items[i++] = (DataItem)t.getValue(column);
-                if (type == -1)
+                items[i++] = t.getValue(column);
+                if (type == DataType.UNDEF)
                     type = t.getColumnType(column);
             }
 
@@ -112,7 +112,7 @@ namespace Parser.Walker
 
         protected override MatheOperator groupID(string gID)
         {
-            return toVector((DataItem)source.evalID(gID), 1);
+            return toVector(source.evalID(gID), 1);
         }
 
         protected override MatheOperator makeInt(int i)

@@ -340,8 +340,7 @@ namespace Source.Provider
 			RegistryKey root = Registry.LocalMachine.OpenSubKey(keyName);
 			try
 			{
-				int count = (int)root.GetValue("lockedcount", 0);
-				return count;
+				return (int)root.GetValue("lockedcount", 0);
 			}
 			finally
 			{
@@ -354,8 +353,7 @@ namespace Source.Provider
 			RegistryKey root = Registry.LocalMachine.OpenSubKey(keyName);
 			try
 			{
-				int count = (int)root.GetValue("baseline", 0);
-				return count;
+				return (int)root.GetValue("baseline", 0);
 			}
 			finally
 			{
@@ -580,8 +578,7 @@ namespace Source.Provider
 									if (level != -1)
 									{
 										shot.level = level;
-										string comments = (string)root.GetValue("comments" + i, "");
-										shot.comments = comments;
+										shot.comments = (string)root.GetValue("comments" + i, "");
 										snaps[i] = shot;
 									}
 								}
