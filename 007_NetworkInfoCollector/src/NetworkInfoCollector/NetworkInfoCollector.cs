@@ -256,11 +256,11 @@ namespace tallaLix
                     {
                         try
                         {
-                            string[] line1 = Regex.Split(str, @"(\s+)");
-                            string name = line1[0];
-                            string[] line2 = Regex.Split(line1[2], @"(/)");
-                            string port = line2[0];
-                            string protocal = line2[2];
+                            string[] fields = Regex.Split(str, @"(\s+)");
+                            string name = fields[0];
+                            string[] portAndProtocol = Regex.Split(fields[2], @"(/)");
+                            string port = portAndProtocol[0];
+                            string protocal = portAndProtocol[2];
                             svcinfo svc;
                             svc.servicename = name;
                             svc.port = port;
@@ -408,22 +408,22 @@ namespace tallaLix
                 string Protocol = "TCP";
                 string LocalAddress=(new IPAddress(TCPTable.table[i].dwLocalAddr)).ToString();
                 int LocalPort = (int)TCPTable.table[i].dwLocalPort;
-                string LocalServer = GetServByPort(TCPTable.table[i].dwLocalPort);
+                string LocalService = GetServByPort(TCPTable.table[i].dwLocalPort);
                 string RemoteAddress = (new IPAddress(TCPTable.table[i].dwRemoteAddr)).ToString();
                 int RemotePort;
                 if (TCPTable.table[i].dwRemoteAddr == 0) { RemotePort=0; }
                 else { RemotePort = (int)TCPTable.table[i].dwRemotePort; }
-                string RemoteServer = GetServByPort(TCPTable.table[i].dwRemotePort);
+                string RemoteService = GetServByPort(TCPTable.table[i].dwRemotePort);
                 string state = convert_state(TCPTable.table[i].dwState);
 
                 helper.CreateRow(LocalPort.ToString()+"/"+Protocol);
                 helper.InsertASC("Protocol", Protocol);
                 helper.InsertASC("Local Address", LocalAddress);
                 helper.InsertDEC("Local Port", LocalPort);
-                helper.InsertASC("Local Service", LocalServer);
+                helper.InsertASC("Local Service", LocalService);
                 helper.InsertASC("Remote Address", RemoteAddress);
                 helper.InsertDEC("Remote Port", RemotePort);
-                helper.InsertASC("Remote Service", RemoteServer);
+                helper.InsertASC("Remote Service", RemoteService);
                 helper.InsertASC("State", state);
                 helper.CloseRow();
             }
@@ -433,20 +433,20 @@ namespace tallaLix
                 string Protocol = "UDP";
                 string LocalAddress = (new IPAddress(UDPTable.table[i].dwLocalAddr)).ToString();
                 int LocalPort = (int)UDPTable.table[i].dwLocalPort;
-                string LocalServer = GetServByPort(UDPTable.table[i].dwLocalPort);
+                string LocalService = GetServByPort(UDPTable.table[i].dwLocalPort);
                 string RemoteAddress = "*";
                 int RemotePort = 0;
-                string RemoteServer = "";
+                string RemoteService = "";
                 string state = "";
 
                 helper.CreateRow(LocalPort.ToString() + "/" + Protocol);
                 helper.InsertASC("Protocol", Protocol);
                 helper.InsertASC("Local Address", LocalAddress);
                 helper.InsertDEC("Local Port", LocalPort);
-                helper.InsertASC("Local Service", LocalServer);
+                helper.InsertASC("Local Service", LocalService);
                 helper.InsertASC("Remote Address", RemoteAddress);
                 helper.InsertDEC("Remote Port", RemotePort);
-                helper.InsertASC("Remote Service", RemoteServer);
+                helper.InsertASC("Remote Service", RemoteService);
                 helper.InsertASC("State", state);
                 helper.CloseRow();
             }
