@@ -148,17 +148,17 @@ namespace taltaVel
                 helper.InsertASC("Build", str);
 
                 str = records.Properties["CSDVersion"].Value == null ? null : records.Properties["CSDVersion"].Value.ToString();
-                string spMin = str;
+                string csdVersion = str;
                 helper.InsertASC("Service Level", str);
 
                 str = records.Properties["OSType"].Value == null ? "18" : records.Properties["OSType"].Value.ToString();
                 UInt16 Type = UInt16.Parse(str);
 
-                UInt32 procType = 1; //ProductType (1: WORKSTATION, 2: DOMAIN CONTROLLER, 3: SERVER)
+                UInt32 productType = 1; //ProductType (1: WORKSTATION, 2: DOMAIN CONTROLLER, 3: SERVER)
                 try
                 {
                     str = records.Properties["ProductType"].Value == null ? "1" : records.Properties["ProductType"].Value.ToString();
-                    procType = UInt32.Parse(str);
+                    productType = UInt32.Parse(str);
                 }
                 catch (Exception)
                 { }
@@ -178,7 +178,7 @@ namespace taltaVel
                 if (str != null) spMaj = UInt32.Parse(str);
 
                 string strSPMajor = null;
-                if ((spMin != null) && (spMaj != 0) && (str != null)) { strSPMajor = ".SP"; strSPMajor += str; }
+                if ((csdVersion != null) && (spMaj != 0) && (str != null)) { strSPMajor = ".SP"; strSPMajor += str; }
                 if (str != null) { VersionSPMajor = UInt16.Parse(str); }
                 str = records.Properties["ServicePackMinorVersion"].Value == null ? null : records.Properties["ServicePackMinorVersion"].Value.ToString();
                 if (str != null) { VersionSPMinor = UInt16.Parse(str); }
@@ -190,9 +190,9 @@ namespace taltaVel
                     if ((VersionMajor == 4) && (VersionMinor == 10)) //Windows 98
                     {
                         osType = "98";
-                        if ((spMin != null) && (spMin.Length >= 2))
+                        if ((csdVersion != null) && (csdVersion.Length >= 2))
                         {
-                            if ((spMin[1] == 'A') || (spMin[1] == 'B'))
+                            if ((csdVersion[1] == 'A') || (csdVersion[1] == 'B'))
                                 osType = osType + "SE";
                         }
                     }
@@ -205,7 +205,7 @@ namespace taltaVel
                     if ((VersionMajor == 5) && (VersionMinor == 0))//Windows 2000
                     {
                         osType = "W2K";
-                        if (procType == 1) osType = osType + "-PRO";	//VER_NT_WORKSTATION
+                        if (productType == 1) osType = osType + "-PRO";	//VER_NT_WORKSTATION
                         else if ((SuiteMask & 0x02) != 0) osType = osType + "-ADVSRV";	//VER_SUITE_ENTERPRISE
                         else osType = osType + "-SRV";	//VER_NT_SERVER (VER_NT_DOMAIN_CONTROLLER)
                     }
