@@ -148,14 +148,14 @@ namespace Evritra.TELREVEX.IA.Pub
 
 			strBuilder.Append("-");	
 
-			Random ra =new Random();
-			double rp1=ra.NextDouble()*10;
-			double rp2=ra.NextDouble()*10;
-			string rs1=rp1.ToString().Substring(0,1);
-			string rs2=rp2.ToString().Substring(0,1);
-			string rs=rs1+rs2;
+			Random random =new Random();
+			double digit1=random.NextDouble()*10;
+			double digit2=random.NextDouble()*10;
+			string digitText1=digit1.ToString().Substring(0,1);
+			string digitText2=digit2.ToString().Substring(0,1);
+			string randomDigits=digitText1+digitText2;
 
-			strBuilder.Append(rs);
+			strBuilder.Append(randomDigits);
 
 			return strBuilder.ToString();
 		}
