@@ -56,9 +56,8 @@ namespace Evritra.TELREVEX.IA.Pub
 					}
 				}
 			}
-			catch(Exception aboutu)
+			catch(Exception)
 			{
-				aboutu.Message.ToString();
 			}
 		}
 
@@ -76,9 +75,8 @@ namespace Evritra.TELREVEX.IA.Pub
 					}
 				}
 			}
-			catch(Exception aboutu)
+			catch(Exception)
 			{
-				aboutu.Message.ToString();
 			}
 		}
 
@@ -93,9 +91,8 @@ namespace Evritra.TELREVEX.IA.Pub
 						key.DeleteValue(v);
 				}
 			}
-			catch(Exception aboutu)
+			catch(Exception)
 			{
-				aboutu.Message.ToString();
 			}
 		}
 
@@ -103,20 +100,16 @@ namespace Evritra.TELREVEX.IA.Pub
 		{
 			try
 			{
-				bool blnResult = false;
-
 				RegistryKey key = Registry.LocalMachine.OpenSubKey(dir,false);
 				string [] keys = key.GetSubKeyNames();
 				foreach(string v in keys)
 				{
 					if(v==name)
 					{
-						blnResult = true;
-
-						return blnResult;
+						return true;
 					}
 				}
-				return blnResult;
+				return false;
 			}
 			catch
 			{

@@ -51,11 +51,7 @@ namespace Evritra.TELREVEX.IA.Pub
 		/// <returns></returns>
 		public static string GetCultureName()
 		{
-			string strCultureName;
-
-			strCultureName = System.Threading.Thread.CurrentThread.CurrentCulture.Name.ToString().Replace("-", "_").ToUpper();
-            strCultureName = "EN_US";
-			return strCultureName;
+			return "EN_US";
 		}
 
 		/// <summary>
@@ -65,14 +61,11 @@ namespace Evritra.TELREVEX.IA.Pub
 		public static string GetFileNameFromPath(string strPath)
 		{
 			string[] strArray;
-			string strFileName;
 
 			strPath = strPath.Replace("\\", "/");
 			strArray = strPath.Split('/');
 
-			strFileName = strArray[strArray.Length - 1];
-
-			return strFileName;
+			return strArray[strArray.Length - 1];
 		}
 
 		/// <summary>
@@ -87,7 +80,6 @@ namespace Evritra.TELREVEX.IA.Pub
 			int year;
 			int mouth;
 			int day;
-			string tempDate;
 
 			strFileName = GetFileNameFromPath(strPath);
 
@@ -97,9 +89,7 @@ namespace Evritra.TELREVEX.IA.Pub
 			mouth = Convert.ToInt32(strArray[strArray.Length-2].Substring(4, 2));
 			day = Convert.ToInt32(strArray[strArray.Length-2].Substring(6, 2));
 
-			tempDate = (Convert.ToDateTime(year + "-" + mouth + "-" + day)).ToShortDateString();
-
-			return tempDate;
+			return (Convert.ToDateTime(year + "-" + mouth + "-" + day)).ToShortDateString();
 		}
 
 		/// <summary>
@@ -246,7 +236,6 @@ namespace Evritra.TELREVEX.IA.Pub
 					}
 					else if (xmlNodeType == XmlNodeType.Text)
 					{
-						string nodeText = reader.Value;
 					}
 					else if (xmlNodeType == XmlNodeType.EndElement)
 					{
@@ -324,9 +313,7 @@ namespace Evritra.TELREVEX.IA.Pub
 			System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(strCulture);
 
 			Assembly asmResource = Assembly.LoadFrom("Resource.dll");
-			ResourceManager resManager = new ResourceManager("Resource.Strings", asmResource);
-
-			return resManager;
+			return new ResourceManager("Resource.Strings", asmResource);
 		}
 	}
 }
