@@ -17,7 +17,7 @@ namespace telrevex_Device_Drivers_and_Services
     class Drivers_And_Services_Collector
     {
         private static int oldValue = 0;
-        private static bool setWow64 = false;
+        private static bool redirectionDisabled = false;
         private static XmlHelper helper;
         [DllImport("kernel32.dll")]
         private static extern void IsWow64Process(int handle, ref bool isWow);
@@ -38,23 +38,23 @@ namespace telrevex_Device_Drivers_and_Services
             return ret;
         }
 
-        public static void DisableWow64()
+        public static void DisableFsRedirection()
         {
             try
             {
                 if (IsWow64())
                 {
-                    setWow64 = Wow64DisableWow64FsRedirection(ref oldValue);
+                    redirectionDisabled = Wow64DisableWow64FsRedirection(ref oldValue);
                 }
             }
             catch (Exception e) { }
         }
 
-        public static void EnableWow64()
+        public static void RevertFsRedirection()
         {
             try
             {
-                if (IsWow64() && setWow64)
+                if (IsWow64() && redirectionDisabled)
                 {
                     Wow64RevertWow64FsRedirection(oldValue);
                 }
@@ -70,9 +70,9 @@ namespace telrevex_Device_Drivers_and_Services
 
             //Select querry
             ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_SystemDriver");
-            foreach (ManagementObject service in searcher.Get())
+            foreach (ManagementObject driver in searcher.Get())
             {
-                CreateRow_DeviceDriver(service);
+                CreateRow_DeviceDriver(driver);
             }
 
             //Close table
@@ -82,26 +82,26 @@ namespace telrevex_Device_Drivers_and_Services
 
         private static int CreateRow_DeviceDriver(ManagementObject mo)
         {
-            string nameStr;
+            string value;
             object prop = mo.Properties["Name"].Value;
-            nameStr = (prop == null) ? "" : prop.ToString();
-            helper.CreateRow(nameStr);
-            helper.InsertSTR("Service", nameStr);
+            value = (prop == null) ? "" : prop.ToString();
+            helper.CreateRow(value);
+            helper.InsertSTR("Service", value);
 
             //name
             prop = mo.Properties["Caption"].Value;
-            nameStr = (prop == null) ? "" : prop.ToString();
-            helper.InsertSTR("Name", nameStr);
+            value = (prop == null) ? "" : prop.ToString();
+            helper.InsertSTR("Name", value);
 
             //staus
             prop = mo.Properties["State"].Value;
-            nameStr = (prop == null) ? "" : prop.ToString();
-            helper.InsertSTR("Status", nameStr);
+            value = (prop == null) ? "" : prop.ToString();
+            helper.InsertSTR("Status", value);
 
             //startup
             prop = mo.Properties["StartMode"].Value;
-            nameStr = (prop == null) ? "" : prop.ToString();
-            helper.InsertSTR("Startup", nameStr);
+            value = (prop == null) ? "" : prop.ToString();
+            helper.InsertSTR("Startup", value);
 
             //collect driver information
             bool error_flag = false;
@@ -113,7 +113,7 @@ namespace telrevex_Device_Drivers_and_Services
             string timestamp = "Unknown";
             int fileSize = 0;
 
-            DisableWow64();
+            DisableFsRedirection();
             try
             {
                 if (pathValue == null) error_flag = true;
@@ -158,7 +158,7 @@ namespace telrevex_Device_Drivers_and_Services
             finally
             {
                 //Restore wow64 path redirection if it was disabled
-                EnableWow64();
+                RevertFsRedirection();
             }
             
             helper.InsertSTR("Path", path);
@@ -172,26 +172,26 @@ namespace telrevex_Device_Drivers_and_Services
 
         private static int CreateRow_Service(ManagementObject mo)
         {
-            string nameStr;
+            string value;
             object prop = mo.Properties["Name"].Value;
-            nameStr = (prop == null) ? "" : prop.ToString();
-            helper.CreateRow(nameStr);
-            helper.InsertSTR("Service", nameStr);
+            value = (prop == null) ? "" : prop.ToString();
+            helper.CreateRow(value);
+            helper.InsertSTR("Service", value);
 
             //name
             prop = mo.Properties["Caption"].Value;
-            nameStr = (prop == null) ? "" : prop.ToString();
-            helper.InsertSTR("Name", nameStr);
+            value = (prop == null) ? "" : prop.ToString();
+            helper.InsertSTR("Name", value);
 
             //staus
             prop = mo.Properties["State"].Value;
-            nameStr = (prop == null) ? "" : prop.ToString();
-            helper.InsertSTR("Status", nameStr);
+            value = (prop == null) ? "" : prop.ToString();
+            helper.InsertSTR("Status", value);
 
             //startup
             prop = mo.Properties["StartMode"].Value;
-            nameStr = (prop == null) ? "" : prop.ToString();
-            helper.InsertSTR("Startup", nameStr);
+            value = (prop == null) ? "" : prop.ToString();
+            helper.InsertSTR("Startup", value);
 
             //collect service file information
             bool error_flag = false;
@@ -203,7 +203,7 @@ namespace telrevex_Device_Drivers_and_Services
             string timestamp = "Unknown";
             int fileSize = 0;
 
-            DisableWow64();
+            DisableFsRedirection();
             try
             {
                 if (pathValue == null) error_flag = true;
@@ -263,7 +263,7 @@ namespace telrevex_Device_Drivers_and_Services
             finally
             {
                 //Restore wow64 path redirection if it was disabled
-                EnableWow64();
+                RevertFsRedirection();
             }
             
             helper.InsertSTR("Path", path);
@@ -299,13 +299,13 @@ namespace telrevex_Device_Drivers_and_Services
             {
                 if (IsWow64())
                 {
-                    String wow64 = Application.StartupPath;
-                    String win = Environment.GetFolderPath(Environment.SpecialFolder.System);
-                    wow64 += @"\version.dll";
-                    win += @"\version.dll";
-                    if (!File.Exists(wow64))
+                    String localVersionDll = Application.StartupPath;
+                    String systemVersionDll = Environment.GetFolderPath(Environment.SpecialFolder.System);
+                    localVersionDll += @"\version.dll";
+                    systemVersionDll += @"\version.dll";
+                    if (!File.Exists(localVersionDll))
                     {
-                        File.Copy(win, wow64);
+                        File.Copy(systemVersionDll, localVersionDll);
                     }
                 }
             }
