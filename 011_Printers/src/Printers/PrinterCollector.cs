@@ -36,26 +36,26 @@ namespace Printers
             helper.CreateTable("Installed Printers");
             helper.InsertCols(8);
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"select DeviceID, DriverName, Default, Local, Network, PortName, ServerName, ShareName from win32_printer");
-            foreach (ManagementObject i in searcher.Get())
+            foreach (ManagementObject printer in searcher.Get())
             {
-                string x = i.Properties["DeviceID"].Value?.ToString() ?? "";
-                helper.CreateRow(x);
+                string value = printer.Properties["DeviceID"].Value?.ToString() ?? "";
+                helper.CreateRow(value);
 
-                helper.InsertSTR("Device ID", x);
-                x = i.Properties["DriverName"].Value?.ToString() ?? "";
-                helper.InsertSTR("Driver Name", x);
-                x = i.Properties["Default"].Value?.ToString() ?? "";
-                helper.InsertSTR("Default", x);
-                x = i.Properties["Local"].Value?.ToString() ?? "";
-                helper.InsertSTR("Local", x);
-                x = i.Properties["Network"].Value?.ToString() ?? "";
-                helper.InsertSTR("Network", x);
-                x = i.Properties["Portname"].Value?.ToString() ?? "";
-                helper.InsertSTR("Port name", x);
-                x = i.Properties["Servername"].Value?.ToString() ?? "";
-                helper.InsertSTR("Server name", x);
-                x = i.Properties["Sharename"].Value?.ToString() ?? "";
-                helper.InsertSTR("Share name", x);
+                helper.InsertSTR("Device ID", value);
+                value = printer.Properties["DriverName"].Value?.ToString() ?? "";
+                helper.InsertSTR("Driver Name", value);
+                value = printer.Properties["Default"].Value?.ToString() ?? "";
+                helper.InsertSTR("Default", value);
+                value = printer.Properties["Local"].Value?.ToString() ?? "";
+                helper.InsertSTR("Local", value);
+                value = printer.Properties["Network"].Value?.ToString() ?? "";
+                helper.InsertSTR("Network", value);
+                value = printer.Properties["Portname"].Value?.ToString() ?? "";
+                helper.InsertSTR("Port name", value);
+                value = printer.Properties["Servername"].Value?.ToString() ?? "";
+                helper.InsertSTR("Server name", value);
+                value = printer.Properties["Sharename"].Value?.ToString() ?? "";
+                helper.InsertSTR("Share name", value);
 
                 helper.CloseRow();
             }
