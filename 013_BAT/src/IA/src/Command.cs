@@ -574,10 +574,10 @@ namespace Evritra.TELREVEX.IA.IA
           }
         }
         else if (param[0].ToLower().StartsWith("query")) { // 执行SQL查询
-          string _param = param[0].Substring(5);
-          _param = _param.Trim();
-          if (_param.Length > 0)
-            ia.Query(_param);
+          string sql = param[0].Substring(5);
+          sql = sql.Trim();
+          if (sql.Length > 0)
+            ia.Query(sql);
           else {
             if (!silence) {
               Console.WriteLine(resManager.GetString("MSG_017"));
@@ -586,13 +586,13 @@ namespace Evritra.TELREVEX.IA.IA
           }
         }
         else if (param[0].ToLower().StartsWith("register")) { // 注册配置文件
-          string _param = param[0].Substring(8).Trim();
-          if (_param.Length > 0) {
+          string manifestPath = param[0].Substring(8).Trim();
+          if (manifestPath.Length > 0) {
             //路径补完
-            if (!Path.IsPathRooted(_param)) {
-              _param = start_dir + "\\" + _param;
+            if (!Path.IsPathRooted(manifestPath)) {
+              manifestPath = start_dir + "\\" + manifestPath;
             }
-            ia.Register(_param);
+            ia.Register(manifestPath);
           }
           else {
             if (!silence) {
@@ -604,13 +604,13 @@ namespace Evritra.TELREVEX.IA.IA
         else if (param[0].ToLower().StartsWith("unregister") || param[0].ToLower().StartsWith("delete")) { // 移除和删除已注册的配置文件
           for (int i = 0; i < param.Length; i++) {
             if (param[i].ToLower().StartsWith("unregister")) {
-              string _param = param[i].Substring(10).Trim();
-              if (_param.Length > 0) {
+              string manifestPath = param[i].Substring(10).Trim();
+              if (manifestPath.Length > 0) {
                 //路径补完
-                if (!Path.IsPathRooted(_param)) {
-                  _param = start_dir + "\\" + _param;
+                if (!Path.IsPathRooted(manifestPath)) {
+                  manifestPath = start_dir + "\\" + manifestPath;
                 }
-                ia.Unregister(_param);
+                ia.Unregister(manifestPath);
               }
               else {
                 if (!silence) {
@@ -621,13 +621,13 @@ namespace Evritra.TELREVEX.IA.IA
             }
 
             if (param[i].ToLower().StartsWith("delete")) {
-              string _param = param[i].Substring(6).Trim();
-              if (_param.Length > 0) {
+              string manifestPath = param[i].Substring(6).Trim();
+              if (manifestPath.Length > 0) {
                 //路径补完
-                if (!Path.IsPathRooted(_param)) {
-                  _param = start_dir + "\\" + _param;
+                if (!Path.IsPathRooted(manifestPath)) {
+                  manifestPath = start_dir + "\\" + manifestPath;
                 }
-                ia.Delete(_param);
+                ia.Delete(manifestPath);
               }
               else {
                 if (!silence) {
@@ -1064,11 +1064,11 @@ namespace Evritra.TELREVEX.IA.IA
     private void PrintHelp() {
       try {
         StreamReader sr = new StreamReader(ConfigurationSettings.AppSettings["ParameterListFile"]);
-        string stempLine = "";
-        while (stempLine != null) {
-          stempLine = sr.ReadLine();
-          if (stempLine != null) {
-            Console.WriteLine(stempLine);
+        string line = "";
+        while (line != null) {
+          line = sr.ReadLine();
+          if (line != null) {
+            Console.WriteLine(line);
           }
         }
         sr.Close();
@@ -1085,16 +1085,16 @@ namespace Evritra.TELREVEX.IA.IA
     private void PrintHelp(string strParameter) {
       try {
         StreamReader sr = new StreamReader(ConfigurationSettings.AppSettings["ParameterListFile"]);
-        string stempLine = "";
-        while (stempLine != null) {
-          stempLine = sr.ReadLine();
-          if (stempLine != null && stempLine.ToLower().StartsWith(strParameter.ToLower())) {
-            Console.WriteLine(stempLine);
+        string line = "";
+        while (line != null) {
+          line = sr.ReadLine();
+          if (line != null && line.ToLower().StartsWith(strParameter.ToLower())) {
+            Console.WriteLine(line);
             
-            stempLine = sr.ReadLine();
-            while (stempLine != null && !stempLine.StartsWith("-")) {
-              Console.WriteLine(stempLine);
-              stempLine = sr.ReadLine();
+            line = sr.ReadLine();
+            while (line != null && !line.StartsWith("-")) {
+              Console.WriteLine(line);
+              line = sr.ReadLine();
             }
             
             sr.Close();
@@ -1132,11 +1132,11 @@ namespace Evritra.TELREVEX.IA.IA
 
       try {
         StreamReader sr = new StreamReader(ConfigurationSettings.AppSettings["CopyrightInfoFile"]);
-        string stempLine = "";
+        string line = "";
         ArrayList alCopyrightInfo = new ArrayList();
-        while (stempLine != null) {
-          stempLine = sr.ReadLine();
-          Console.WriteLine(stempLine);
+        while (line != null) {
+          line = sr.ReadLine();
+          Console.WriteLine(line);
         }
         sr.Close(); 
       }
@@ -1192,9 +1192,9 @@ namespace Evritra.TELREVEX.IA.IA
           if (nodes.Count != 0) {
             if (nodes.Count == 1) {
               XmlNode node = nodes.Item(0);
-              string strTemp = node.InnerText.Trim();
-              int temp = strTemp.IndexOf(".");
-              strDirectoryName = strTemp.Substring(0, temp);
+              string fileName = node.InnerText.Trim();
+              int dot = fileName.IndexOf(".");
+              strDirectoryName = fileName.Substring(0, dot);
             }
             else if (nodes.Count > 1) {
               PrintConsole(resManager.GetString("MSG_027") + resManager.GetString("MSG_073"));
@@ -1283,9 +1283,9 @@ namespace Evritra.TELREVEX.IA.IA
           if (nodes.Count != 0) {
             if (nodes.Count == 1) {
               XmlNode node = nodes.Item(0);
-              string strTemp = node.InnerText.Trim();
-              int temp = strTemp.IndexOf(".");
-              strDirectoryName = strTemp.Substring(0, temp);
+              string fileName = node.InnerText.Trim();
+              int dot = fileName.IndexOf(".");
+              strDirectoryName = fileName.Substring(0, dot);
             }
             else if (nodes.Count > 1) {
               PrintConsole(resManager.GetString("MSG_027") + resManager.GetString("MSG_073"));
@@ -1335,9 +1335,9 @@ namespace Evritra.TELREVEX.IA.IA
           if (nodes.Count != 0) {
             if (nodes.Count == 1) {
               XmlNode node = nodes.Item(0);
-              string strTemp = node.InnerText.Trim();
-              int temp = strTemp.IndexOf(".");
-              strDirectoryName = strTemp.Substring(0, temp);
+              string fileName = node.InnerText.Trim();
+              int dot = fileName.IndexOf(".");
+              strDirectoryName = fileName.Substring(0, dot);
             }
             else if (nodes.Count > 1) {
               PrintConsole(resManager.GetString("MSG_027") + resManager.GetString("MSG_073"));

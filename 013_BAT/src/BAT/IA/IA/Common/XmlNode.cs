@@ -20,11 +20,11 @@ namespace Evritra.TELREVEX.IA.IA
         public void AddAttribute(IAAttribute att)
         {
             int oldLength = Attribute.Length;
-            IAAttribute[] oldAtt = new IAAttribute[oldLength + 1];
-            Array.Copy(Attribute, 0, oldAtt, 0, oldLength);
-            oldAtt[oldLength] = att;
+            IAAttribute[] grown = new IAAttribute[oldLength + 1];
+            Array.Copy(Attribute, 0, grown, 0, oldLength);
+            grown[oldLength] = att;
 
-            Attribute = oldAtt;
+            Attribute = grown;
         }
 
         public IAAttribute GetAttribute(int index)
@@ -48,20 +48,20 @@ namespace Evritra.TELREVEX.IA.IA
         public void AddChileNode(IAXmlNode node)
         {
             int oldLength = XmlNode.Length;
-            IAXmlNode[] oldNode = new IAXmlNode[oldLength + 1];
-            Array.Copy(XmlNode, 0, oldNode, 0, oldLength);
-            oldNode[oldLength] = node;
-            XmlNode = oldNode;
+            IAXmlNode[] grown = new IAXmlNode[oldLength + 1];
+            Array.Copy(XmlNode, 0, grown, 0, oldLength);
+            grown[oldLength] = node;
+            XmlNode = grown;
         }
 
-        public IAXmlNode[] SelectNodes(string Name)
+        public IAXmlNode[] SelectNodes(string name)
         {
             int count = 0;
             int index = 0;
 
             for (int i = 0; i < XmlNode.Length; i++ )
             {
-                if (XmlNode[i].Name == Name)
+                if (XmlNode[i].Name == name)
                 {
                     count++;
                 }
@@ -70,7 +70,7 @@ namespace Evritra.TELREVEX.IA.IA
             IAXmlNode[] newNode = new IAXmlNode[count];
             for (int i = 0; i < XmlNode.Length; i++)
             {
-                if (XmlNode[i].Name == Name)
+                if (XmlNode[i].Name == name)
                 {
                    newNode[index] = XmlNode[i];
                    index ++;
@@ -80,11 +80,11 @@ namespace Evritra.TELREVEX.IA.IA
             return newNode;
         }
 
-        public IAXmlNode SelectSingleNode(string Name)
+        public IAXmlNode SelectSingleNode(string name)
         {
             for (int i = 0; i < XmlNode.Length; i++)
             {
-                if (XmlNode[i].Name == Name)
+                if (XmlNode[i].Name == name)
                 {
                     return XmlNode[i];
                 }
