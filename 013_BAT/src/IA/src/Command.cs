@@ -1073,8 +1073,7 @@ namespace Evritra.TELREVEX.IA.IA
         }
         sr.Close();
       }
-      catch (Exception ex) {
-        string strDummy = ex.Message;
+      catch (Exception) {
       }
     }
 
@@ -1107,9 +1106,7 @@ namespace Evritra.TELREVEX.IA.IA
     }
 
     private bool CheckAdministratorRights() {
-      bool blnStatus = true;
-
-      return blnStatus;
+      return true;
     }
 
     private void WriteRegistry(string strRegistryName, string strRegistryKeyValue, string strRegistryDir)
@@ -1133,15 +1130,13 @@ namespace Evritra.TELREVEX.IA.IA
       try {
         StreamReader sr = new StreamReader(ConfigurationSettings.AppSettings["CopyrightInfoFile"]);
         string line = "";
-        ArrayList alCopyrightInfo = new ArrayList();
         while (line != null) {
           line = sr.ReadLine();
           Console.WriteLine(line);
         }
         sr.Close(); 
       }
-      catch (Exception ex) {
-        string strDummy = ex.Message;
+      catch (Exception) {
       }
     }
 
@@ -1223,11 +1218,10 @@ namespace Evritra.TELREVEX.IA.IA
 
               if (currentFileName.IndexOf("dll") >= 0) {
                 try {
-                  Assembly asm = Assembly.LoadFile(strSourceFileName);
+                  Assembly.LoadFile(strSourceFileName);
                   isNet = true;
                 }
-                catch (Exception ex) {
-                  string strDummy = ex.Message;
+                catch (Exception) {
                 }
               }
             }

@@ -1,8 +1,3 @@
-#region using
-
-
-#endregion
-
 namespace Evritra.TELREVEX.IA.IA
 {
     public class IAAttribute
