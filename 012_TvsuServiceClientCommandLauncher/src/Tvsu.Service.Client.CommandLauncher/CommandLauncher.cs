@@ -10,7 +10,6 @@ using System.Security.Principal;
 using System.Collections.Generic;
 using Evritra.CertificateValidation;
 using Utils = Telrevex.Util;
-using ClientLogger = Tvsu.Service.Common.ServiceLogger;
 using Microsoft.Win32;
 using System.ServiceProcess;
 
@@ -23,7 +22,7 @@ namespace Tvsu.Service.Client
 		private const string subKey = "SOFTWARE\\Microsoft\\.NETFramework";
 		private const string TVSU_SERVICE_FILE = "SUService.exe";
 		private const string INSTALL_UTIL_FILE2_0 = "v2.0.50727\\installUtil.exe";
-		private const string INSTALL_UTIL_FILE3_0 = "v4.0.30319\\installUtil.exe";
+		private const string INSTALL_UTIL_FILE4_0 = "v4.0.30319\\installUtil.exe";
 		private const string KEY_NAME = "InstallRoot";
 		private const string INSTALL = "/i";
 		private const string UNINSTALL = "/u";
@@ -31,7 +30,7 @@ namespace Tvsu.Service.Client
 		private const string SERVICENAME = "suservice";
 		private const string STOP = "stop";
 		private const string DELETE = "delete";
-		private const string ServiceController = "sc.exe";
+		private const string SC_EXE = "sc.exe";
 		private const int lengthOfSecurityCode = 40;
 
 		private CommandLauncher()
@@ -103,12 +102,12 @@ namespace Tvsu.Service.Client
                         try 
                         {
                             //STOP SUSERVICE
-                            int res = InstallService(ServiceController, STOP + " " + SERVICENAME);
+                            int res = InstallService(SC_EXE, STOP + " " + SERVICENAME);
 
                             if (res != int.MinValue)
                             {
                                 //DELETE SERVICE
-                                res = InstallService(ServiceController, DELETE + " " + SERVICENAME);
+                                res = InstallService(SC_EXE, DELETE + " " + SERVICENAME);
                                 return res;
                             }
                             else
@@ -154,14 +153,14 @@ namespace Tvsu.Service.Client
 
 		private static string SearchForDotNetFramework()
 		{
-			installUtil = ReadRegKey(KEY_NAME) + INSTALL_UTIL_FILE2_0;
+			installUtil = ReadRegValue(KEY_NAME) + INSTALL_UTIL_FILE2_0;
 
 			if( FileExists(installUtil) == true)
 			{
 				return installUtil;
 			}
 
-			installUtil = ReadRegKey(KEY_NAME) + INSTALL_UTIL_FILE3_0;
+			installUtil = ReadRegValue(KEY_NAME) + INSTALL_UTIL_FILE4_0;
 
 			if( FileExists(installUtil) == true)
 			{
@@ -280,13 +279,13 @@ namespace Tvsu.Service.Client
         }
 
 		/*****************************************************************
-		 * ReadRegKey
-		 * **********
+		 * ReadRegValue
+		 * ************
 		 * <summary>
 		 *	Read the value of a registry key
 		 * </summary> 
 		 */
-		private static string ReadRegKey(string KeyName)
+		private static string ReadRegValue(string valueName)
 		{
 			string Val = "";
 			try
@@ -299,12 +298,12 @@ namespace Tvsu.Service.Client
 					return Val;
 				}
 
-				Val = regKey.GetValue(KeyName).ToString();
-				ServiceLogger.Instance.Info("Reading registry " + KeyName);
+				Val = regKey.GetValue(valueName).ToString();
+				ServiceLogger.Instance.Info("Reading registry " + valueName);
 			}
 			catch (Exception e) 
 			{
-				ServiceLogger.Instance.Severe("Error reading registry key: " + KeyName, e);
+				ServiceLogger.Instance.Severe("Error reading registry key: " + valueName, e);
 				return Val;
 			}
 			return Val;
@@ -423,12 +422,12 @@ namespace Tvsu.Service.Client
 				}
 				else
 				{
-					ClientLogger.Instance.Severe(img + " digital signature validation failed, trust status is [" + status.ToString() + "]");
+					ServiceLogger.Instance.Severe(img + " digital signature validation failed, trust status is [" + status.ToString() + "]");
 				}
 			}
 			catch (Exception ex)
 			{
-				ClientLogger.Instance.Severe("CheckValidity exception!" + ex.Message);
+				ServiceLogger.Instance.Severe("CheckValidity exception!" + ex.Message);
 			}
 
 			return retVal;
