@@ -92,8 +92,7 @@ namespace Tvsu.Service.Client
 
                         if (FileExists(installUtil) == true)
                         {
-                            string arguments = "/u " + TVSU_SERVICE_FILE;
-                            return InstallService(installUtil, arguments);
+                            return InstallService(installUtil, UNINSTALL + " " + TVSU_SERVICE_FILE);
                         }
                         return -2;
                     }
@@ -107,8 +106,7 @@ namespace Tvsu.Service.Client
                             if (res != int.MinValue)
                             {
                                 //DELETE SERVICE
-                                res = InstallService(SC_EXE, DELETE + " " + SERVICENAME);
-                                return res;
+                                return InstallService(SC_EXE, DELETE + " " + SERVICENAME);
                             }
                             else
                             {
@@ -147,8 +145,7 @@ namespace Tvsu.Service.Client
 
 		private static bool FileExists(string file)
 		{
-			FileInfo f = new FileInfo(file);
-			return f.Exists;
+			return new FileInfo(file).Exists;
 		}
 
 		private static string SearchForDotNetFramework()
@@ -202,7 +199,7 @@ namespace Tvsu.Service.Client
             {
                 if (clientPipeConnection != null)
                 {
-                    ((IDisposable)clientPipeConnection).Dispose();
+                    clientPipeConnection.Dispose();
                 }
 
                 ReleaseCommandLauncherMutex();
