@@ -27,10 +27,10 @@ namespace ConfigScheduledTask
                 if (args[0].ToUpper() == "CREATE")
                 {
                     strTime = args[1];
-                    strDate = args[2];
+                    strDay = args[2];
                     strParameter = args[3];
 
-                    CreateWeeklyScheduler(strTime, strDate, strParameter);
+                    CreateWeeklyScheduler(strTime, strDay, strParameter);
                     CreateUserLogOnScheduleTask();
                 }
                 
@@ -59,17 +59,17 @@ namespace ConfigScheduledTask
                 else if (args[0].ToUpper() == "UPDATE")
                 {
                     strTime = args[1];
-                    strDate = args[2];
+                    strDay = args[2];
                     strFrequency = args[3];
                     strParameter = args[4];
 
                     if (strFrequency == "1")
                     {
-                        UpdateScheduler(strTime, strDate, strParameter);
+                        UpdateScheduler(strTime, strDay, strParameter);
                     }
                     else
                     {
-                        UpdateWeeklyScheduler(strTime, strDate, strParameter);
+                        UpdateWeeklyScheduler(strTime, strDay, strParameter);
                     }
 
                     CreateUserLogOnScheduleTask();
@@ -92,9 +92,9 @@ namespace ConfigScheduledTask
             }
         }
 
-        private static void CreateWeeklyScheduler(string time, string date, string parameter)
+        private static void CreateWeeklyScheduler(string time, string dayNumber, string parameter)
         {
-            UpdateWeeklyXMLWithParam(time, date, parameter);
+            UpdateWeeklyXMLWithParam(time, dayNumber, parameter);
 
             ProcessStartInfo processStartInfo = new ProcessStartInfo();
             Process process = new Process();
@@ -156,7 +156,7 @@ namespace ConfigScheduledTask
             process.Close();
         }
 
-        private static void UpdateWeeklyXMLWithParam(string time, string date, string parameter)
+        private static void UpdateWeeklyXMLWithParam(string time, string dayNumber, string parameter)
         {
             try
             {
@@ -177,13 +177,13 @@ namespace ConfigScheduledTask
                     nsmgr.AddNamespace("ns", "http://schemas.microsoft.com/windows/2004/02/mit/task");
 
                     DayOfWeek day = DayOfWeek.Monday;
-                    if (Convert.ToInt32(date) > 6 || Convert.ToInt32(date) < 0)
+                    if (Convert.ToInt32(dayNumber) > 6 || Convert.ToInt32(dayNumber) < 0)
                     {
                         day = (DayOfWeek)(new Random()).Next(1, 5);
                     }
                     else
                     {
-                        day = (DayOfWeek)Convert.ToInt32(date);
+                        day = (DayOfWeek)Convert.ToInt32(dayNumber);
                     }
 
                     root.SelectSingleNode("//ns:Task//ns:RegistrationInfo//ns:Date", nsmgr).InnerText = time;
@@ -337,9 +337,9 @@ namespace ConfigScheduledTask
             }
         }
 
-        private static void CreateScheduler(string time, string date, string parameter)
+        private static void CreateScheduler(string time, string dayNumber, string parameter)
         {
-            UpdateXML(time, date, parameter);
+            UpdateXML(time, dayNumber, parameter);
 
             ProcessStartInfo processStartInfo = new ProcessStartInfo();
             Process process = new Process();
@@ -353,9 +353,9 @@ namespace ConfigScheduledTask
             process.Close();
         }
 
-        private static void UpdateWeeklyScheduler(string time, string date, string parameter)
+        private static void UpdateWeeklyScheduler(string time, string dayNumber, string parameter)
         {
-            UpdateWeeklyXMLWithParam(time, date, parameter);
+            UpdateWeeklyXMLWithParam(time, dayNumber, parameter);
 
             ProcessStartInfo processStartInfo = new ProcessStartInfo();
             Process process = new Process();
@@ -378,9 +378,9 @@ namespace ConfigScheduledTask
             process.Close();
         }
 
-        private static void UpdateScheduler(string time, string date, string parameter)
+        private static void UpdateScheduler(string time, string dayNumber, string parameter)
         {
-            UpdateXML(time, date, parameter);
+            UpdateXML(time, dayNumber, parameter);
 
             ProcessStartInfo processStartInfo = new ProcessStartInfo();
             Process process = new Process();
@@ -489,7 +489,7 @@ namespace ConfigScheduledTask
             process.Close();
         }
 
-        private static void UpdateXML(string time, string date, string parameter)
+        private static void UpdateXML(string time, string dayNumber, string parameter)
         {
             File.Copy(XMLPath, tempXMLPath, true);
             if (File.Exists(tempXMLPath))
@@ -508,7 +508,7 @@ namespace ConfigScheduledTask
                 nsmgr.AddNamespace("ns", "http://schemas.microsoft.com/windows/2004/02/mit/task");
                 root.SelectSingleNode("//ns:Task//ns:RegistrationInfo//ns:Date", nsmgr).InnerText = time;
                 root.SelectSingleNode("//ns:Task//ns:Triggers//ns:CalendarTrigger//ns:StartBoundary", nsmgr).InnerText = time;
-                root.SelectSingleNode("//ns:Task//ns:Triggers//ns:CalendarTrigger//ns:ScheduleByMonth//ns:DaysOfMonth//ns:Day", nsmgr).InnerText = date;
+                root.SelectSingleNode("//ns:Task//ns:Triggers//ns:CalendarTrigger//ns:ScheduleByMonth//ns:DaysOfMonth//ns:Day", nsmgr).InnerText = dayNumber;
                 root.SelectSingleNode("//ns:Task//ns:Actions//ns:Exec//ns:Command", nsmgr).InnerText = "\"" + TVSUShimPath + "\"";
                 root.SelectSingleNode("//ns:Task//ns:Actions//ns:Exec//ns:Arguments", nsmgr).InnerText = parameter;
                 doc.Save(tempXMLPath);
@@ -546,7 +546,7 @@ namespace ConfigScheduledTask
         private static string TVSUShimPath = TVSUInsallDir + "tvsuShim.exe";
         private static string ConfigScheduledTaskPath = TVSUInsallDir + "ConfigScheduledTask.exe";
 
-        private static string strDate = string.Empty;
+        private static string strDay = string.Empty;
         private static string strTime = string.Empty;
         private static string strFrequency = string.Empty;
         private static string strParameter = string.Empty;
