@@ -103,8 +103,8 @@ namespace QualityStats.Services.SubscriptionCache
                 var subscription = DeserializeSubscriptionFile();
                 if (!String.IsNullOrEmpty(settingName) && subscription != null && subscription.Settings != null)
                 {
-                    ActiveDirectoryResults x = ActiveDirectoryAblenessChecker.GetSettingValue(settingName);
-                    if (x.Value == ActiveDirectoryResults.SettingValue.NotConfigured)
+                    ActiveDirectoryResults policyResult = ActiveDirectoryAblenessChecker.GetSettingValue(settingName);
+                    if (policyResult.Value == ActiveDirectoryResults.SettingValue.NotConfigured)
                     {
                         var qsSetting = subscription.Settings.FirstOrDefault(y => y.Key.Equals(settingName, StringComparison.OrdinalIgnoreCase));
                         if (qsSetting != null && !String.IsNullOrEmpty(qsSetting.Key))
@@ -112,7 +112,7 @@ namespace QualityStats.Services.SubscriptionCache
                     }
                     else
                     {
-                        settingsValue = x.Value.ToString();
+                        settingsValue = policyResult.Value.ToString();
                     }
                 }
                 else

@@ -122,7 +122,7 @@ namespace QualityStats.Services.Settings
         {
             MemoryStream mStream = null;
 
-            string gudedContent = String.Empty;
+            string cleanedContent = String.Empty;
             if (dirtyStream.Length < 10000)
             {
                 mStream = new MemoryStream();
@@ -132,11 +132,11 @@ namespace QualityStats.Services.Settings
                     string line;
                     while ((line = reader.ReadLine()) != null)
                     {
-                        char[] dirty = line.Where(ch => System.Xml.XmlConvert.IsXmlChar(ch)).ToArray();
-                        gudedContent += new string(dirty);                       
+                        char[] validChars = line.Where(ch => System.Xml.XmlConvert.IsXmlChar(ch)).ToArray();
+                        cleanedContent += new string(validChars);                       
                     }
                 }
-                writer.Write(gudedContent);
+                writer.Write(cleanedContent);
                 writer.Flush();
                 mStream.Position = 0;
             }

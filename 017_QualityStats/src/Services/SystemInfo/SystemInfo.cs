@@ -97,18 +97,18 @@ namespace QualityStats.Services.SystemInfo
         /// <summary>
         /// Parses the Type0 SM BIOS structure.
         /// </summary>
-        /// <param name="curLen">Length of the current structure.</param>
+        /// <param name="offset">Offset of the current structure.</param>
         /// <param name="enclosureType">Type of the enclosure.</param>
         /// <param name="brandType">Type of the brand.</param>
-        private void ParseType0SMBiosStructure(int curLen, out byte enclosureType, out byte brandType)
+        private void ParseType0SMBiosStructure(int offset, out byte enclosureType, out byte brandType)
         {
             enclosureType = 0;
             brandType = 0;
 
             try
             {
-                enclosureType = (byte)(raw[curLen + 16] & 0x07);
-                brandType = (byte)((byte)(raw[curLen + 16] & 0xf8) >> 3);
+                enclosureType = (byte)(raw[offset + 16] & 0x07);
+                brandType = (byte)((byte)(raw[offset + 16] & 0xf8) >> 3);
             }
             catch
             {
@@ -119,24 +119,24 @@ namespace QualityStats.Services.SystemInfo
         /// <summary>
         /// Parses the Type1 SM BIOS structure.
         /// </summary>
-        /// <param name="curLen">Length of the current structure.</param>
+        /// <param name="offset">Offset of the current structure.</param>
         /// <param name="serial_type1">The serial_type1.</param>
-        private void ParseType1SMBiosStructure(int curLen, out string serial_type1)
+        private void ParseType1SMBiosStructure(int offset, out string serial_type1)
         {
             if (this.modelNumber == null)
             {
-                this.modelNumber = this.GetString(raw[curLen + 5], curLen);
+                this.modelNumber = this.GetString(raw[offset + 5], offset);
             }
 
-            serial_type1 = this.GetString(raw[curLen + 7], curLen);
+            serial_type1 = this.GetString(raw[offset + 7], offset);
 
             if (family == null)
             {
-                this.family = this.GetString(raw[curLen + 6], curLen);
+                this.family = this.GetString(raw[offset + 6], offset);
 
                 if (this.family == null || this.family.Length == 0)
                 {
-                    this.family = this.GetString(raw[curLen + 26], curLen);
+                    this.family = this.GetString(raw[offset + 26], offset);
                 }
             }
         }

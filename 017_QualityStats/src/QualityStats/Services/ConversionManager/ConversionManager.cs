@@ -168,10 +168,10 @@ namespace QualityStats.Services.ConversionManager
                 {
                     foreach(string pair in table.TableData.Split(';'))
                     {
-                        string[] data2 = pair.Split(',');
-                        if (data2.Length == 2)
+                        string[] idAndName = pair.Split(',');
+                        if (idAndName.Length == 2)
                         {
-                            retVal.Add(new ConversionMapping(data2[0], data2[1]));
+                            retVal.Add(new ConversionMapping(idAndName[0], idAndName[1]));
                         }
                     }
                 }

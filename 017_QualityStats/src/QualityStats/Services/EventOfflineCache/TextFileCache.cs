@@ -239,7 +239,7 @@ namespace QualityStats.Services.EventOfflineCache
         public List<string> ReadEventsFromCache()
         {
             List<string> result = new List<string>();
-            bool indexFile = false;
+            bool hasIndexFile = false;
             int maxReadLimit = 0;
             bool indexLocked = false;
             bool cacheLocked = false;
@@ -253,10 +253,10 @@ namespace QualityStats.Services.EventOfflineCache
                         indexLocked = IndexLock.WaitOne();
                         if (File.Exists(_indexFile))
                         {
-                            indexFile = true;
+                            hasIndexFile = true;
                             using (StreamReader sr = new StreamReader(_indexFile))
                             {
-                                int.TryParse(ValidateInput(sr), out maxReadLimit);
+                                int.TryParse(ReadLine(sr), out maxReadLimit);
                             }
                         }
                         IndexLock.ReleaseMutex();
@@ -267,7 +267,7 @@ namespace QualityStats.Services.EventOfflineCache
                             string eventData;
                             var currentIndex = 0;
                             CacheHasData = true;
-                            while ((!indexFile && (eventData = ValidateInput(sr)) != null) || (indexFile && currentIndex < maxReadLimit && (eventData = ValidateInput(sr)) != null))
+                            while ((!hasIndexFile && (eventData = ReadLine(sr)) != null) || (hasIndexFile && currentIndex < maxReadLimit && (eventData = ReadLine(sr)) != null))
                             {
                                 try
                                 {
@@ -345,7 +345,7 @@ namespace QualityStats.Services.EventOfflineCache
 
         #region Subroutine
 
-        private string ValidateInput(StreamReader sr)
+        private string ReadLine(StreamReader sr)
         {
             string eventData = string.Empty;
             if (sr != null)
