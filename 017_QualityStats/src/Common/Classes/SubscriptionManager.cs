@@ -334,8 +334,7 @@ namespace QualityStats.Services.SubscriptionCache
 
         private string GetSubscriptionFileName()
         {
-            var fileName = Path.Combine(_subscriptionFileCacheLocation, xmlFileName);
-            return fileName;
+            return Path.Combine(_subscriptionFileCacheLocation, xmlFileName);
         }
 
         private Boolean CollectionEnabledByEvritra(String appId)

@@ -219,7 +219,7 @@ namespace QualityStats.Services.SystemInfo
         private int GetLengthOfStructure(int p)
         {
             int length = this.raw[p + 1];
-            while (this.raw[p + length] != 0 || this.raw[p + length + 1] != 0)
+            while (this.raw[p + length] != NULL || this.raw[p + length + 1] != NULL)
             {
                 length++;
             }
@@ -238,14 +238,14 @@ namespace QualityStats.Services.SystemInfo
             int currStr = 1;
             p += this.raw[p + 1];
 
-            if (strNum == 0 || this.raw[p] == 0)
+            if (strNum == 0 || this.raw[p] == NULL)
             {
                 return null;
             }
 
             while (currStr != strNum)
             {
-                while (this.raw[p] != 0)
+                while (this.raw[p] != NULL)
                 {
                     p++;
                 }
@@ -255,7 +255,7 @@ namespace QualityStats.Services.SystemInfo
             }
 
             int stringSize = 0;
-            while (raw[p + stringSize] != 0)
+            while (raw[p + stringSize] != NULL)
             {
                 stringSize++;
             }

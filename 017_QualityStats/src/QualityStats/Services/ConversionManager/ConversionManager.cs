@@ -132,7 +132,7 @@ namespace QualityStats.Services.ConversionManager
         /// </summary>
         public bool ConversionFileLoaded
         {
-            get { return (_conversionTables != null) ? true : false; }
+            get { return _conversionTables != null; }
         }
 
         /// <summary>

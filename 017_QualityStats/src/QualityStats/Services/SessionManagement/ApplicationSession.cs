@@ -43,8 +43,7 @@ namespace QualityStats.Services.SessionManagement
                 }
                 else
                 {
-                    DateTime dt = DateTime.Now;
-                    _userSettingsManager.LastEventLogged = dt.ToString();
+                    _userSettingsManager.LastEventLogged = DateTime.Now.ToString();
                 }
             }
             return sessionId;
