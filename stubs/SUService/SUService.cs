@@ -67,7 +67,7 @@ namespace SUService
                     pipe.Write(BitConverter.GetBytes(answer.Length), 0, 4);
                     pipe.Write(answer, 0, answer.Length);
                     pipe.Flush();
-                    ReadMessageOrEnd(pipe);
+                    WaitForClientToClose(pipe);
                 }
                 catch (Exception)
                 {
@@ -151,7 +151,7 @@ namespace SUService
         }
 
         /// <summary>Waits until the client closes its end, so that the answer is read before the pipe goes.</summary>
-        private static void ReadMessageOrEnd(Stream pipe)
+        private static void WaitForClientToClose(Stream pipe)
         {
             try { while (pipe.ReadByte() >= 0) { } } catch (IOException) { }
         }
