@@ -53,13 +53,13 @@ namespace SystemUpdate.Tests.Engine
             return rows;
         }
 
-        private const string T = " FROM hardware.disks";
+        private const string FromDisks = " FROM hardware.disks";
 
         [Fact]
         public void SelectWhereOrderByDesc()
         {
             Assert.Equal(new[] { "disk4|500", "disk2|250", "disk5|120", "disk1|100" },
-                Query("SELECT hardware.disks.name, hardware.disks.size" + T + " WHERE hardware.disks.size > 90 ORDER BY hardware.disks.size DESC"));
+                Query("SELECT hardware.disks.name, hardware.disks.size" + FromDisks + " WHERE hardware.disks.size > 90 ORDER BY hardware.disks.size DESC"));
         }
 
         [Fact]
@@ -67,16 +67,16 @@ namespace SystemUpdate.Tests.Engine
         {
             Assert.Equal(new[] { "ACME|2|350|175|100|250", "Zeta|2|550|275|50|500" },
                 Query("SELECT hardware.disks.vendor, count(*), sum(hardware.disks.size), avg(hardware.disks.size), min(hardware.disks.size), max(hardware.disks.size)"
-                    + T + " GROUP BY hardware.disks.vendor HAVING count(*) > 1"));
+                    + FromDisks + " GROUP BY hardware.disks.vendor HAVING count(*) > 1"));
             // An expression over the groups that HAVING keeps.
             Assert.Equal(new[] { "ACME|352", "Zeta|552" },
-                Query("SELECT hardware.disks.vendor, sum(hardware.disks.size + 1)" + T + " GROUP BY hardware.disks.vendor HAVING count(*) > 1"));
+                Query("SELECT hardware.disks.vendor, sum(hardware.disks.size + 1)" + FromDisks + " GROUP BY hardware.disks.vendor HAVING count(*) > 1"));
         }
 
         [Fact]
         public void LikeNotLikeAndEscape()
         {
-            Assert.Equal(new[] { "disk4", "disk5" }, Query("SELECT hardware.disks.name" + T + " WHERE hardware.disks.vendor LIKE '%ta'"
+            Assert.Equal(new[] { "disk4", "disk5" }, Query("SELECT hardware.disks.name" + FromDisks + " WHERE hardware.disks.vendor LIKE '%ta'"
                 + " AND hardware.disks.name NOT LIKE '%3' AND 'a%b' LIKE 'a!%_' ESCAPE '!'"));
         }
 
@@ -84,30 +84,30 @@ namespace SystemUpdate.Tests.Engine
         public void NotOfAConditionInParentheses()
         {
             Assert.Equal(new[] { "disk3", "disk5" },
-                Query("SELECT hardware.disks.name" + T + " WHERE NOT (hardware.disks.vendor = 'ACME' OR hardware.disks.size = 500)"));
+                Query("SELECT hardware.disks.name" + FromDisks + " WHERE NOT (hardware.disks.vendor = 'ACME' OR hardware.disks.size = 500)"));
         }
 
         [Fact]
         public void AggregateColumnsAreNamedByTheirExpression()
         {
             IResultSetMetaData meta = new Parser.Engine(snapshot).Query("SELECT hardware.disks.vendor, sum(hardware.disks.size), max(hardware.disks.size) big"
-                + T + " GROUP BY hardware.disks.vendor").GetMetaData();
+                + FromDisks + " GROUP BY hardware.disks.vendor").GetMetaData();
             Assert.Equal(new[] { "vendor", "sum(hardware.disks.size)", "big" }, Enumerable.Range(0, meta.GetColumnCount()).Select(meta.GetColumnName));
         }
 
         [Fact]
         public void DistinctStarAndTableStar()
         {
-            Assert.Equal(new[] { "ACME", "Zeta", "Beta" }, Query("SELECT DISTINCT hardware.disks.vendor" + T));
-            List<string> all = Query("SELECT *" + T);
+            Assert.Equal(new[] { "ACME", "Zeta", "Beta" }, Query("SELECT DISTINCT hardware.disks.vendor" + FromDisks));
+            List<string> all = Query("SELECT *" + FromDisks);
             Assert.Equal(new[] { "disk1|ACME|100", "disk2|ACME|250", "disk3|Zeta|50", "disk4|Zeta|500", "disk5|Beta|120" }, all);
-            Assert.Equal(all, Query("SELECT hardware.disks.*" + T));
+            Assert.Equal(all, Query("SELECT hardware.disks.*" + FromDisks));
         }
 
         [Fact]
         public void SyntaxErrorAndMissingTableFailWithEngineMessage()
         {
-            Assert.Throws<SQLException>(() => Query("SELECT" + T));
+            Assert.Throws<SQLException>(() => Query("SELECT" + FromDisks));
             Assert.Equal("Section: nosuch cannot be found",
                 Assert.Throws<SQLException>(() => Query("SELECT nosuch.disks.name FROM nosuch.disks")).Message);
         }
@@ -117,7 +117,7 @@ namespace SystemUpdate.Tests.Engine
         public void LexerLiteralForms()
         {
             Assert.Equal(new[] { "disk1", "disk3" },
-                Query("SeLeCt \"hardware\".[disks].name" + T + " /* c */ WHERE hardware.disks.vendor = N'Zeta' AND hardware.disks.size >= 0x32"
+                Query("SeLeCt \"hardware\".[disks].name" + FromDisks + " /* c */ WHERE hardware.disks.vendor = N'Zeta' AND hardware.disks.size >= 0x32"
                     + " AND hardware.disks.size < 1.2e2 OR hardware.disks.name = 'disk1' -- c"));
         }
     }
