@@ -161,13 +161,6 @@ namespace Tvsukernel
 		{
 			try
 			{
-			}
-			catch
-			{
-			}
-
-			try
-			{
 				//Set up Security Protocol type, especially for SSL, TLS 1.x supports
 				Telrevex.Util.SecurityProtocolUtil.SetSecurityProtocol();
 
