@@ -16,7 +16,7 @@ namespace SystemUpdate.Tests.IA
     {
     }
 
-    /// <summary>IA.exe run under Mono from a copy of its output folder (013_BAT/bin/&lt;configuration&gt;), with its own registry and the sample WMI machine.
+    /// <summary>IA.exe run under Mono from a copy of its output folder (IA/bin/&lt;configuration&gt;), with its own registry and the sample WMI machine.
     /// Not in parallel: the XMLCompare test sets MONO_REGISTRY_PATH and the current directory of this process.</summary>
     [Collection("IA")]
     public class IATests : IDisposable
@@ -30,7 +30,7 @@ namespace SystemUpdate.Tests.IA
             ia = Path.Combine(scratch, "bin", "ia");
             work = Path.Combine(scratch, "work");
             reg = Path.Combine(scratch, "reg");
-            string output = Path.Combine(ProgramRunner.RepoRoot, "013_BAT", "bin", Path.GetFileName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\')));
+            string output = Path.Combine(ProgramRunner.RepoRoot, "IA", "bin", Path.GetFileName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\')));
             foreach (string dir in Directory.GetDirectories(output, "*", SearchOption.AllDirectories))
                 Directory.CreateDirectory(dir.Replace(output, ia));
             foreach (string file in Directory.GetFiles(output, "*", SearchOption.AllDirectories))
