@@ -4,7 +4,7 @@
 // connection (framing of Telrevex.Common.NamedPipes.ClientPipeConnection: 4-byte length, UTF-8):
 //  - a command line "/execute <exe> /arguments <args> /directory <dir> /type COMMAND|SHELL [/timeout N] [/hide]"
 //    (the order Tvsu.Installer.Executor reads) is run and its exit code is the answer;
-//  - an SURequest XML (014's ServiceInstaller) names an update by its id: the service finds it in the client's
+//  - an SURequest XML (Tvsu.Client's ServiceInstaller) names an update by its id: the service finds it in the client's
 //    secondary update database (sessionSE\secondaryupdates.ser, which the scheduled search saves), installs it
 //    with the engine's own installers as a service does (EnvironmentManager.IsInstallByService), one request at
 //    a time, and answers with an SUResponse holding the installer's return code and result.

@@ -1,6 +1,6 @@
 /* Stands in for wininet.dll's InternetGetConnectedState, through which the client engine (Tools.IsNetworkAvailable) and
    Tvsukernel's /CM PENDINGTASK ask whether the machine is on a network; Mono has no wininet. Built as libwininet.so, which
-   Mono loads for "wininet" and "wininet.dll" from beside the assemblies (014's build copies it there, as stubs/mpr's).
+   Mono loads for "wininet" and "wininet.dll" from beside the assemblies (Tvsu.Client's build copies it there, as stubs/mpr's).
    Like the original it returns nonzero, with the LAN flag, when a network interface other than loopback is up, and zero
    otherwise. */
 #include <ifaddrs.h>

@@ -1,4 +1,4 @@
-// The download jobs of 004 (Telrevex.FileDownloader, Telrevex.ConnectionSettings) against servers on 127.0.0.1.
+// The download jobs of Telrevex.Common (Telrevex.FileDownloader, Telrevex.ConnectionSettings) against servers on 127.0.0.1.
 // Host state: HKCU Internet Settings (Mono keeps HKCU in ~/.mono/registry; restored afterwards) and the WMI instance file.
 using System;
 using System.Collections;
@@ -160,7 +160,7 @@ namespace SystemUpdate.Tests.Downloads
             }
         }
 
-        // A local folder needs no connection (the engine's TvsuUNCAuthenticator is 014's, which these 004 downloads do not reach).
+        // A local folder needs no connection (the engine's TvsuUNCAuthenticator is Tvsu.Client's, which these Telrevex.Common downloads do not reach).
         private sealed class LocalFolderAuthenticator : IUncAuthenticator
         {
             public void Connect(string share) => throw new InvalidOperationException("A local folder needs no connection: " + share);
