@@ -2709,6 +2709,7 @@ namespace Tvsukernel
             try
             {
                 BinaryFormatter bformatter = new BinaryFormatter();
+                bformatter.Binder = new Telrevex.Util.DeserializationBinder();
                 Tvsu.Beans.Update[] arrayUp = (Tvsu.Beans.Update[])bformatter.Deserialize(file);
                 file.Close();
 

@@ -109,6 +109,7 @@ namespace Tvsu.Engine
 			try
 			{
 				BinaryFormatter formatter = new BinaryFormatter();
+				formatter.Binder = new Telrevex.Util.DeserializationBinder();
 				object[] arrayDataBase = (object[]) formatter.Deserialize(file);
 
 				updateValues = (Hashtable) arrayDataBase[0];

@@ -2,10 +2,13 @@
 // (ClientRegistry); the servers the code names (download.evritra.com) are a local server that the proxy setting reaches.
 using System;
 using System.CodeDom.Compiler;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -309,9 +312,36 @@ namespace SystemUpdate.Tests.Client
             Assert.Equal("Update hidb", hidden.Title);
             Assert.DoesNotContain(engine.Sdk.GetUpdatesByStatus(UpdateStatus.PICK_LIST), u => u.Id == "hidb");
 
+            // A new start reads it back from the database file, and refuses a file that holds a type the engine does not save there.
+            Assert.Equal(new[] { "hidb" }, DeclinedAtNextStart());
+            string file = EnvironmentManager.GetAppDataFolder() + "sessionSE\\updates.ser";
+            object[] saved;
+            using (FileStream stream = File.OpenRead(file))
+                saved = (object[])new BinaryFormatter().Deserialize(stream);
+            ((Hashtable)saved[1])["other"] = new Version(1, 0);
+            using (FileStream stream = File.Create(file))
+                new BinaryFormatter().Serialize(stream, saved);
+            Assert.Empty(DeclinedAtNextStart());
+
             engine.Sdk.RestoreDeclinedUpdates(new[] { hidden });
             Assert.Empty(engine.Sdk.GetUpdatesByStatus(UpdateStatus.DECLINED));
             Assert.Contains(engine.Sdk.GetUpdatesByStatus(UpdateStatus.PICK_LIST), u => u.Id == "hidb");
+        }
+
+        // The declined updates of the database as the next start of the engine loads it from its file; the running engine keeps its own.
+        private static string[] DeclinedAtNextStart()
+        {
+            FieldInfo instance = typeof(DataBase).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
+            object running = instance.GetValue(null);
+            instance.SetValue(null, null);
+            try
+            {
+                return DataBase.Instance.GetUpdateWithStatus(UpdateStatus.DECLINED).Cast<Update>().Select(u => u.Id).ToArray();
+            }
+            finally
+            {
+                instance.SetValue(null, running);
+            }
         }
     }
 }

@@ -4,9 +4,12 @@
 // ValidateArguments, SearchForUpdates, FilterUpdates (then the -packagetypes filter), and for INSTALL the
 // DownloadAndInstallSpecificUpdates call; for /CM SEARCH the EService steps.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Xml;
 using System.Xml.Linq;
@@ -88,6 +91,30 @@ namespace SystemUpdate.Tests.Kernel
             }
             Assert.Equal("Finished", (string)progress.Element("Step"));
             Assert.Equal("100", (string)progress.Element("Percentage"));
+
+            // /CM INSTALL reads back the saved updates that packagetoinstall.xml lists; a file that holds a type the engine does not
+            // save there is refused, and the list stays as it was.
+            Update[] found = Updates;
+            Step("InitializeDataBase", new List<string> { "CMSC" });
+            Assert.Equal(new[] { "cmsc" }, Updates.Select(u => u.Id));
+            var selector = new SurrogateSelector();
+            selector.AddSurrogate(typeof(Update), new StreamingContext(StreamingContextStates.All), new WithVersion());
+            using (FileStream file = File.Create(session + "updateseservice.ser"))
+                new BinaryFormatter { SurrogateSelector = selector }.Serialize(file, found);
+            Step("InitializeDataBase", new List<string> { "CMSA" });
+            Assert.Equal(new[] { "cmsc" }, Updates.Select(u => u.Id));
+        }
+
+        // Saves an update with one value more, of a type that the engine does not save.
+        private sealed class WithVersion : ISerializationSurrogate
+        {
+            public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+            {
+                ((ISerializable)obj).GetObjectData(info, context);
+                info.AddValue("other", new Version(1, 0));
+            }
+
+            public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector) => null;
         }
 
         [Fact]
