@@ -327,7 +327,7 @@ namespace Telrevex.FileDownloader
             {
                 foreach (string cert in certificates)
                 {
-                    if (certificate.IndexOf(cert) >= 0)
+                    if (CertificateValidator.SubjectBelongsTo(certificate, cert))
                     {
                         return true;
                     }

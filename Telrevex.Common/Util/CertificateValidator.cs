@@ -18,12 +18,6 @@ namespace Telrevex.Util
         /// <returns></returns>
         public bool CheckValidationResult(ServicePoint srvPoint, X509Certificate certificate, WebRequest request, int certificateProblem)
         {
-            // 如果存在验证文件，直接返回验证成功
-            if (FileExists)
-            {
-                return true;
-            }
-
             bool result = false;
             switch ((CertProblem)certificateProblem)
             {
@@ -78,6 +72,23 @@ namespace Telrevex.Util
         }
 
         public static String[] certificates = null;
+
+        /// <summary>
+        /// Whether the certificate subject ("CN=host, O=...") names the domain or a host in it.
+        /// </summary>
+        public static bool SubjectBelongsTo(String subject, String domain)
+        {
+            foreach (String part in subject.Split(','))
+            {
+                String name = part.Trim();
+                if (name.StartsWith("CN=", StringComparison.OrdinalIgnoreCase))
+                {
+                    name = name.Substring(3);
+                    return name.Equals(domain, StringComparison.OrdinalIgnoreCase) || name.EndsWith("." + domain, StringComparison.OrdinalIgnoreCase);
+                }
+            }
+            return false;
+        }
         
 
         public static bool Equals(String[] certs)

@@ -59,7 +59,7 @@ namespace Tvsu.FileDownloader
             {
                 foreach (string fingerprint in certificates)
                 {
-                    if (certificate.IndexOf(fingerprint) >= 0)
+                    if (Telrevex.Util.CertificateValidator.SubjectBelongsTo(certificate, fingerprint))
                     {
                         return true;
                     }

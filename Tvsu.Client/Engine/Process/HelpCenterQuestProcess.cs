@@ -494,7 +494,7 @@ namespace Tvsu.Engine.Process
             {
                 foreach (string s in certificates)
                 {
-                    if (certificate.IndexOf(s) >= 0)
+                    if (CertificateValidator.SubjectBelongsTo(certificate, s))
                         return true;
                 }
             }

@@ -151,6 +151,13 @@ namespace SystemUpdate.Tests.Downloads
                     downloader.StartDownloadProcess();
                     Assert.Equal(DownloadStatus.Downloaded, bean.Status);
                     Assert.Equal(data, File.ReadAllBytes(bean.LocalPath));
+
+                    // The certificate of "localhost" does not belong to the domain "host".
+                    FileToDownloadBean other = Bean(server.Url("/s.bin"), data, "t.bin");
+                    HttpsFileDownloader refusing = Downloader(other);
+                    refusing.Certificates = new[] { "host" };
+                    Assert.Throws<CertificateValidationException>(() => refusing.StartDownloadProcess());
+                    Assert.False(File.Exists(other.LocalPath));
                 }
             }
             finally
