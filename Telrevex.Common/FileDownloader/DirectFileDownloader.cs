@@ -317,7 +317,7 @@ namespace Telrevex.FileDownloader
 				{
 					responseStatus=(int)((HttpWebResponse)ex.Response).StatusCode;
 					
-					if (this.writeErrorStream)
+					if (this.writeErrorStream && this.downloadedBytes == 0)
 					{
 						Stream readStream = null;
 						FileStream writeStream = null;

@@ -80,10 +80,16 @@ namespace SystemUpdate.Tests.Downloads
                     connectionSettingsBean = new ConnectionSettingsBean { ConnectionType = CONNECTION_TYPE.DIRECT } };
                 try { downloader.StartDownload(); } catch (IOException) { }
                 Assert.Equal(1000, downloader.DownloadedBytes);
+                // An error answer to the resume keeps what was downloaded.
+                server.Files.Remove("/p.exe");
+                downloader.StartDownload();
+                Assert.Equal(404, downloader.ResponseStatus);
+                Assert.Equal(data.Take(1000), File.ReadAllBytes(bean.LocalPath));
+                server.Files["/p.exe"] = data;
                 downloader.StartDownload();
                 Assert.Equal(206, downloader.ResponseStatus);
                 Assert.Equal(data, File.ReadAllBytes(bean.LocalPath));
-                Assert.Equal("GET /p.exe HTTP/1.1 from 1000", server.Requests[1]);
+                Assert.Equal("GET /p.exe HTTP/1.1 from 1000", server.Requests[2]);
             }
         }
 
