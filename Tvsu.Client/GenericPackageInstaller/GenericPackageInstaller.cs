@@ -72,6 +72,8 @@ namespace Tvsu.GenericPackageInstaller
             catch (Exception ex)
             {
                logger.Logger.Log(Log.Level.ERROR, string.Format("An error ocurred extracting {0} command", extractCommand));
+               SetInstallerExtractedEvent();
+               throw;
             }
             SetInstallerExtractedEvent();
         }
