@@ -275,7 +275,7 @@ namespace Tvsu.Installer
                 else
                 {
                     tvsuLogger.Info("Call LaunchProcessAsUser to install");
-                    isWaitProcessExecutionResult = LaunchProcessAsUser(oInfo, needToAddTmp, out output);
+                    isWaitProcessExecutionResult = LaunchProcessAsUser(oInfo, needToAddTmp, timeOut, out output);
                 }
 
                 tvsuLogger.Info("Call LaunchProcess return code " + output);
@@ -337,7 +337,7 @@ namespace Tvsu.Installer
             return isWaitProcessExecutionResult;
         }
 
-        private bool LaunchProcessAsUser(ProcessStartInfo oInfo, bool bNeedToAddEnvironment_TMP, out int output)
+        private bool LaunchProcessAsUser(ProcessStartInfo oInfo, bool bNeedToAddEnvironment_TMP, long timeOut, out int output)
         {
             bool isWaitProcessExecutionResult = false;
             Process oProcess = new Process();
@@ -357,7 +357,12 @@ namespace Tvsu.Installer
             isWaitProcessExecutionResult = oProcess.Start();
             if (oInfo.RedirectStandardOutput)
             {
-                oProcess.StandardOutput.ReadToEnd();
+                oProcess.BeginOutputReadLine();
+            }
+            if (timeOut > 0 && !oProcess.WaitForExit((int)timeOut))
+            {
+                oProcess.Kill();
+                throw new TimeoutException(oInfo.FileName + " did not end within " + timeOut + " ms");
             }
             while (oProcess.HasExited == false)
             {

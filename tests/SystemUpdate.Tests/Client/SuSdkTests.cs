@@ -143,6 +143,16 @@ namespace SystemUpdate.Tests.Client
             Assert.Equal("20AN00CAUS", properties.Mtm);
             Assert.Equal("Windows 10", properties.Os);
             Assert.Equal("EN", properties.OsLanguage);
+
+            // eGather runs through the Executor with a /timeout: a program that does not end by then is stopped, and the run fails.
+            string hang = Path.Combine(engine.Dir, "hang.exe");
+            CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters { GenerateExecutable = true, OutputAssembly = hang },
+                "class Hang { static void Main(string[] args) { System.Threading.Thread.Sleep(int.Parse(args[0])); } }");
+            Assert.Empty(built.Errors);
+            TestSigning.SignFile(hang);
+            DateTime start = DateTime.Now;
+            Assert.Equal(int.MinValue, new Tvsu.Installer.Executor("/execute " + hang + " /arguments 20000 /directory " + engine.Dir + " /type COMMAND /timeout 2000").Execute());
+            Assert.True(DateTime.Now - start < TimeSpan.FromSeconds(15));
         }
 
         [Fact]
