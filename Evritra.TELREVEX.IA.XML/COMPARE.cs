@@ -29,7 +29,7 @@ namespace Evritra.TELREVEX.IA.XML
 				bool returnFlag=false;
 				if(strSectionName.Trim()!="")
 				{
-                    XmlTextReader tr1 = new XmlTextReader("d:\\IBM_2668H2U_99C4089_12350415.XML");
+                    XmlTextReader tr1 = new XmlTextReader(Source.Provider.SnapshotManager.Instance().GetPath(intVersion1));
 					tr1.Read();
 					while(tr1.Read())
 					{
@@ -104,7 +104,7 @@ namespace Evritra.TELREVEX.IA.XML
 
 				if(strSectionName.Trim()!="")
 				{
-                    XmlTextReader tr = new XmlTextReader("d:\\IBM_2668H2U_99C4089_12350415_1.XML");
+                    XmlTextReader tr = new XmlTextReader(Source.Provider.SnapshotManager.Instance().GetPath(intVersion));
 					tr.Read();
 					while(tr.Read())
 					{

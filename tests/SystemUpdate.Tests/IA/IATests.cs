@@ -204,7 +204,7 @@ namespace SystemUpdate.Tests.IA
             try
             {
                 var runner = (CompareRunner)domain.CreateInstanceAndUnwrap(typeof(CompareRunner).Assembly.FullName, typeof(CompareRunner).FullName);
-                Assert.Equal(new[] { "False", "True", "DIFFERENT", "True" }, runner.Compare(ia));
+                Assert.Equal(new[] { "False", "True", "DIFFERENT", "True", "True", "False" }, runner.Compare(ia));
             }
             finally
             {
@@ -228,7 +228,9 @@ namespace SystemUpdate.Tests.IA
                 compare.SetCHKList(0, 1);
                 return new[] { compare.CompareVersions("ENVIRONMENT", "Current").ToString(), compare.CompareVersions("PRINTERS", "").ToString(),
                     ((Evritra.TELREVEX.IA.XML.FlagTreeView)compare.CompareVersionsForTreeViewDisplay("GATHERER INFORMATION", "Parameters")).ToString(),
-                    Evritra.TELREVEX.IA.XML.XMLCompare.CompareVersions("NETWORK", "", 0, 1).ToString() }; // the sixth section, five tables
+                    Evritra.TELREVEX.IA.XML.XMLCompare.CompareVersions("NETWORK", "", 0, 1).ToString(), // the sixth section, five tables
+                    new Evritra.TELREVEX.IA.XML.Compare().CompareVersions("PRINTERS", "", 0, 1).ToString(), // the older comparison, of one CHK
+                    new Evritra.TELREVEX.IA.XML.Compare().CompareVersions("GATHERER INFORMATION", "Parameters", 0, 1).ToString() };
             }
             finally
             {
